@@ -1,0 +1,8 @@
+using System.Web.Mvc;
+
+namespace SharePint.Controllers
+{
+    public partial class DoController : Controller
+    {
+    }
+}
