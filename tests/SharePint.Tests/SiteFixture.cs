@@ -1,0 +1,95 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace SharePint.Tests
+{
+    /// <summary>
+    /// Starts the program as start.sh does, on free ports, once for all the tests of the collection.
+    /// </summary>
+    public class SiteFixture : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+        public readonly string BaseUrl;
+        private readonly Process process;
+
+        public SiteFixture()
+        {
+            int port = FreePort();
+            BaseUrl = "http://127.0.0.1:" + port;
+            var info = new ProcessStartInfo("bash", Path.Combine(Root, "start.sh"))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            info.EnvironmentVariables["PORT"] = port.ToString();
+            info.EnvironmentVariables["FCGI_PORT"] = FreePort().ToString();
+            info.EnvironmentVariables["SKIP_BUILD"] = "1";
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            WaitUntilServing();
+        }
+
+        /// <summary>A client that keeps its own cookies (the session) and does not follow redirects.</summary>
+        public HttpClient NewClient()
+        {
+            var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false, UseProxy = false };
+            return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
+        }
+
+        private void WaitUntilServing()
+        {
+            using (var client = NewClient())
+            {
+                for (int i = 0; i < 240; i++)
+                {
+                    if (process.HasExited)
+                        throw new InvalidOperationException("start.sh ended with code " + process.ExitCode);
+                    try
+                    {
+                        var r = client.GetAsync("/Error/Index/ready").Result;
+                        if (r.StatusCode == HttpStatusCode.OK) return;
+                    }
+                    catch (AggregateException) { }
+                    Thread.Sleep(500);
+                }
+            }
+            throw new TimeoutException("the program did not start");
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "start.sh"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public void Dispose()
+        {
+            // start.sh stops nginx and the FastCGI server when it is told to end.
+            Process.Start("kill", "-TERM " + process.Id).WaitForExit();
+            process.WaitForExit(20000);
+        }
+    }
+
+    [CollectionDefinition("site")]
+    public class SiteCollection : ICollectionFixture<SiteFixture> { }
+}
