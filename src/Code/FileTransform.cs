@@ -2,7 +2,9 @@ using Aspose.Cells;
 using Aspose.Slides;
 using Aspose.Words;
 using System;
-using Aspose.Words.Tables;
+using Word = Microsoft.Office.Interop.Word;
+using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 
 namespace SharePint.Code
 {
@@ -10,7 +12,7 @@ namespace SharePint.Code
     {
         public static bool WordToPdf(string pWordFile, string pSavePdf)
         {
-            Type wordType = Type.GetTypeFromProgID("KWps.Application");
+            Type wordType = WpsOffice.Com.GetTypeFromProgID("KWps.Application");
 
             // Requires the suite to be registered; creating the instance sits outside the try, so
             // a failure here throws to the caller instead of returning false.
@@ -54,7 +56,7 @@ namespace SharePint.Code
         public static bool ExcelToPdf(string pExcelFile, string pSavePdf)
         {
 
-            Type excelType = Type.GetTypeFromProgID("KET.Application");
+            Type excelType = WpsOffice.Com.GetTypeFromProgID("KET.Application");
 
             dynamic objExcel = Activator.CreateInstance(excelType);
             try
@@ -93,7 +95,7 @@ namespace SharePint.Code
 
         public static bool PptToPdf(string pPptFile, string pSavePdf)
         {
-            Type declType = Type.GetTypeFromProgID("KWPP.Application");
+            Type declType = WpsOffice.Com.GetTypeFromProgID("KWPP.Application");
 
             dynamic objPpt = Activator.CreateInstance(declType);
             try

@@ -241,7 +241,7 @@ namespace SharePint.Controllers
                                                         iTextSharp.text.pdf.BaseFont bfChinese = iTextSharp.text.pdf.BaseFont.CreateFont(Server.MapPath(string.Format("~{0}", arr_)), "Identity-H", true);
 
                                                         //自定义字体风格  
-                                                        iTextSharp.text.Font titleFont = new iTextSharp.text.Font(bfChinese, 11f, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
+                                                        iTextSharp.text.Font titleFont = new iTextSharp.text.Font(bfChinese, 11f, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black);
                                                         //附件行数据  
                                                         foreach (var text in readText)
                                                         {
@@ -456,7 +456,7 @@ namespace SharePint.Controllers
                                                             iTextSharp.text.pdf.BaseFont bfChinese = iTextSharp.text.pdf.BaseFont.CreateFont(Server.MapPath(string.Format("~{0}", arr_)), "Identity-H", true);
 
                                                             //自定义字体风格  
-                                                            iTextSharp.text.Font titleFont = new iTextSharp.text.Font(bfChinese, 11f, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
+                                                            iTextSharp.text.Font titleFont = new iTextSharp.text.Font(bfChinese, 11f, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black);
                                                             //附件行数据  
                                                             foreach (var text in readText)
                                                             {

@@ -190,8 +190,8 @@ namespace SharePint.Areas.Manager.Controllers
                                                             // workbook, so the number of styles grows with the
                                                             // number of bad rows.
                                                             ICellStyle dateStyle = workBook.CreateCellStyle();
-                                                            dateStyle.FillForegroundColor = NPOI.HSSF.Util.HSSFColor.RED.index;
-                                                            dateStyle.FillPattern = NPOI.SS.UserModel.FillPatternType.SOLID_FOREGROUND;
+                                                            dateStyle.FillForegroundColor = NPOI.HSSF.Util.HSSFColor.Red.Index;
+                                                            dateStyle.FillPattern = NPOI.SS.UserModel.FillPattern.SolidForeground;
                                                             // Cells only holds cells that physically exist, so a
                                                             // missing cell, for example the one that caused the
                                                             // failure, gets no red fill.
