@@ -21,8 +21,9 @@ namespace SharePint.Stubs
             Directory.CreateDirectory(outDir);
             try
             {
-                // One soffice at a time, with a profile of its own (the site's user may have no home).
-                var profile = new Uri(Path.Combine(Path.GetTempPath(), "sharepint-soffice-profile")).AbsoluteUri;
+                // One soffice at a time per process, each process with a profile of its own (the site's
+                // user may have no home, and two soffice on one profile get in each other's way).
+                var profile = new Uri(Path.Combine(Path.GetTempPath(), "sharepint-soffice-" + Process.GetCurrentProcess().Id)).AbsoluteUri;
                 var start = new ProcessStartInfo("soffice",
                     $"-env:UserInstallation={profile} --headless --norestore --convert-to pdf --outdir \"{outDir}\" \"{Path.GetFullPath(file)}\"")
                 {
