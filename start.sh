@@ -1,11 +1,15 @@
 #!/usr/bin/env bash
 # Builds SharePint and serves it on http://127.0.0.1:${PORT:-8080}: Mono's FastCGI server runs the
-# site and an nginx configured in a temporary folder passes requests to it. Runs in the foreground;
-# Ctrl-C (or the end of this script) stops everything it started.
+# site and an nginx configured in a temporary folder passes requests to it. The stand-in server for
+# the outside services (stubs/Server/standin.py, on 127.0.0.1:${STANDIN_PORT:-18900}, state in
+# ${STANDIN_DIR:-src/App_Data/standin}) is the site's HTTP proxy. Runs in the foreground; Ctrl-C
+# (or the end of this script) stops everything it started.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-$((PORT + 1000))}
+STANDIN_PORT=${STANDIN_PORT:-18900}
+STANDIN_DIR=${STANDIN_DIR:-$root/src/App_Data/standin}
 export MONO_IOMAP=all
 
 if [ "${SKIP_BUILD:-}" != 1 ]; then
@@ -23,7 +27,34 @@ cleanup() {
 trap cleanup EXIT
 trap 'exit 130' INT TERM
 
-fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$FCGI_PORT \
+# TLS for the https hosts the code calls: a local CA, made once and added to Mono's user trust
+# store, signs one certificate naming them all.
+tls=$STANDIN_DIR/tls
+hosts="p.oyewifi.com print-api.example wechatprint.api.example qqprint.api.example"
+mkdir -p "$tls"
+if [ ! -f "$tls/ca.pem" ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=SharePint stand-in CA $(date +%s)" \
+    -keyout "$tls/ca.key" -out "$tls/ca.pem" 2>/dev/null
+  rm -f "$tls/hosts"
+fi
+if [ ! -f "$HOME/.config/.mono/new-certs/Trust/$(openssl x509 -noout -hash -in "$tls/ca.pem").0" ]; then
+  cert-sync --quiet --user "$tls/ca.pem"
+fi
+if [ "$(cat "$tls/hosts" 2>/dev/null)" != "$hosts" ]; then
+  echo "subjectAltName=DNS:${hosts// /,DNS:}" > "$tls/ext"
+  openssl req -newkey rsa:2048 -nodes -subj "/CN=SharePint stand-in" -keyout "$tls/site.key" -out "$tls/site.csr" 2>/dev/null
+  openssl x509 -req -in "$tls/site.csr" -CA "$tls/ca.pem" -CAkey "$tls/ca.key" -CAcreateserial -days 825 \
+    -extfile "$tls/ext" -out "$tls/site.pem" 2>/dev/null
+  echo "$hosts" > "$tls/hosts"
+fi
+python3 "$root/stubs/Server/standin.py" --port "$STANDIN_PORT" --state "$STANDIN_DIR" --site "$root/src" \
+  --cert "$tls/site.pem" --key "$tls/site.key" > "$run/standin.log" 2>&1 &
+pids+=($!)
+for i in $(seq 100); do (exec 3<>"/dev/tcp/127.0.0.1/$STANDIN_PORT") 2>/dev/null && break; sleep 0.1; done
+
+# Mono reads http_proxy for Web.config's defaultProxy (usesystemdefault): outside calls go to the
+# stand-in server, local ones bypass it.
+http_proxy=http://127.0.0.1:$STANDIN_PORT fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$FCGI_PORT \
   /printlog=False /loglevels=Standard > "$run/fastcgi.log" 2>&1 &
 pids+=($!)
 
