@@ -2,7 +2,7 @@
 # Builds SharePint and serves it on http://127.0.0.1:${PORT:-8080}: Mono's FastCGI server runs the
 # site and an nginx configured in a temporary folder passes requests to it. The stand-in server for
 # the outside services (stubs/Server/standin.py, on 127.0.0.1:${STANDIN_PORT:-18900}, state in
-# ${STANDIN_DIR:-src/App_Data/standin}) is the site's HTTP proxy. Runs in the foreground; Ctrl-C
+# ${STANDIN_DIR:-src/App_Data/standin}) is the site's HTTP proxy (see the README). Runs in the foreground; Ctrl-C
 # (or the end of this script) stops everything it started.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
@@ -29,7 +29,7 @@ trap 'exit 130' INT TERM
 
 # TLS for the https hosts the code calls: a local CA, made once and added to Mono's user trust
 # store, signs one certificate naming them all.
-tls=$STANDIN_DIR/tls
+tls=$root/src/App_Data/standin/tls
 hosts="p.oyewifi.com print-api.example wechatprint.api.example qqprint.api.example"
 mkdir -p "$tls"
 if [ ! -f "$tls/ca.pem" ]; then

@@ -123,8 +123,8 @@ def add(table, row):
     key = ID_FIELD.get(table, "id")
     if row.get(key) in (None, "") and key != "unionid":
         row[key] = max([int(r.get(key) or 0) for r in STATE[table]] + [0]) + 1
-    if table == "printers" and not row.get("printingName"):
-        row["printingName"] = (one("shops", id=row["printingid"]) or {}).get("name", "")
+    if table in ("printers", "cards") and not row.get("printingName", row.get("printingname")):
+        row["printingName" if table == "printers" else "printingname"] = (one("shops", id=row["printingid"]) or {}).get("name", "")
     STATE[table].append(row)
     return row
 

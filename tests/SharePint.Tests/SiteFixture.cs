@@ -16,12 +16,16 @@ namespace SharePint.Tests
     {
         public static readonly string Root = FindRoot();
         public readonly string BaseUrl;
+        /// <summary>The stand-in server of the outside services (stubs/Server/standin.py): its admin paths seed and read its state.</summary>
+        public readonly string StandinUrl;
         private readonly Process process;
 
         public SiteFixture()
         {
             int port = FreePort();
             BaseUrl = "http://127.0.0.1:" + port;
+            int standinPort = FreePort();
+            StandinUrl = "http://127.0.0.1:" + standinPort;
             var info = new ProcessStartInfo("bash", Path.Combine(Root, "start.sh"))
             {
                 UseShellExecute = false,
@@ -31,6 +35,10 @@ namespace SharePint.Tests
             info.EnvironmentVariables["PORT"] = port.ToString();
             info.EnvironmentVariables["FCGI_PORT"] = FreePort().ToString();
             info.EnvironmentVariables["SKIP_BUILD"] = "1";
+            info.EnvironmentVariables["STANDIN_PORT"] = standinPort.ToString();
+            string standinDir = Path.Combine(Path.GetTempPath(), "sharepint-standin-" + standinPort);
+            if (Directory.Exists(standinDir)) Directory.Delete(standinDir, true);
+            info.EnvironmentVariables["STANDIN_DIR"] = standinDir;
             process = Process.Start(info);
             process.OutputDataReceived += (s, e) => { };
             process.ErrorDataReceived += (s, e) => { };
