@@ -21,11 +21,12 @@ DIR/sms.log. Admin paths, asked directly (http://127.0.0.1:PORT/_standin/...):
 Tables: users (by unionid), couponTypes (what userGetCoupon hands out, by id = cid), coupons
 (a user's coupons: state 0 usable, 1 bound to an order, 2 used), cards (a shop's recharge-card
 products), userCards (cards a user holds; userpay > 0 = paid), cardRecords, shops (printingid),
-printers (printerId; settings and prices[]), pcOrders (openId, orderNo), jobs, orders, sms, notices.
+printers (printerId; page/colour/duplex lists, prices [{colour, page, duplex, price}]), pcOrders
+(openId, orderNo), jobs, orders, sms, notices.
 Money is in fen. Example: curl -d '{"unionid":"u1","reductionmoney":200}' \
     http://127.0.0.1:18900/_standin/add/coupons
 """
-import argparse, datetime, json, math, os, re, ssl, threading, time, uuid
+import argparse, datetime, json, math, os, re, ssl, threading, uuid
 from email.parser import BytesParser
 from email.policy import HTTP
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
