@@ -16,7 +16,6 @@ using System.Drawing;
 using System.Web.Mvc;
 using Codeplex.Data;
 using Senparc.Weixin.MP;
-using Senparc.Weixin.MP.Sample.CommonService.Utilities;
 using Pagination = App.Utils.Pagination;
 
 namespace SharePint.Code

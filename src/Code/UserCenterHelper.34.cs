@@ -8,7 +8,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using SharePrint.Models;
 using SharePrint.Common;
-using Senparc.Weixin.HttpUtility;
 
 namespace SharePint.Code
 {

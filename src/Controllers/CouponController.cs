@@ -10,10 +10,8 @@ using Senparc.Weixin.MP.Helpers;
 using Senparc.Weixin.Entities;
 using Senparc.Weixin.MP.AdvancedAPIs;
 using Senparc.Weixin.MP.Entities.Menu;
-using Senparc.Weixin.MP.AdvancedAPIs.Group;
 using Senparc.Weixin.MP.Entities.Request;
 using Senparc.Weixin.MP.Containers;
-using Senparc.Weixin.MP.AdvancedAPIs.GroupMessage;
 using Senparc.Weixin.MP.AdvancedAPIs.OAuth;
 using Senparc.Weixin.MP.AdvancedAPIs.QrCode;
 using Senparc.Weixin.MP.AdvancedAPIs.User;
@@ -23,9 +21,7 @@ using System.Net.Http;
 using Senparc.Weixin.TenPay.V3;
 using Senparc.Weixin.TenPay;
 using System.Security.Cryptography;
-using Senparc.Weixin.MP.AdvancedAPIs.Sns;
 using Models.Request;
-using Senparc.NeuChar;
 namespace SharePint.Controllers
 {
     public class CouponController : Controller

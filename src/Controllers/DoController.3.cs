@@ -14,7 +14,6 @@ using SharePint.Context;
 using SharePint.Code;
 using System.Collections;
 using Microsoft.Ajax.Utilities;
-using Senparc.Weixin.MP.TenPayLibV3;
 using Senparc.Weixin.MP.Entities.Request;
 using Senparc.Weixin.MP;
 using Senparc.Weixin.MP.Helpers;

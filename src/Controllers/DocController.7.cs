@@ -9,7 +9,6 @@ using System.Web.WebPages;
 using SharePint.Context;
 using Senparc.Weixin.MP.Entities;
 using Senparc.Weixin.MP.Entities.Request;
-using Senparc.Weixin.MP.AppStore;
 using Senparc.Weixin.MP.MessageHandlers;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Text;

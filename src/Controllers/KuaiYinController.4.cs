@@ -21,11 +21,8 @@ using Senparc.Weixin.Entities;
 using Senparc.Weixin.MP.AdvancedAPIs;
 using Senparc.Weixin.MP.AdvancedAPIs.OAuth;
 using Senparc.Weixin.MP.AdvancedAPIs.User;
-using Senparc.Weixin.MP.AdvancedAPIs.GroupMessage;
-using Senparc.Weixin.MP.AdvancedAPIs.TemplateMessage;
 using Senparc.Weixin.TenPay;
 using Senparc.Weixin.TenPay.V3;
-using Senparc.Weixin.Cache;
 using System.Web.Configuration;
 
 namespace SharePint.Controllers

@@ -16,8 +16,6 @@ using CsharpHttpHelper;
 
 using Newtonsoft.Json.Linq;
 using SharePint.WeiXin;
-using Senparc.Weixin.Entities.TenPayV3;
-using Senparc.Weixin.TenPayV3;
 
 namespace SharePint.Controllers
 {

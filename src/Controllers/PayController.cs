@@ -10,7 +10,6 @@ using Microsoft.Ajax.Utilities;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using Senparc.Weixin.MP.AdvancedAPIs.OAuth;
-using Senparc.Weixin.MP.AdvancedAPIs.UserTag;
 using SharePint.Models;
 using SharePint.Code.Common;
 using SharePint.Context;

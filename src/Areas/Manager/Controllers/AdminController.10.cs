@@ -18,7 +18,6 @@ using SharePint.Code.WebCode;
 using Senparc.Weixin.MP.AdvancedAPIs;
 using SharePint.Code.PrintCode;
 using LiYinPrint;
-using Senparc.Weixin.MP.AdvancedAPIs.TemplateMessage;
 using Newtonsoft.Json;
 using SharePint.Code.SuplerCode;
 using System.Security.Cryptography.X509Certificates;

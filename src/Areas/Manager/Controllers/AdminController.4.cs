@@ -8,7 +8,6 @@ using SharePint.Context;
 using PagedList;
 using System.Data;
 using SharePint.Mode;
-using Senparc.Weixin.MP.AdvancedAPIs.GroupMessage;
 using Senparc.Weixin.MP.AdvancedAPIs.User;
 using SharePint.Code.AppCommand;
 

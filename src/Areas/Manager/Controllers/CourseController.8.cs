@@ -14,7 +14,6 @@ using System.Drawing;
 using System.Net.Http;
 using Senparc.Weixin.TenPay.V3;
 using Senparc.Weixin.TenPay;
-using Senparc.Weixin.MP.Sample.CommonService.Utilities;
 using SharePint.Model.GroupBuyAdmin;
 using System.Drawing.Imaging;
 namespace SharePint.Areas.Manager.Controllers

@@ -9,7 +9,6 @@ using System.Data.Common;
 using System.Data.SqlClient;
 using System.Web.Security;
 using System.IO;
-using Senparc.Weixin.MP.AdvancedAPIs.GroupMessage;
 using SharePint.Code.PublicCommand;
 using Aliyun.Acs.Core.Profile;
 using Aliyun.Acs.Core;

@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.WebPages;
 using PagedList;
-using Senparc.Weixin.MP.AdvancedAPIs.TemplateMessage;
 using App.Utils;
 using SharePint.Code.PublicCommand;
 using SharePint.Code.ToolsSet;

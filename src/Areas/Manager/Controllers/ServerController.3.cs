@@ -1,8 +1,6 @@
 using Aliyun.Acs.Dysmsapi.Model.V20170525;
 using PagedList;
-using Senparc.Weixin.HttpUtility;
 using Senparc.Weixin.MP.AdvancedAPIs;
-using Senparc.Weixin.MP.AdvancedAPIs.Sns;
 using Senparc.Weixin.MP.CommonAPIs;
 using SharePint.Code;
 using SharePint.Code.MyService;

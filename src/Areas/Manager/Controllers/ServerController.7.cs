@@ -11,7 +11,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.WebPages;
-using Senparc.Weixin.WxOpen.AdvancedAPIs.QrCode;
 
 namespace SharePint.Areas.Manager.Controllers
 {

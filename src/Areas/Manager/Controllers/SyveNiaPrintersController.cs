@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Web.WebPages;
 using EntityFramework.Extensions;
 using PagedList;
-using Senparc.Weixin.WxOpen.Entities;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;

@@ -9,7 +9,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.WebPages;
 using Senparc.Weixin.MP.AdvancedAPIs;
-using Senparc.Weixin.MP.TenPayLibV3;
 
 namespace SharePint.Areas.Manager.Controllers
 {

@@ -11,7 +11,6 @@ using SharePint.Context;
 using SharePint.Code.PublicCommand;
 using Senparc.Weixin.MP.Helpers;
 using Newtonsoft.Json;
-using Senparc.Weixin.MP.AdvancedAPIs.TemplateMessage;
 using PagedList;
 using System.Collections.Generic;
 

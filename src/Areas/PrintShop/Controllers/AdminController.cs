@@ -9,7 +9,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json;
-using SharePint.Code.Senparc.WeiXin;
 using Senparc.Weixin.Entities;
 
 namespace SharePint.Areas.PrintShop.Controllers {

@@ -1,5 +1,4 @@
 using LiYinPrint;
-using Senparc.NeuChar;
 using Senparc.NeuChar.Context;
 using Senparc.NeuChar.Entities;
 using SharePint.Code.Context;

@@ -4,8 +4,6 @@ using Senparc.CO2NET.Cache;
 using Senparc.CO2NET.Extensions;
 using Senparc.NeuChar.Context;
 using Senparc.NeuChar.Entities;
-using Senparc.NeuChar.MessageHandlers;
-using Senparc.Weixin.Context;
 using Senparc.Weixin.MP.AdvancedAPIs;
 using Senparc.Weixin.MP.AdvancedAPIs.User;
 using Senparc.Weixin.MP.Containers;
