@@ -118,7 +118,8 @@ namespace Senparc.Weixin.TenPay.V3
         public ResponseHandler(HttpContextBase httpContext)
         {
             Stream body = httpContext?.Request.InputStream ?? HttpContext.Current.Request.InputStream;
-            body.Position = 0;
+            if (body.CanSeek)
+                body.Position = 0;
             try
             {
                 foreach (XElement element in XDocument.Load(body).Root.Elements())
