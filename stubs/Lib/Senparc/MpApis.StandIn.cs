@@ -166,7 +166,6 @@ namespace Senparc.Weixin.MP.AdvancedAPIs
 
         public static OAuthUserInfo GetUserInfo(string oauthAccessToken, string openId)
         {
-            WeixinUsers.SignIn(oauthAccessToken);
             return new OAuthUserInfo
             {
                 openid = openId, nickname = WeixinUsers.Get(openId).nickname, sex = 0,

@@ -15,10 +15,6 @@ namespace Senparc.NeuChar.Entities
 
     public interface IResponseMessageBase
     {
-        string ToUserName { get; }
-        string FromUserName { get; }
-        DateTime CreateTime { get; }
-        string MsgType { get; }
     }
 
     public abstract class ResponseMessageBase : IResponseMessageBase
@@ -35,7 +31,7 @@ namespace Senparc.NeuChar.Entities
         }
 
         /// <summary>&lt;xml&gt;&lt;ToUserName/&gt;&lt;FromUserName/&gt;&lt;CreateTime/&gt;&lt;MsgType/&gt;…&lt;/xml&gt;</summary>
-        public XDocument ToXml()
+        internal XDocument ToXml()
         {
             var xml = new XElement("xml",
                 new XElement("ToUserName", new XCData(ToUserName ?? "")),

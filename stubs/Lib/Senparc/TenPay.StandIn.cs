@@ -18,7 +18,6 @@ namespace Senparc.Weixin.TenPay.V3
 
     public class TransfersResult
     {
-        public string return_code { get; set; }
         public string result_code { get; set; }
         public string err_code { get; set; }
         public string err_code_des { get; set; }
@@ -40,7 +39,7 @@ namespace Senparc.Weixin.TenPay.V3
         public static TransfersResult Transfers(object serviceProviderOrNull, TenPayV3TransfersRequestData dataInfo, string cert, string certPassword, int timeOut = 10000)
         {
             StandInLog.Record("TenPayV3.Transfers", dataInfo.Parameters);
-            return new TransfersResult { return_code = "SUCCESS", result_code = "FAIL", err_code = "NO_AUTH", err_code_des = "本机替身不付款（stand-in: nothing is paid out）" };
+            return new TransfersResult { result_code = "FAIL", err_code = "NO_AUTH", err_code_des = "本机替身不付款（stand-in: nothing is paid out）" };
         }
     }
 }
