@@ -4,11 +4,8 @@ using DataAccess;
 using Codeplex.Data;
 using CsharpHttpHelper;
 using PagedList;
-using PublicCommand.Dtos.NewREQ;
-using PublicCommand.Dtos.NewRESP;
 using System.Text;
 using System;
-using PublicCommand.Dtos.UserCenter;
 using Senparc.Weixin.MP;
 using Senparc.Weixin.MP.AdvancedAPIs;
 using SharePint.Models;
@@ -16,8 +13,6 @@ using Senparc.Weixin.MP.CommonAPIs;
 using PetaPoco;
 using System.Data.SqlClient;
 using Senparc.Weixin.MP.Entities;
-using PublicCommand.Logic;
-using PublicCommand.PrintTask;
 
 namespace SharePint.Code
 {

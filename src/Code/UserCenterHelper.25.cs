@@ -6,7 +6,6 @@ using System.Net;
 using System.Drawing.Imaging;
 using System.Text;
 
-using HttpHelper;
 
 using System.Security.Cryptography;
 
@@ -29,7 +28,7 @@ namespace SharePint.Code
         /// Returns null when the HTTP status is not 200 or the platform reports an error. When no
         /// shop is given, id defaults to 0 and is still sent as printingid=0.
         /// </summary>
-        public static List<SharePint.RechargeCard> GetUserUsedRechargeCardList(string unionId, int id=0)
+        public static List<SharePint.Code.RechargeCard> GetUserUsedRechargeCardList(string unionId, int id=0)
         {
             CsharpHttpHelper.HttpHelper http = new CsharpHttpHelper.HttpHelper();
             CsharpHttpHelper.HttpItem _item = new CsharpHttpHelper.HttpItem()
@@ -57,13 +56,13 @@ namespace SharePint.Code
             // a missing list, gives null rather than an empty list.
             if (o.code() && o.code == 0 && o.list())
             {
-                List<SharePint.RechargeCard> list = new List<SharePint.RechargeCard>();
+                List<SharePint.Code.RechargeCard> list = new List<SharePint.Code.RechargeCard>();
                 foreach (var row in o.list)
                 {
                     // Amounts arrive in cents. They are cast to decimal before dividing by 100 so
                     // the fraction is kept; for example, 1250 becomes "12.50". A missing memo
                     // becomes an empty string.
-                    list.Add(new SharePint.RechargeCard()
+                    list.Add(new SharePint.Code.RechargeCard()
                     {
                         Id = (int)row.id,
                         PrintingId = (int)row.printingid,

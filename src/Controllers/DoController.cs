@@ -14,7 +14,6 @@ using SharePint.Context;
 using LiYinPrint.Enum;
 using System.Net.Http;
 using System.Web.Script.Serialization;
-using HttpHelper;
 using App.Utils;
 
 

@@ -17,7 +17,6 @@ using iTextSharp.text.pdf;
 using Senparc.Weixin.MP.AdvancedAPIs.User;
 using Senparc.Weixin.MP.MvcExtension;
 using Senparc.Weixin.MP.CommonAPIs;
-using HttpHelper;
 using Newtonsoft.Json;
 using Senparc.Weixin.TenPay.V3;
 using System.Data.Common;

@@ -5,7 +5,6 @@ using Senparc.Weixin.MP.MvcExtension;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.HttpHelper;
 using System;
 using System.Data.Entity;
 using System.Linq;

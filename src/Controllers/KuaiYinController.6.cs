@@ -13,7 +13,6 @@ using System.Linq;
 using SharePint.Code.IOTHelper;
 using SharePint.Code.syjPrint;
 using System.Web.Script.Serialization;
-using HttpHelper;
 using SharePint.Code.MD5DES;
 using SharePint.Code.PublicCommand;
 using Senparc.Weixin.MP.Helpers;

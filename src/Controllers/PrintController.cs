@@ -3,7 +3,6 @@ using LiYinPrint.Model;
 using SharePint.Code;
 using SharePint.Code.Insert;
 using SharePint.Code.Models;
-using SharePint.Code.Models.PayRet;
 using SharePint.Code.PublicCommand;
 using SharePint.Code.WxPay;
 using SharePint.Context;
@@ -24,8 +23,6 @@ using System.Web;
 using System.Web.Configuration;
 using System.Web.Mvc;
 using System.Web.WebPages;
-using static SharePint.Code.Models.LaserModel;
-using static SharePint.Code.Models.OyeModel;
 using System.Data.Entity;
 
 namespace SharePint.Controllers

@@ -13,7 +13,6 @@ using System.Web;
 using System.Web.Mvc;
 using Senparc.Weixin.Entities;
 using Newtonsoft.Json.Linq;
-using HttpHelper;
 using Senparc.Weixin.MP.AdvancedAPIs.User;
 using Senparc.Weixin.MP.Containers;
 using Senparc.Weixin.MP.AdvancedAPIs;

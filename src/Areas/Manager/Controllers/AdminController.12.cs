@@ -27,7 +27,6 @@ using PagedList;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using System.Drawing;
-using HttpHelper;
 
 namespace SharePint.Areas.Manager.Controllers
 {

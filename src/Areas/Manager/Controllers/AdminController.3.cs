@@ -8,7 +8,6 @@ using SharePint.Code;
 using SharePint.Context;
 using PagedList;
 using System.Web.WebPages;
-using HttpHelper;
 using System.Data.SqlClient;
 
 namespace SharePint.Areas.Manager.Controllers

@@ -61,11 +61,11 @@ namespace SharePint.Areas.Manager.Controllers
 
         public void LogOut()
         {
-            string adminip = PublicCommand.CreateInstance().getLoginIP();
-            HttpCookie adminidcookie = Response.Cookies[Encrypt.CreateInstance().MD5("AdminId" + adminip)];
+            string adminip = StringHelper.GetIP2();
+            HttpCookie adminidcookie = Response.Cookies[Encrypt.CreateInstance().MD5("AdminId")];
             if (adminidcookie != null)
                 adminidcookie.Expires = DateTime.Now.AddDays(-1);
-            HttpCookie adminnamecookie = Response.Cookies[Encrypt.CreateInstance().MD5("AdminName" + adminip)];
+            HttpCookie adminnamecookie = Response.Cookies[Encrypt.CreateInstance().MD5("AdminName")];
             if (adminnamecookie != null)
                 adminnamecookie.Expires = DateTime.Now.AddDays(-10);
             Response.Redirect("/Manager/Admin/Login");

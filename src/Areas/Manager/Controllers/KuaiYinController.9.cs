@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.WebPages;
 using PagedList;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;

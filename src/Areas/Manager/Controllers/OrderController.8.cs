@@ -17,7 +17,6 @@ using SharePint.Model;
 using SharePint.Areas.Manager.Models.OrderModels;
 using SharePint.Code.PublicCommand;
 
-using HttpHelper;
 using System.Net.Http;
 using System.Web.Configuration;
 using PagedList;

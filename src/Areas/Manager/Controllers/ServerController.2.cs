@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.WebPages;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;

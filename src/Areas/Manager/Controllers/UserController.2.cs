@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Web;
 using SharePint.Code;
-using HttpHelper;
 using SharePint.Context;
 using PagedList;
 using SharePint.Code.PublicCommand;

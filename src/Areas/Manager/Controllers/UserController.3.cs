@@ -1,4 +1,3 @@
-using HttpHelper;
 using LiYinPrint;
 using Newtonsoft.Json;
 using PagedList;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using HttpHelper;
+using System.Web.WebPages;
 using SharePint.Code;
 using SharePint.Context;
 using SharePint.Code.PublicCommand;

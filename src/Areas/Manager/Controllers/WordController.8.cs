@@ -8,7 +8,6 @@ using SharePint.Code;
 using SharePint.Code.WeChatApi;
 using SharePint.Code.WeChatApi.Core;
 using SharePint.Context;
-using HttpHelper;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using ICSharpCode.SharpZipLib.Zip;

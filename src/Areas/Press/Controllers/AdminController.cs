@@ -175,14 +175,14 @@ namespace SharePint.Areas.Press.Controllers
                     ctx.press_user.Add(insOne);
                     if (ctx.SaveChanges() > 0)
                     {
-                        string loginip = PublicCommand.CreateInstance().getLoginIP();
+                        string loginip = StringHelper.GetIP2();
                         #region 账户密码相同则设置登录信息
-                        var cookiestr2 = Response.Cookies[Encrypt.CreateInstance().MD5("PressId"+loginip)];
+                        var cookiestr2 = Response.Cookies[Encrypt.CreateInstance().MD5("PressId")];
                         if (cookiestr2 != null)
                         {
                             cookiestr2.Value = Encrypt.CreateInstance().EncryptDES(insOne.Id.ToString());
                         }
-                        var cookiestr3 = Response.Cookies[Encrypt.CreateInstance().MD5("PressUserName" + loginip)];
+                        var cookiestr3 = Response.Cookies[Encrypt.CreateInstance().MD5("PressUserName")];
                         if (cookiestr3 != null)
                         {
                             cookiestr3.Value = Encrypt.CreateInstance().EncryptDES(insOne.UserName);
@@ -212,14 +212,14 @@ namespace SharePint.Areas.Press.Controllers
         /// </summary>
         public void LogOut()
         {
-            string loginip = PublicCommand.CreateInstance().getLoginIP();
+            string loginip = StringHelper.GetIP2();
 
-            var cookies = Response.Cookies[Encrypt.CreateInstance().MD5("PressId"+ loginip)];
+            var cookies = Response.Cookies[Encrypt.CreateInstance().MD5("PressId")];
             if (cookies != null)
             {
                 cookies.Expires = DateTime.Now.AddDays(-1);
             }
-            var cookies1 = Response.Cookies[Encrypt.CreateInstance().MD5("PressUserName"+loginip)];
+            var cookies1 = Response.Cookies[Encrypt.CreateInstance().MD5("PressUserName")];
             if (cookies1 != null)
             {
                 cookies1.Expires = DateTime.Now.AddDays(-10);

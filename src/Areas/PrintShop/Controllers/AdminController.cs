@@ -9,7 +9,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json;
-using SharePint.Code.Senparc.WeiXin;
 using Senparc.Weixin.Entities;
 
 namespace SharePint.Areas.PrintShop.Controllers {
@@ -121,12 +120,12 @@ namespace SharePint.Areas.PrintShop.Controllers {
                     };
                     context.x_printshop.Add(item);
                     if (context.SaveChanges() > 0) {
-                        string loginip = PublicCommand.CreateInstance().getLoginIP();
-                        HttpCookie loginid = Response.Cookies[Encrypt.CreateInstance().MD5("PrintShopId" + loginip)];
+                        string loginip = StringHelper.GetIP2();
+                        HttpCookie loginid = Response.Cookies[Encrypt.CreateInstance().MD5("PrintShopId")];
                         if (loginid != null) {
                             loginid.Value = Encrypt.CreateInstance().EncryptDES(item.Id.ToString());
                         }
-                        HttpCookie loginunmae = Response.Cookies[Encrypt.CreateInstance().MD5("PrintShopUserName" + loginip)];
+                        HttpCookie loginunmae = Response.Cookies[Encrypt.CreateInstance().MD5("PrintShopUserName")];
                         if (loginunmae != null) {
                             loginunmae.Value = Encrypt.CreateInstance().EncryptDES(item.UserName);
                         }
@@ -147,12 +146,12 @@ namespace SharePint.Areas.PrintShop.Controllers {
         }
 
         public void LogOut() {
-            string loginip = PublicCommand.CreateInstance().getLoginIP();
-            HttpCookie loginid = Response.Cookies[Encrypt.CreateInstance().MD5("PrintShopId" + loginip)];
+            string loginip = StringHelper.GetIP2();
+            HttpCookie loginid = Response.Cookies[Encrypt.CreateInstance().MD5("PrintShopId")];
             if (loginid != null) {
                 loginid.Expires = DateTime.Now.AddDays(-1.0);
             }
-            HttpCookie loginunmae = Response.Cookies[Encrypt.CreateInstance().MD5("PrintShopUserName" + loginip)];
+            HttpCookie loginunmae = Response.Cookies[Encrypt.CreateInstance().MD5("PrintShopUserName")];
             if (loginunmae != null) {
                 loginunmae.Expires = DateTime.Now.AddDays(-10.0);
             }

@@ -2,7 +2,6 @@ using LiYinPrint;
 using Senparc.NeuChar;
 using Senparc.NeuChar.Context;
 using Senparc.NeuChar.Entities;
-using SharePint.Code.Context;
 using SharePint.Context;
 
 namespace SharePint.Code.Weixin.MessageHandlers.CustomMessageHandler

@@ -12,7 +12,6 @@ using Senparc.Weixin.MP.Containers;
 using Senparc.Weixin.MP.Entities;
 using Senparc.Weixin.MP.Entities.Menu;
 using Senparc.Weixin.MP.Entities.Request;
-using SharePint.Code.Context;
 using SharePint.Context;
 using System;
 using System.Collections.Generic;
