@@ -530,21 +530,28 @@ namespace SharePint.Code
         }
 
         /// <summary>
-        /// 以邮件附件发送文档（SMTP 设置：cpconfiginfo c_id 10006-10011）
+        /// 以邮件附件发送文档（SMTP 设置：cpconfiginfo c_id 10006-10011）。发送失败只记日志，不影响调用方。
         /// </summary>
         public static void SendWordMail(string to, string wordName, string filePath)
         {
-            string server = GetSetting(10006), port = GetSetting(10007), account = GetSetting(10008),
-                pwd = GetSetting(10009), sender = GetSetting(10010), body = GetSetting(10011);
-            using (var mail = new MailMessage(new MailAddress(account, sender ?? account), new MailAddress(to)))
-            using (var client = new SmtpClient(server, int.TryParse(port, out int p) ? p : 25))
+            try
             {
-                mail.Subject = wordName;
-                mail.Body = body ?? "";
-                mail.SubjectEncoding = mail.BodyEncoding = Encoding.UTF8;
-                mail.Attachments.Add(new Attachment(filePath) { Name = wordName + Path.GetExtension(filePath) });
-                client.Credentials = new NetworkCredential(account, pwd);
-                client.Send(mail);
+                string server = GetSetting(10006), port = GetSetting(10007), account = GetSetting(10008),
+                    pwd = GetSetting(10009), sender = GetSetting(10010), body = GetSetting(10011);
+                using (var mail = new MailMessage(new MailAddress(account, sender ?? account), new MailAddress(to)))
+                using (var client = new SmtpClient(server, int.TryParse(port, out int p) ? p : 25) { Timeout = 20000 })
+                {
+                    mail.Subject = wordName;
+                    mail.Body = body ?? "";
+                    mail.SubjectEncoding = mail.BodyEncoding = Encoding.UTF8;
+                    mail.Attachments.Add(new Attachment(filePath) { Name = wordName + Path.GetExtension(filePath) });
+                    client.Credentials = new NetworkCredential(account, pwd);
+                    client.Send(mail);
+                }
+            }
+            catch (Exception ex)
+            {
+                FileCommand.CreateInstance().WriteLog(ErrorType.其他, string.Format("【文档邮件】{0}：{1}", to, ex));
             }
         }
 

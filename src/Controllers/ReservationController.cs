@@ -1,5 +1,4 @@
 using SharePint.Code;
-using SharePint.Code.WxPay;
 using System;
 using System.Web;
 using System.Web.Mvc;
