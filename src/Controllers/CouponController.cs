@@ -21,7 +21,6 @@ using System.Net.Http;
 using Senparc.Weixin.TenPay.V3;
 using Senparc.Weixin.TenPay;
 using System.Security.Cryptography;
-using Models.Request;
 namespace SharePint.Controllers
 {
     public class CouponController : Controller

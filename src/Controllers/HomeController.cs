@@ -265,7 +265,7 @@ namespace SharePint.Controllers
                 {
                     var results = db.web_album.Where(m => m.ClassId == id).OrderBy(m => m.Sort).Skip((page - 1) * 10).Take(10);
                     StringBuilder sb = new StringBuilder();
-                    var enumerable = results as web_album[] ?? results.ToArray();
+                    var enumerable = results.ToArray();
                     foreach (var item in enumerable)
                     {
                         sb.Append(

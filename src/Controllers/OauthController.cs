@@ -15,7 +15,6 @@ using App.Utils;
 using CsharpHttpHelper;
 
 using Newtonsoft.Json.Linq;
-using SharePint.WeiXin;
 
 namespace SharePint.Controllers
 {
