@@ -13,14 +13,12 @@ namespace SharePint.Code
     /// <summary>
     /// 用户中心
     /// </summary>
-    public static class UserCenterHelper
+    public static partial class UserCenterHelper
     {
-        private static string key = "YOUR_API_KEY";
         /// <summary>
         /// Read once when the class is first used; a missing or non-numeric "debug" setting makes
         /// that first use throw.
         /// </summary>
-        private static int debug = int.Parse(WebConfigurationManager.AppSettings["debug"]);
         /// <summary>
         /// 使用优惠券接口，防止二次使用
         /// </summary>

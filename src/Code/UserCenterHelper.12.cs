@@ -7,10 +7,8 @@ using System.Net;
 
 namespace SharePint.Code
 {
-    public static class UserCenterHelper
+    public static partial class UserCenterHelper
     {
-        private static readonly string key;
-        private static readonly int debug;
 
         #region 自定义方法方法
 

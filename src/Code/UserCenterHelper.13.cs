@@ -1,6 +1,5 @@
 using System.Web;
 using PublicCommand;
-using DataAccess;
 using Codeplex.Data;
 using CsharpHttpHelper;
 using PagedList;
@@ -8,9 +7,7 @@ using System.Text;
 using System;
 using Senparc.Weixin.MP;
 using Senparc.Weixin.MP.AdvancedAPIs;
-using SharePint.Models;
 using Senparc.Weixin.MP.CommonAPIs;
-using PetaPoco;
 using System.Data.SqlClient;
 using Senparc.Weixin.MP.Entities;
 

@@ -1,12 +1,7 @@
-using App.BLL;
-using App.BLL.CLGL;
-using App.IBLL;
 using App.Utils;
 using CsharpHttpHelper;
 using LiYinPrint;
-using ManagePlatform.Code;
 using Newtonsoft.Json;
-using SharePintEFModel;
 using PublicCommand;
 using System;
 using System.Collections.Generic;
@@ -16,7 +11,6 @@ using System.Drawing;
 using System.Web.Mvc;
 using Codeplex.Data;
 using Senparc.Weixin.MP;
-using Pagination = App.Utils.Pagination;
 
 namespace SharePint.Code
 {

@@ -1,7 +1,4 @@
 using CsharpHttpHelper;
-using JalbeNiaPrint;
-using JalbeNiaPrint.Db;
-using JalbeNiaPrint.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PublicCommand;
@@ -13,7 +10,6 @@ using System.Text;
 using Senparc.Weixin.TenPay;
 using Senparc.Weixin.TenPay.V2;
 using System.Data.Entity.Migrations;
-using TorvorioPublicFun;
 
 namespace SharePint.Code
 {

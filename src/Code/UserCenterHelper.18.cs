@@ -9,7 +9,7 @@ using System.Text;
 
 namespace SharePint.Code
 {
-    public static class UserCenterHelper
+    public static partial class UserCenterHelper
     {
         //pc自助打印
         public static PrintOrderResult GetPcPrintOrder(string openId)

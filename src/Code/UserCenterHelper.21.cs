@@ -6,9 +6,8 @@ namespace SharePint.Code{
     using System;
     using System.Text;
 
- public static class UserCenterHelper
+ public static partial class UserCenterHelper
     {
-        static readonly int debug;
         /// <summary>
         /// 用户是否可以购买充值卡
         /// </summary>

@@ -5,7 +5,6 @@ using Senparc.Weixin.MP.AdvancedAPIs.User;
 using Senparc.Weixin.TenPay.V3;
 using Senparc.Weixin.WxOpen.Containers;
 using SharePint.Controllers;
-using SharePint.Models;
 using System;
 using System.Text;
 using System.Web;

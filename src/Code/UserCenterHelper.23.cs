@@ -5,9 +5,8 @@ using System.Text;
 
 namespace SharePint.Code
 {
-    public static class UserCenterHelper
+    public static partial class UserCenterHelper
     {
-        private static readonly int debug = 0;
         /// <summary>
         /// 用户购买充值卡
         /// </summary>

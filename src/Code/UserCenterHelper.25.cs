@@ -16,8 +16,6 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 
 using ICSharpCode.SharpZipLib.Zip;
-using System.Runtime.Caching;
-using SharePint.ViewModel;
 
 
 namespace SharePint.Code

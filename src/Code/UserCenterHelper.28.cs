@@ -5,9 +5,8 @@ using System.Web;
 
 namespace SharePint.Code
 {
-    public static class UserCenterHelper
+    public static partial class UserCenterHelper
     {
-        private static readonly int debug;
         /// <summary>
         /// 充值卡扣费
         /// </summary>

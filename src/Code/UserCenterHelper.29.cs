@@ -6,9 +6,8 @@ using CsharpHttpHelper;
 
 namespace SharePint.Code
 {
-    public static class UserCenterHelper
+    public static partial class UserCenterHelper
     {
-        private static readonly int debug = 0;  // 是否开启调试模式 
         public static RechargeCardConsumeResult calcDeductionFee(string unionId, int printingId, string orderNo, int payMoney)
         {
             var data = new {

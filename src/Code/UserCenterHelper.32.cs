@@ -4,9 +4,6 @@ using System.Text;
 using Codeplex.Data;
 using CsharpHttpHelper;
 using PublicCommand;
-using SharePintBLL;
-using SharePintModel;
-using Utils.Helpers;
 
 namespace SharePint.Code
 {

@@ -1,5 +1,4 @@
 using CsharpHttpHelper;
-using JalbeNiaPrint;
 using PublicCommand;
 using System;
 using System.Text;
