@@ -561,7 +561,7 @@ namespace SharePint.Controllers
                     web_userprintorder order = db.web_userprintorder.FirstOrDefault(m => m.Id == id && m.UerId == user.Id);
                     if (order != null)
                     {
-                        if (db.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 2 && m.OrderFlag == 1 && m.PrintOrderId == id) < 0)
+                        if (db.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 2 && m.OrderFlag == 1 && m.PrintOrderId == id) == 0)
                         {
                             return Redirect(string.Format("/Cart/PrintOrderPay/{0}", id));
                         }
@@ -619,7 +619,7 @@ namespace SharePint.Controllers
                     web_userprintorder order = db.web_userprintorder.FirstOrDefault(m => m.Id == id && m.UerId == user.Id);
                     if (order != null)
                     {
-                        if (db.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 2 && m.OrderFlag == 1 && m.PrintOrderId == id) < 0)
+                        if (db.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 2 && m.OrderFlag == 1 && m.PrintOrderId == id) == 0)
                         {
                             return Redirect(string.Format("/Cart/PrintOrderPay/{0}", id));
                         }
@@ -655,7 +655,7 @@ namespace SharePint.Controllers
                     web_userprintorder order = db.web_userprintorder.FirstOrDefault(m => m.Id == id && m.UerId == user.Id);
                     if (order != null)
                     {
-                        if (db.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 2 && m.OrderFlag == 1 && m.PrintOrderId == id) < 0)
+                        if (db.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 2 && m.OrderFlag == 1 && m.PrintOrderId == id) == 0)
                         {
                             return Redirect(string.Format("/Cart/PrintOrderPay/{0}", id));
                         }

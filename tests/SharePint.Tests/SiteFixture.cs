@@ -54,6 +54,21 @@ namespace SharePint.Tests
             return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
         }
 
+        /// <summary>
+        /// A client signed in as a front user through the WeChat sign-in stand-in: the callback gets
+        /// code = openid|nickname|1 (0: does not follow the account) and the state the code checks.
+        /// </summary>
+        public HttpClient SignInUser(string openId, string nickname = "tester", bool follows = true)
+        {
+            var client = NewClient();
+            string code = Uri.EscapeDataString(openId + "|" + nickname + "|" + (follows ? "1" : "0"));
+            var answer = client.GetAsync("/User/BaseCallback?code=" + code + "&state=Torrevan").Result;
+            string to = answer.Headers.Location?.ToString() ?? "";
+            if (answer.StatusCode != HttpStatusCode.Found || to.StartsWith("/Error"))
+                throw new InvalidOperationException("sign-in refused: " + answer.StatusCode + " " + to);
+            return client;
+        }
+
         private void WaitUntilServing()
         {
             using (var client = NewClient())
