@@ -12,6 +12,14 @@ if [ "${SKIP_BUILD:-}" != 1 ]; then
   dotnet build "$root/src/SharePint.csproj" -nologo -v q
 fi
 mkdir -p "$root/src/App_Data" "$root/src/Upload"
+# The SQLite database, made from schema.sql when it is missing (the tests delete it for a fresh one).
+db="$root/src/App_Data/SharePint.db"
+if [ ! -f "$db" ]; then
+  rm -f "$db.new"
+  python3 -c 'import sqlite3, sys; c = sqlite3.connect(sys.argv[1]); c.executescript(open(sys.argv[2], encoding="utf-8").read()); c.close()' \
+    "$db.new" "$root/src/App_Data/schema.sql"
+  mv "$db.new" "$db"
+fi
 
 run=$(mktemp -d)
 pids=()
