@@ -20,6 +20,9 @@ namespace SharePint.Tests
 
         public SiteFixture()
         {
+            // A fresh database: start.sh makes src/App_Data/SharePint.db again from schema.sql.
+            foreach (var file in Directory.GetFiles(Path.Combine(Root, "src", "App_Data"), "SharePint.db*"))
+                File.Delete(file);
             int port = FreePort();
             BaseUrl = "http://127.0.0.1:" + port;
             var info = new ProcessStartInfo("bash", Path.Combine(Root, "start.sh"))
