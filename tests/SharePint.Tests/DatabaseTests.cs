@@ -80,8 +80,17 @@ namespace SharePint.Tests
                 b.Balance -= 2m;
                 db.SaveChanges();
             }
+            // A save through another context while a query is still being read.
+            using (SPContext db = new SPContext())
+                foreach (var user in db.web_user.Where(m => m.Balance > 0))
+                    using (SPContext other = new SPContext())
+                    {
+                        other.web_user.Find(user.Id).Remark = "seen";
+                        other.SaveChanges();
+                    }
             using (SPContext db = new SPContext())
             {
+                Assert.Equal(2, db.web_user.Count(m => m.Remark == "seen"));
                 Assert.Equal("A2", db.web_user.Find(id).NickName);
                 Assert.Equal(5m, db.web_user.Find(id + 1).Balance);
                 using (var tx = db.Database.BeginTransaction())
