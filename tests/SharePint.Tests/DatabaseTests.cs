@@ -11,8 +11,10 @@ namespace SharePint.Tests
     /// <summary>
     /// SPContext over a fresh SQLite database made from src/App_Data/schema.sql, through the mapping
     /// and the provider in stubs/Lib/Sqlite. Values come from variables, as in the controllers, so
-    /// they reach SQL as parameters.
+    /// they reach SQL as parameters. DataDirectory is set for the whole process, so tests that use
+    /// SPContext in-process share the collection "database" and do not run side by side.
     /// </summary>
+    [Collection("database")]
     public class DatabaseTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "sharepint-db-" + Guid.NewGuid().ToString("N"));
