@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace SharePint.Tests
@@ -55,6 +57,27 @@ namespace SharePint.Tests
         {
             var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false, UseProxy = false };
             return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
+        }
+
+        /// <summary>Runs SQL on the site's database (rows a tester would enter, or a check); answers the rows read.</summary>
+        public List<object[]> Sql(string sql, params object[] args)
+        {
+            var rows = new List<object[]>();
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db")))
+            using (var command = new SqliteCommand(sql, connection))
+            {
+                connection.Open();
+                for (int i = 0; i < args.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, args[i]);
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+            }
+            return rows;
         }
 
         private void WaitUntilServing()
