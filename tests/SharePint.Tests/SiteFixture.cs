@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace SharePint.Tests
@@ -22,6 +24,9 @@ namespace SharePint.Tests
 
         public SiteFixture()
         {
+            // A fresh database: start.sh makes src/App_Data/SharePint.db again from schema.sql.
+            foreach (var file in Directory.GetFiles(Path.Combine(Root, "src", "App_Data"), "SharePint.db*"))
+                File.Delete(file);
             int port = FreePort();
             BaseUrl = "http://127.0.0.1:" + port;
             int standinPort = FreePort();
@@ -67,6 +72,27 @@ namespace SharePint.Tests
             if (answer.StatusCode != HttpStatusCode.Found || to.StartsWith("/Error"))
                 throw new InvalidOperationException("sign-in refused: " + answer.StatusCode + " " + to);
             return client;
+        }
+
+        /// <summary>Runs SQL on the site's database (rows a tester would enter, or a check); answers the rows read.</summary>
+        public List<object[]> Sql(string sql, params object[] args)
+        {
+            var rows = new List<object[]>();
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db")))
+            using (var command = new SqliteCommand(sql, connection))
+            {
+                connection.Open();
+                for (int i = 0; i < args.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, args[i]);
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+            }
+            return rows;
         }
 
         private void WaitUntilServing()
