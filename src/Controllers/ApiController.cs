@@ -211,14 +211,14 @@ namespace SharePint.Controllers
                 var ss3 = dc.web_word.Where(m => m.CreatId > 0).Select(m => m.Id).Distinct();
                 var pgcp = dc.web__userprintorderdetial.Where(m => ss2.Contains(m.OrderId) && ss3.Contains(m.WordId)).Select(m => m.OrderId).Distinct().Count();
                 //平台总流水=平台充值金额+用户购买VIP金额+购买微课金额+购买文印资料金额+购买考研资料+文印打印收入总额+快印打印收入总额+考研打印收入总额
-                var money1 = dc.web_userwxorder.Where(m => m.OrderType == 1 && m.OrderFlag == 1).Sum(m => m.Balance);//平台充值金额
-                var money2 = decimal.Parse(dc.web_user_buyvip.Where(m => m.payState == 1).Sum(m => m.money).ToString("F2")) / 100;//用户购买VIP金额
-                var money3 = dc.web_userwxorder.Where(m => (m.OrderType == 3 || m.OrderType == 5) && m.OrderFlag == 1).Sum(m => m.Balance);//购买微课金额
-                var money4 = dc.web_userwordbuy.Where(m => m.Flag == 1).Sum(m => m.Price);//购买文印资料
-                var money5 = dc.s_order.Where(m => m.payState == 1).Sum(m => m.money);//购买考研资料
-                var money6 = dc.web_userwxorder.Where(m => (m.OrderType == 2 || m.OrderType == 4) && m.OrderFlag == 1).Sum(m => m.Balance);//文印打印收入总额
-                var money7 = decimal.Parse(dc.y_order.Where(m => m.OrderFlag == 1).Sum(m => m.Money).ToString("F2")) / 100;//快印打印收入总额
-                var money8 = decimal.Parse(dc.s_printorder.Where(m => m.payState == 1).Sum(m => m.money).ToString("F2")) / 100;//考研打印收入总额
+                var money1 = dc.web_userwxorder.Where(m => m.OrderType == 1 && m.OrderFlag == 1).Sum(m => (decimal?)m.Balance) ?? 0;//平台充值金额
+                var money2 = decimal.Parse((dc.web_user_buyvip.Where(m => m.payState == 1).Sum(m => (int?)m.money) ?? 0).ToString("F2")) / 100;//用户购买VIP金额
+                var money3 = dc.web_userwxorder.Where(m => (m.OrderType == 3 || m.OrderType == 5) && m.OrderFlag == 1).Sum(m => (decimal?)m.Balance) ?? 0;//购买微课金额
+                var money4 = dc.web_userwordbuy.Where(m => m.Flag == 1).Sum(m => (decimal?)m.Price) ?? 0;//购买文印资料
+                var money5 = dc.s_order.Where(m => m.payState == 1).Sum(m => (decimal?)m.money) ?? 0;//购买考研资料
+                var money6 = dc.web_userwxorder.Where(m => (m.OrderType == 2 || m.OrderType == 4) && m.OrderFlag == 1).Sum(m => (decimal?)m.Balance) ?? 0;//文印打印收入总额
+                var money7 = decimal.Parse((dc.y_order.Where(m => m.OrderFlag == 1).Sum(m => (int?)m.Money) ?? 0).ToString("F2")) / 100;//快印打印收入总额
+                var money8 = decimal.Parse((dc.s_printorder.Where(m => m.payState == 1).Sum(m => (int?)m.money) ?? 0).ToString("F2")) / 100;//考研打印收入总额
 
 
                 //04、平台注册用户数据总数：
@@ -328,14 +328,14 @@ namespace SharePint.Controllers
                 var ss3 = dc.web_word.Where(m => m.AddTime < time).Select(m => m.Id).Distinct();
                 var pgcp = dc.web__userprintorderdetial.Where(m => ss2.Contains(m.OrderId) && ss3.Contains(m.WordId)).Select(m => m.OrderId).Distinct().Count();
                 //平台总流水=平台充值金额+用户购买VIP金额+购买微课金额+购买文印资料金额+购买考研资料+文印打印收入总额+快印打印收入总额+考研打印收入总额
-                var money1 = dc.web_userwxorder.Where(m => m.OrderType == 1 && m.OrderFlag == 1 && m.AddTime < time).Sum(m => m.Balance);//平台充值金额
-                var money2 = decimal.Parse(dc.web_user_buyvip.Where(m => m.payState == 1 && m.payTime < time).Sum(m => m.money).ToString("F2")) / 100;//用户购买VIP金额
-                var money3 = dc.web_userwxorder.Where(m => (m.OrderType == 3 || m.OrderType == 5) && m.OrderFlag == 1 && m.AddTime < time).Sum(m => m.Balance);//购买微课金额
-                var money4 = dc.web_userwordbuy.Where(m => m.Flag == 1 && m.BugTime < time).Sum(m => m.Price);//购买文印资料
-                var money5 = dc.s_order.Where(m => m.payState == 1 && m.payTime < time).Sum(m => m.money);//购买考研资料
-                var money6 = dc.web_userwxorder.Where(m => (m.OrderType == 2 || m.OrderType == 4) && m.OrderFlag == 1 && m.AddTime < time).Sum(m => m.Balance);//文印打印收入总额
-                var money7 = decimal.Parse(dc.y_order.Where(m => m.OrderFlag == 1 && m.CreatTime < time).Sum(m => m.Money).ToString("F2")) / 100;//快印打印收入总额
-                var money8 = decimal.Parse(dc.s_printorder.Where(m => m.payState == 1 && m.payTime < time).Sum(m => m.money).ToString("F2")) / 100;//考研打印收入总额
+                var money1 = dc.web_userwxorder.Where(m => m.OrderType == 1 && m.OrderFlag == 1 && m.AddTime < time).Sum(m => (decimal?)m.Balance) ?? 0;//平台充值金额
+                var money2 = decimal.Parse((dc.web_user_buyvip.Where(m => m.payState == 1 && m.payTime < time).Sum(m => (int?)m.money) ?? 0).ToString("F2")) / 100;//用户购买VIP金额
+                var money3 = dc.web_userwxorder.Where(m => (m.OrderType == 3 || m.OrderType == 5) && m.OrderFlag == 1 && m.AddTime < time).Sum(m => (decimal?)m.Balance) ?? 0;//购买微课金额
+                var money4 = dc.web_userwordbuy.Where(m => m.Flag == 1 && m.BugTime < time).Sum(m => (decimal?)m.Price) ?? 0;//购买文印资料
+                var money5 = dc.s_order.Where(m => m.payState == 1 && m.payTime < time).Sum(m => (decimal?)m.money) ?? 0;//购买考研资料
+                var money6 = dc.web_userwxorder.Where(m => (m.OrderType == 2 || m.OrderType == 4) && m.OrderFlag == 1 && m.AddTime < time).Sum(m => (decimal?)m.Balance) ?? 0;//文印打印收入总额
+                var money7 = decimal.Parse((dc.y_order.Where(m => m.OrderFlag == 1 && m.CreatTime < time).Sum(m => (int?)m.Money) ?? 0).ToString("F2")) / 100;//快印打印收入总额
+                var money8 = decimal.Parse((dc.s_printorder.Where(m => m.payState == 1 && m.payTime < time).Sum(m => (int?)m.money) ?? 0).ToString("F2")) / 100;//考研打印收入总额
 
 
 

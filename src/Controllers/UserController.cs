@@ -134,7 +134,7 @@ namespace SharePint.Controllers
                             userInfo.Userdianhua = usercenterPhone;
                         }
                         context.web_user.Add(userInfo);
-                        Response.Redirect(context.SaveChanges() > 0 ? fromUrl : "/Error/Login/系统错误,请稍后再试");
+                        Response.Redirect(context.SaveChanges() > 0 ? fromUrl : "/Error/Login/系统错误,请稍后再试", false);
                     }
                     catch (Exception)
                     {
