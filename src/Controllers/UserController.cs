@@ -1660,7 +1660,7 @@ namespace SharePint.Controllers
                                 System.Drawing.Bitmap map = bmp;
                                 string path = Server.MapPath(ConfigHelper.GetConfigString("UploadPath"));
                                 string date = DateTime.Now.ToString("yyyyMMdd", System.Globalization.DateTimeFormatInfo.InvariantInfo);
-                                path += $@"image\{date}\";
+                                path += $"image/{date}/";
                                 if (!System.IO.Directory.Exists(path))
                                 {
                                     System.IO.Directory.CreateDirectory(path);
