@@ -2,7 +2,6 @@ using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
 using PagedList;
-using ScanHotel.Code.PublicCommand;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +12,10 @@ using Senparc.Weixin.Entities;
 
 namespace SharePint.Areas.PrintShop.Controllers {
     public class AdminController : Controller {
+        public ActionResult Error() {
+            return View();
+        }
+
         //
         // GET: /PrintShop/Admin/
         public ActionResult Login() {
