@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace SharePint.Tests
@@ -55,6 +56,24 @@ namespace SharePint.Tests
         {
             var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false, UseProxy = false };
             return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
+        }
+
+        /// <summary>
+        /// Runs one SQL statement on the program's database and answers its first value: rows that
+        /// outside systems or other parts of the program write. Values go in as @p0, @p1 ...
+        /// </summary>
+        public object Sql(string sql, params object[] values)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db") + ";Journal Mode=WAL;Default Timeout=30"))
+            {
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                    return command.ExecuteScalar();
+                }
+            }
         }
 
         private void WaitUntilServing()
