@@ -27,6 +27,8 @@ namespace SharePint.Tests
 
         private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
+        private object Value(string sql, params object[] values) => site.Sql(sql, values).Select(row => row[0]).FirstOrDefault();
+
         private JObject Call(string action, params object[] kv)
         {
             using (var client = site.NewClient())
@@ -65,8 +67,8 @@ namespace SharePint.Tests
             string openId = Unique("mp");
             Assert.Equal("注册成功", (string)Login(openId, "Xiao", "BJ")["msg"]);
             Assert.Equal("登录成功", (string)Login(openId, "Xiao2", "SH")["msg"]);
-            Assert.Equal(1L, site.Sql("select count(*) from web_user where unionId=@p0", "un-" + openId));
-            Assert.Equal("Xiao2/SH", site.Sql("select NickName||'/'||City from web_user where unionId=@p0", "un-" + openId));
+            Assert.Equal(1L, Value("select count(*) from web_user where unionId=@p0", "un-" + openId));
+            Assert.Equal("Xiao2/SH", Value("select NickName||'/'||City from web_user where unionId=@p0", "un-" + openId));
             Assert.Contains("un-" + openId, Standin("users"));
 
             Assert.Equal("参数不能为空", (string)Call("Login", "code", "", "gender", 1, "encryptedData", "", "iv", "")["msg"]);
@@ -80,7 +82,7 @@ namespace SharePint.Tests
             string session = SignIn(openId);
             var phone = Call("DecryptPhoneNumber", new object[] { "sessionId", session }.Concat(Encrypted(openId, new { phoneNumber = "13900001111", purePhoneNumber = "13900001111", countryCode = "86" })).ToArray());
             Assert.Equal("13900001111", (string)phone["data"]["phoneNumber"]);
-            Assert.Equal("13900001111", site.Sql("select Phone from web_user where unionId=@p0", "un-" + openId));
+            Assert.Equal("13900001111", Value("select Phone from web_user where unionId=@p0", "un-" + openId));
             Assert.Equal(2, (int)Call("DecryptPhoneNumber", new object[] { "sessionId", "nobody" }.Concat(Encrypted(openId, new { phoneNumber = "1" })).ToArray())["code"]);
         }
 
@@ -96,14 +98,14 @@ namespace SharePint.Tests
         public void SchoolCollegeAndProfessionAreChosenFromTheListsAndSentToTheUserCentre()
         {
             string tag = Unique("");
-            site.Sql("insert into stu_schoolarea(Name,Sort) values(@p0,1)", "区" + tag);
-            int area = Convert.ToInt32(site.Sql("select Id from stu_schoolarea where Name=@p0", "区" + tag));
-            site.Sql("insert into stu_school(Name,Sort,areaId) values(@p0,1,@p1)", "校" + tag, area);
-            int school = Convert.ToInt32(site.Sql("select Id from stu_school where Name=@p0", "校" + tag));
-            site.Sql("insert into stu_college(SchoolId,Name,Sort) values(@p0,@p1,1)", school, "院" + tag);
-            int college = Convert.ToInt32(site.Sql("select Id from stu_college where Name=@p0", "院" + tag));
-            site.Sql("insert into stu_profession(SchoolId,CollegeId,Name,Sort) values(@p0,@p1,@p2,2),(@p0,@p1,@p3,1)", school, college, "专A" + tag, "专B" + tag);
-            int profession = Convert.ToInt32(site.Sql("select Id from stu_profession where Name=@p0", "专A" + tag));
+            Value("insert into stu_schoolarea(Name,Sort) values(@p0,1)", "区" + tag);
+            int area = Convert.ToInt32(Value("select Id from stu_schoolarea where Name=@p0", "区" + tag));
+            Value("insert into stu_school(Name,Sort,areaId) values(@p0,1,@p1)", "校" + tag, area);
+            int school = Convert.ToInt32(Value("select Id from stu_school where Name=@p0", "校" + tag));
+            Value("insert into stu_college(SchoolId,Name,Sort) values(@p0,@p1,1)", school, "院" + tag);
+            int college = Convert.ToInt32(Value("select Id from stu_college where Name=@p0", "院" + tag));
+            Value("insert into stu_profession(SchoolId,CollegeId,Name,Sort) values(@p0,@p1,@p2,2),(@p0,@p1,@p3,1)", school, college, "专A" + tag, "专B" + tag);
+            int profession = Convert.ToInt32(Value("select Id from stu_profession where Name=@p0", "专A" + tag));
 
             Assert.Contains("区" + tag, Call("GetAreas").ToString());
             Assert.Equal("校" + tag, (string)Call("GetSchools", "areaId", area)["data"][0]["name"]);
@@ -126,22 +128,22 @@ namespace SharePint.Tests
         {
             string tag = Unique("");
             int type = new Random().Next(1000, 100000);
-            site.Sql("insert into web_flash(Name,Image,Url,Sort,Type,PressId,Flag) values(@p0,'/b.png','/u',2,@p2,0,1),(@p1,'/a.png','/u',1,@p2,0,1),('press','/p.png','/u',0,@p2,5,1)", "B" + tag, "A" + tag, type);
+            Value("insert into web_flash(Name,Image,Url,Sort,Type,PressId,Flag) values(@p0,'/b.png','/u',2,@p2,0,1),(@p1,'/a.png','/u',1,@p2,0,1),('press','/p.png','/u',0,@p2,5,1)", "B" + tag, "A" + tag, type);
             Assert.Equal(new[] { "A" + tag, "B" + tag }, Call("GetBanners", "type", type)["data"].Select(m => (string)m["title"]));
 
-            site.Sql("insert into web_feat_a(name,sort,isHaveSchool,code) values(@p0,1,1,'c')", "一" + tag);
-            int a = Convert.ToInt32(site.Sql("select id from web_feat_a where name=@p0", "一" + tag));
-            site.Sql("insert into web_feat_b(fatherId,name,sort,template) values(@p0,@p1,1,2)", a, "二" + tag);
-            int b = Convert.ToInt32(site.Sql("select id from web_feat_b where name=@p0", "二" + tag));
-            site.Sql("insert into web_feat_c(fatherId,name,sort,template) values(@p0,@p1,1,3)", b, "三" + tag);
-            int c = Convert.ToInt32(site.Sql("select id from web_feat_c where name=@p0", "三" + tag));
-            site.Sql("insert into web_feat_d(fatherId,name,sort) values(@p0,@p1,1)", c, "四" + tag);
+            Value("insert into web_feat_a(name,sort,isHaveSchool,code) values(@p0,1,1,'c')", "一" + tag);
+            int a = Convert.ToInt32(Value("select id from web_feat_a where name=@p0", "一" + tag));
+            Value("insert into web_feat_b(fatherId,name,sort,template) values(@p0,@p1,1,2)", a, "二" + tag);
+            int b = Convert.ToInt32(Value("select id from web_feat_b where name=@p0", "二" + tag));
+            Value("insert into web_feat_c(fatherId,name,sort,template) values(@p0,@p1,1,3)", b, "三" + tag);
+            int c = Convert.ToInt32(Value("select id from web_feat_c where name=@p0", "三" + tag));
+            Value("insert into web_feat_d(fatherId,name,sort) values(@p0,@p1,1)", c, "四" + tag);
             Assert.Contains("一" + tag, Call("GetGroups").ToString());
             Assert.Equal("二" + tag, (string)Call("Get2Groups", "id", a)["data"][0]["name"]);
             Assert.Equal("三" + tag, (string)Call("Get3Groups", "id", b)["data"][0]["name"]);
             Assert.Equal("四" + tag, (string)Call("Get4Groups", "id", c)["data"][0]["name"]);
 
-            site.Sql("insert into web_word(Name,Flag,LookSum,AddTime) values(@p0,1,900000,'2026-03-01 10:00:00.000'),(@p1,1,800000,'2026-03-02 10:00:00.000'),(@p2,0,990000,'2026-03-02 10:00:00.000')",
+            Value("insert into web_word(Name,Flag,LookSum,AddTime) values(@p0,1,900000,'2026-03-01 10:00:00.000'),(@p1,1,800000,'2026-03-02 10:00:00.000'),(@p2,0,990000,'2026-03-02 10:00:00.000')",
                 "词A" + tag, "词B" + tag, "词C" + tag);
             Assert.Equal("词A" + tag, (string)Call("GetTopWord", "page", 1, "size", 1)["data"]["list"][0]["name"]);
             var found = Call("SearchWord", "sessionId", SignIn(Unique("mp")), "key", tag, "page", 2, "size", 1)["data"];

@@ -28,6 +28,8 @@ namespace SharePint.Tests
 
         private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
+        private object Value(string sql, params object[] values) => site.Sql(sql, values).Select(row => row[0]).FirstOrDefault();
+
         /// <summary>A browser holding the captcha cookie that /Manager/Admin/GetVerificationCode sets.</summary>
         private HttpClient Browser()
         {
@@ -45,7 +47,7 @@ namespace SharePint.Tests
             return browser;
         }
 
-        private int ShopId(string name) => Convert.ToInt32(site.Sql("select Id from x_printshop where UserName=@p0", name));
+        private int ShopId(string name) => Convert.ToInt32(Value("select Id from x_printshop where UserName=@p0", name));
 
         private static string Post(HttpClient c, string url, params object[] kv) =>
             c.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, kv.Length / 2)
@@ -70,19 +72,21 @@ namespace SharePint.Tests
         private static string AddPrinter(HttpClient c, string mac, string point = "116.3,39.9") =>
             Post(c, "/PrintShop/Device/SyveNiaPrintersAdd_Action", "mac", mac, "name", "P", "price", 10, "address", "A", "point", point, "tell", "1", "isused", 1, "isenabled", 1, "isblack", 0);
 
-        private int PrinterId(string mac) => Convert.ToInt32(site.Sql("select Id from x_syvenia_printers where Mac=@p0", mac));
+        private int PrinterId(string mac) => Convert.ToInt32(Value("select Id from x_syvenia_printers where Mac=@p0", mac));
 
         private static string Price(HttpClient c, string action, int printer, string color, int price, int id = 0) =>
             Post(c, "/PrintShop/Device/" + action, "id", id, "printid", printer, "pagesize", "A4", "printcolor", color, "duplex", "One", "price", price, "flag", 1,
                 "pagea", 10, "pricea", price - 5, "pageb", 50, "priceb", price - 10, "pagec", 100, "pricec", price - 15);
 
         private void Order(int shop, int from, string no, int pages, decimal total, string time, int pmid = 0) =>
-            site.Sql("insert into x_printorder(PrintShopId,FromId,PrinterNo,PrinterName,Pages,UnitPrice,TotalPrice,AddTime,OrderNo,Pmid) values(@p0,@p1,'AA-01','P1',@p2,0.25,@p3,@p4,@p5,@p6)",
+            Value("insert into x_printorder(PrintShopId,FromId,PrinterNo,PrinterName,Pages,UnitPrice,TotalPrice,AddTime,OrderNo,Pmid) values(@p0,@p1,'AA-01','P1',@p2,0.25,@p3,@p4,@p5,@p6)",
                 shop, from, pages, total, time, no, pmid);
 
-        private int Payout(int shop, string no, decimal money, int flag) =>
-            Convert.ToInt32(site.Sql("insert into x_printmoney(PrintShopId,OrderNo,DoBalance,Introduce,Flag,AddTime) values(@p0,@p1,@p2,'结算',@p3,'2026-03-02 10:00:00.000'); select last_insert_rowid()",
-                shop, no, money, flag));
+        private int Payout(int shop, string no, decimal money, int flag)
+        {
+            site.Sql("insert into x_printmoney(PrintShopId,OrderNo,DoBalance,Introduce,Flag,AddTime) values(@p0,@p1,@p2,'结算',@p3,'2026-03-02 10:00:00.000')", shop, no, money, flag);
+            return Convert.ToInt32(Value("select Id from x_printmoney where OrderNo=@p0", no));
+        }
 
         private static HSSFWorkbook Excel(HttpClient c, string url) =>
             new HSSFWorkbook(new MemoryStream(c.GetAsync(url).Result.Content.ReadAsByteArrayAsync().Result));
@@ -126,7 +130,7 @@ namespace SharePint.Tests
             string main = Get(c, "/PrintShop/Admin/Main");
             foreach (var count in new[] { "启用且公开的打印机</th><td>1", "未启用的打印机</th><td>0", "打印订单</th><td>2", "文印订单</th><td>1", "快印订单</th><td>1", "已打款(元)</th><td>3.5" })
                 Assert.Contains(count, main);
-            int price = Convert.ToInt32(site.Sql("select Id from x_printprice where PrintId=@p0", printer));
+            int price = Convert.ToInt32(Value("select Id from x_printprice where PrintId=@p0", printer));
             foreach (var page in new[] { "Admin/Index", "Admin/BindingInfo", "Admin/TipList", "Admin/AdminPwdUpdate", "Admin/Login", "Admin/Register", "Admin/Error",
                 "Device/PrinterList", "Device/SyveNiaPrintersAdd", "Device/SyveNiaPrintersEdit/" + printer, "Device/PrintPriceList", "Device/PrintPriceAdd",
                 "Device/PrintPriceEdit/" + price, "Device/PrintPrice/" + printer, "Device/PrintQCord/" + mac,
@@ -154,15 +158,15 @@ namespace SharePint.Tests
 
             Assert.Contains("10003", Post(c, "/PrintShop/Admin/IsBindWeiXinAction"));
             // What /Oauth/PrintShopBindWeiXin/{id} writes when the owner opens it in WeChat.
-            site.Sql("update x_printshop set WxName='老板', WxOpenid='o-owner' where UserName=@p0", a);
+            Value("update x_printshop set WxName='老板', WxOpenid='o-owner' where UserName=@p0", a);
             Assert.Contains("微信绑定成功", Post(c, "/PrintShop/Admin/IsBindWeiXinAction"));
             Assert.Contains("解绑成功", Post(c, "/PrintShop/Admin/NoBindWeiXinAction"));
             Assert.Contains("10003", Post(c, "/PrintShop/Admin/IsBindWeiXinAction"));
 
             // Approved by the platform: the profile is locked.
-            site.Sql("update x_printshop set Flag=1 where UserName=@p0", a);
+            Value("update x_printshop set Flag=1 where UserName=@p0", a);
             Assert.Contains("登录信息错误", profile(c, Unique("店")));
-            Assert.Equal(shopName, site.Sql("select Name from x_printshop where UserName=@p0", a));
+            Assert.Equal(shopName, Value("select Name from x_printshop where UserName=@p0", a));
         }
 
         [Fact]
@@ -171,13 +175,13 @@ namespace SharePint.Tests
             string name = Unique("s4"), tip = Unique("TIP");
             var c = Shop(name);
             // Written by /Pay/PrintShopSettlement when a payout is made.
-            site.Sql("insert into x_ordertip(PrintShopId,OrderNo,PrinterName,Pages,DoBalance,AddTime,Flag) values(@p0,@p1,'P1',3,1.5,'2026-03-01 10:00:00.000',1)", ShopId(name), tip);
+            Value("insert into x_ordertip(PrintShopId,OrderNo,PrinterName,Pages,DoBalance,AddTime,Flag) values(@p0,@p1,'P1',3,1.5,'2026-03-01 10:00:00.000',1)", ShopId(name), tip);
             Assert.Contains("订单提醒功能开启成功", Post(c, "/PrintShop/Admin/SetTipFlag", "istip", "true"));
             string page = Get(c, "/PrintShop/Admin/TipList");
             Assert.Contains("已开启", page);
             Assert.Contains(tip, page);
             Assert.Contains("订单提醒功能已关闭", Post(c, "/PrintShop/Admin/SetTipFlag", "istip", "false"));
-            Assert.Equal(0, Convert.ToInt32(site.Sql("select Istip from x_printshop where UserName=@p0", name)));
+            Assert.Equal(0, Convert.ToInt32(Value("select Istip from x_printshop where UserName=@p0", name)));
         }
 
         [Fact]
@@ -201,7 +205,7 @@ namespace SharePint.Tests
             Assert.Contains("删除成功", Post(c, "/PrintShop/Device/SyveNiaPrintersSet", "ids", id, "state", 2)); // not public (the code reuses the delete message)
             Assert.Contains("删除成功", Post(c, "/PrintShop/Device/SyveNiaPrintersSet", "ids", id, "state", 5)); // enabled on choice
             Assert.Contains("删除失败", Post(other, "/PrintShop/Device/SyveNiaPrintersSet", "ids", id, "state", 1));
-            Assert.Equal("0,2", site.Sql("select PublicUse||','||Enabled from x_syvenia_printers where Id=@p0", id));
+            Assert.Equal("0,2", Value("select PublicUse||','||Enabled from x_syvenia_printers where Id=@p0", id));
             Assert.Contains("操作成功", Post(c, "/PrintShop/Device/SyveNiaPrintersOnBtnSet", "state", 0));
             Assert.Contains("操作失败", Post(c, "/PrintShop/Device/SyveNiaPrintersOnBtnSet", "state", 0));
             Assert.Contains("请先添加您的打印机", Post(other, "/PrintShop/Device/SyveNiaPrintersOnBtnSet", "state", 1));
@@ -209,7 +213,7 @@ namespace SharePint.Tests
             Assert.Contains("编号错误", Post(c, "/PrintShop/Device/SyveNiaPrintersDel", "ids", ""));
             Assert.Contains("删除失败", Post(other, "/PrintShop/Device/SyveNiaPrintersDel", "ids", id));
             Assert.Contains("删除成功", Post(c, "/PrintShop/Device/SyveNiaPrintersDel", "ids", id));
-            Assert.Equal(0L, site.Sql("select count(*) from x_syvenia_printers where Id=@p0", id));
+            Assert.Equal(0L, Value("select count(*) from x_syvenia_printers where Id=@p0", id));
         }
 
         [Fact]
@@ -222,12 +226,12 @@ namespace SharePint.Tests
             Assert.Contains("添加成功", Price(c, "PrintPriceAdd_Action", printer, "Black", 50));
             Assert.Contains("当前打印机的打印价格已设置", Price(c, "PrintPriceAdd_Action", printer, "Black", 60));
             Assert.Contains("添加成功", Price(c, "PrintPriceAdd_Action", printer, "Color", 150));
-            int black = Convert.ToInt32(site.Sql("select Id from x_printprice where PrintId=@p0 and PrintColor='Black'", printer));
+            int black = Convert.ToInt32(Value("select Id from x_printprice where PrintId=@p0 and PrintColor='Black'", printer));
 
             Assert.Contains("当前打印机的打印价格已设置", Price(c, "PrintPriceEdit_Action", printer, "Color", 70, black));
             Assert.Contains("修改成功", Price(c, "PrintPriceEdit_Action", printer, "Black", 45, black));
             Assert.Contains("记录未变更", Price(c, "PrintPriceEdit_Action", printer, "Black", 45, black));
-            Assert.Equal("45,40,35", site.Sql("select Price||','||PriceA||','||PriceB from x_printprice where Id=@p0", black));
+            Assert.Equal("45,40,35", Value("select Price||','||PriceA||','||PriceB from x_printprice where Id=@p0", black));
 
             string filtered = Get(c, "/PrintShop/Device/PrintPriceList?printid=" + printer + "&pagesize=A4&printcolor=Color&duplex=1000");
             Assert.Single(filtered.Split(new[] { "PrintPriceEdit/" }, StringSplitOptions.None).Skip(1));

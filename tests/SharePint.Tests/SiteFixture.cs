@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -58,22 +59,25 @@ namespace SharePint.Tests
             return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
         }
 
-        /// <summary>
-        /// Runs one SQL statement on the program's database and answers its first value: rows that
-        /// outside systems or other parts of the program write. Values go in as @p0, @p1 ...
-        /// </summary>
-        public object Sql(string sql, params object[] values)
+        /// <summary>Runs SQL on the site's database (rows a tester would enter, or a check); answers the rows read.</summary>
+        public List<object[]> Sql(string sql, params object[] args)
         {
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db") + ";Journal Mode=WAL;Default Timeout=30"))
+            var rows = new List<object[]>();
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db") + ";Journal Mode=WAL"))
+            using (var command = new SqliteCommand(sql, connection))
             {
                 connection.Open();
-                using (var command = connection.CreateCommand())
-                {
-                    command.CommandText = sql;
-                    for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-                    return command.ExecuteScalar();
-                }
+                for (int i = 0; i < args.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, args[i]);
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
             }
+            return rows;
         }
 
         private void WaitUntilServing()
