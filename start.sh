@@ -24,6 +24,20 @@ if [ ! -f "$db" ]; then
     "$db.new" "$root/src/App_Data/schema.sql"
   mv "$db.new" "$db"
 fi
+# The settings that name this site's own address, for the port it is served on (Web.config's
+# appSettings read this file over their defaults for port 8080).
+site="http://127.0.0.1:$PORT"
+cat > "$root/src/App_Data/Local.config" <<CONF
+<appSettings>
+  <add key="Domain" value="$site" />
+  <add key="SharePintUrl" value="$site" />
+  <add key="wxNotifyUrl" value="$site/Pay/NotifyUrl" />
+  <add key="wxKuaiYinNotifyUrl" value="$site/Pay/KuaiYinNotifyUrl" />
+  <add key="kyPrintTaskNotifyUrl" value="$site/KuaiYin/PrintTaskNotifyUrl" />
+  <add key="kyTransferFileNotifyUrl" value="$site/KuaiYin/TransferFileNotifyUrl" />
+  <add key="kyScanNotifyUrl" value="$site/KuaiYin/ScanNotifyUrl" />
+</appSettings>
+CONF
 
 run=$(mktemp -d)
 pids=()
