@@ -19,7 +19,7 @@ model = {}
 for cls, _ in sets:
     src = open(os.path.join(ctx, cls + ".cs"), encoding="utf-8-sig").read()
     props = []
-    for t, name in re.findall(r"public\s+(?!virtual)([\w.<>?]+)\s+@?(\w+)\s*\{\s*[gs]et", src):
+    for t, name in re.findall(r"public\s+(?!virtual)([\w.<>?]+)\s+@?(\w+)\s*\{\s*[gs]et\s*;", src):
         t = t.replace("System.", "")
         nullable = t.endswith("?") or t.startswith("Nullable<")
         props.append((name, TYPES[re.sub(r"Nullable<(\w+)>|(\w+)\?", r"\1\2", t)], nullable or t == "string"))

@@ -13,7 +13,9 @@ CREATE TABLE "admininfo" (
   "a_time" datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')),
   "a_name" nvarchar,
   "a_phone" nvarchar,
-  "a_qiyong" bit NOT NULL DEFAULT 0
+  "a_qiyong" bit NOT NULL DEFAULT 0,
+  "GroupId" int NOT NULL DEFAULT 0,
+  "a_pressid" int NOT NULL DEFAULT 0
 );
 
 CREATE TABLE "cpconfiginfo" (
@@ -99,7 +101,17 @@ CREATE TABLE "web_chapter" (
   "VideoImage" nvarchar,
   "SeeVideoUrl" nvarchar,
   "VideoTime" int NOT NULL DEFAULT 0,
-  "coursetime" nvarchar
+  "coursetime" nvarchar,
+  "GroupId" int NOT NULL DEFAULT 0,
+  "NumId" int NOT NULL DEFAULT 0,
+  "ModuleName" nvarchar,
+  "FengMian" nvarchar,
+  "Summary" nvarchar,
+  "State" int NOT NULL DEFAULT 0,
+  "CreateTime" datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')),
+  "OrganId" int NOT NULL DEFAULT 0,
+  "Count" int NOT NULL DEFAULT 0,
+  "SourceFile" nvarchar
 );
 
 CREATE TABLE "web_classtype" (
@@ -592,7 +604,14 @@ CREATE TABLE "web_word" (
   "downVoucher" int NOT NULL DEFAULT 0,
   "payType" int NOT NULL DEFAULT 0,
   "fileSize" nvarchar,
-  "isFreePrint" int NOT NULL DEFAULT 0
+  "isFreePrint" int NOT NULL DEFAULT 0,
+  "Content" nvarchar,
+  "Views" int NOT NULL DEFAULT 0,
+  "CreatOption" nvarchar,
+  "CreatTime" datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')),
+  "UpdatTime" datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')),
+  "IsMsg" int NOT NULL DEFAULT 0,
+  "Images" nvarchar
 );
 
 CREATE TABLE "web__useraddress" (
@@ -1001,7 +1020,15 @@ CREATE TABLE "web_coursegroup" (
   "AllName" nvarchar,
   "Logo" nvarchar,
   "Image" nvarchar,
-  "Sort" int NOT NULL DEFAULT 0
+  "Sort" int NOT NULL DEFAULT 0,
+  "GroupName" nvarchar,
+  "Summary" nvarchar,
+  "FengMian" nvarchar,
+  "Price" decimal(18,2) NOT NULL DEFAULT 0,
+  "OrganId" int NOT NULL DEFAULT 0,
+  "PressId" int NOT NULL DEFAULT 0,
+  "State" int NOT NULL DEFAULT 0,
+  "CreateTime" datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime'))
 );
 
 CREATE TABLE "web_feat_a" (
@@ -1160,7 +1187,19 @@ CREATE TABLE "web_course_talk" (
   "score" int NOT NULL DEFAULT 0,
   "appraisal" nvarchar,
   "ispass" int NOT NULL DEFAULT 0,
-  "time" datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime'))
+  "time" datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime')),
+  "Title" nvarchar,
+  "FengMian" nvarchar,
+  "Summary" nvarchar,
+  "SourceFile" nvarchar,
+  "SourceFile_All" nvarchar,
+  "ShowPrice" decimal(18,2) NOT NULL DEFAULT 0,
+  "IsForce" int NOT NULL DEFAULT 0,
+  "ChapterId" int NOT NULL DEFAULT 0,
+  "GroupId" int NOT NULL DEFAULT 0,
+  "State" int NOT NULL DEFAULT 0,
+  "OrganId" int NOT NULL DEFAULT 0,
+  "CreateTime" datetime NOT NULL DEFAULT (strftime('%Y-%m-%d %H:%M:%f','now','localtime'))
 );
 
 CREATE TABLE "web_user_buyvip" (

@@ -13,5 +13,8 @@ namespace SharePint.Context
        public string a_name { get; set; }
        public string a_phone { get; set; }
        public bool a_qiyong { get; set; }
+       // organisation and press of the admin (Manager CourseController.9)
+       public int GroupId { get; set; }
+       public int a_pressid { get; set; }
     }
 }

@@ -34,5 +34,16 @@ namespace SharePint.Context
         public string SeeVideoUrl { get; set; }
         public int VideoTime { get; set; }
         public string coursetime { get; set; }
+        // Module columns of a course package (Manager CourseController.9)
+        public int GroupId { get; set; }
+        public int NumId { get; set; }
+        public string ModuleName { get; set; }
+        public string FengMian { get; set; }
+        public string Summary { get; set; }
+        public int State { get; set; }
+        public System.DateTime CreateTime { get; set; }
+        public int OrganId { get; set; }
+        public int Count { get; set; }
+        public string SourceFile { get; set; }
     }
 }

@@ -15,5 +15,14 @@ namespace SharePint.Context
         public string Logo { get; set; }
         public string Image { get; set; }
         public int Sort { get; set; }
+        // Course-package columns (Manager CourseController.9)
+        public string GroupName { get; set; }
+        public string Summary { get; set; }
+        public string FengMian { get; set; }
+        public decimal Price { get; set; }
+        public int OrganId { get; set; }
+        public int PressId { get; set; }
+        public int State { get; set; }
+        public System.DateTime CreateTime { get; set; }
     }
 }

@@ -71,5 +71,13 @@ namespace SharePint.Context
         /// </summary>
         public string fileSize { get; set; }
         public int isFreePrint { get; set; }
+        // Written by Manager WordController.7 WordSharedNo_Shared (accepting a shared document)
+        public string Content { get; set; }
+        public int Views { get; set; }
+        public string CreatOption { get; set; }
+        public System.DateTime CreatTime { get; set; }
+        public System.DateTime UpdatTime { get; set; }
+        public int IsMsg { get; set; }
+        public string Images { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace SharePint.Areas.Manager.Controllers
     /// Admin pages for shared chapters and course groups. Views get their data through ViewBag, and
     /// actions answer with jsonback.
     /// </summary>
-    public class CourseController : Controller
+    public partial class CourseController : Controller
     {
         public ActionResult ChapterShared()
         {

@@ -1,9 +1,6 @@
-using LiYinPrint.PayConfig;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Message;
-using SharePint.Model.PublicModel;
 using System;
 using System.Linq;
 using System.Web.Mvc;
@@ -14,7 +11,6 @@ using System.Drawing;
 using System.Net.Http;
 using Senparc.Weixin.TenPay.V3;
 using Senparc.Weixin.TenPay;
-using SharePint.Model.GroupBuyAdmin;
 using System.Drawing.Imaging;
 namespace SharePint.Areas.Manager.Controllers
 {

@@ -6,7 +6,6 @@ using PagedList;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -480,7 +479,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
 
                     var users = from m in db.web_course_talk
-                                orderby m.Id descending
+                                orderby m.id descending
                                 select m;
 
                     ViewBag.keyword = "";
@@ -687,7 +686,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
 
                     var users = from m in db.web_course_talk
-                                orderby m.Id descending
+                                orderby m.id descending
                                 select m;
 
                     ViewBag.keyword = "";
@@ -768,7 +767,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
 
                     var users = from m in db.web_course_talk
-                                orderby m.Id descending
+                                orderby m.id descending
                                 select m;
 
                     ViewBag.keyword = "";

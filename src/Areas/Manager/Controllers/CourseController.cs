@@ -15,7 +15,7 @@ using SharePint.Context;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class CourseController : Controller
+    public partial class CourseController : Controller
     {
         /// <summary>
         /// 课程列表
@@ -47,7 +47,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     PageIndex = 1;
                 }
-                var list = from m in db.web_course
+                IQueryable<web_course> list = from m in db.web_course
                            where m.BelongId >= 0
                            orderby m.AddTime descending
                            select m;

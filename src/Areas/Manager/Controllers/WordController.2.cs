@@ -7,7 +7,6 @@ using PagedList;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Data;
 
 namespace SharePint.Areas.Manager.Controllers
 {

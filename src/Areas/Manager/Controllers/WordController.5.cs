@@ -48,7 +48,7 @@ namespace SharePint.Areas.Manager.Controllers
                 }
                 // UserId > 0 limits the list to user-uploaded documents, and Flag == 0 selects
                 // those awaiting review. Newest come first by descending Id.
-                var query = from m in db.web_word
+                IQueryable<web_word> query = from m in db.web_word
                             where m.UserId > 0 && m.Flag == 0
                     orderby m.Id descending
                     select m;
@@ -134,7 +134,7 @@ namespace SharePint.Areas.Manager.Controllers
                     pageNum = 1;
                 }
                 // Flag == 1 selects approved user-uploaded documents, newest first.
-                var query = from m in db.web_word
+                IQueryable<web_word> query = from m in db.web_word
                             where m.UserId > 0 && m.Flag == 1
                     orderby m.Id descending
                     select m;

@@ -5,8 +5,6 @@ using System.IO;
 using NPOI.HSSF.UserModel;
 using NPOI.POIFS.FileSystem;
 using SharePint.Code;
-using SharePint.Code.WeChatApi;
-using SharePint.Code.WeChatApi.Core;
 using SharePint.Context;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
