@@ -256,6 +256,7 @@ namespace SharePint.Areas.Manager.Controllers
                         var model = new web_course
                         {
                             BelongId = 0,
+                            CreatId = course.CreatId,
                             FromId = id,
                             IsShare = 0
                         };

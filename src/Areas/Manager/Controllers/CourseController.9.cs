@@ -118,7 +118,7 @@ namespace SharePint.Areas.Manager.Controllers
                             LogCommand.CreateInstance().AddOrderLog("doadmin", "all", "course", "添加课程" + model.GroupName, 0);
 
 
-                            return Redirect("/manager/course/edit?id=" + model.Id);
+                            return Redirect("/Manager/Course/Edit?id=" + model.Id);
                         }
                         else
                         {
@@ -164,7 +164,7 @@ namespace SharePint.Areas.Manager.Controllers
                         if (db.SaveChanges() > 0)
                         {
 
-                            return Redirect("/manager/course/edit?id=" + model.Id);
+                            return Redirect("/Manager/Course/Edit?id=" + model.Id);
                         }
                         else
                         {
@@ -203,12 +203,12 @@ namespace SharePint.Areas.Manager.Controllers
                     if (db.SaveChanges() > 0)
                     {
 
-                        return Redirect("/manager/course/");
+                        return Redirect("/Manager/Course/Index");
                     }
                     else
                     {
                         ViewBag.error = "删除课程失败！";
-                        return Redirect("/manager/course/");
+                        return Redirect("/Manager/Course/Index");
                     }
 
                 }
@@ -251,6 +251,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
 
                     var users = from m in db.web_chapter
+                                where m.GroupId == id
                                 orderby m.NumId descending
                                 select m;
 
@@ -326,7 +327,7 @@ namespace SharePint.Areas.Manager.Controllers
 
 
                         db.SaveChanges();
-                        return Redirect("/manager/course/ModuleSourceFileList?id=" + model.Id);
+                        return Redirect("/Manager/Course/ModuleSourceFileList?id=" + model.Id);
 
                     }
 
@@ -387,7 +388,7 @@ namespace SharePint.Areas.Manager.Controllers
                             if (db.SaveChanges() > 0)
                             {
 
-                                return Redirect("/manager/course/EditModule?id=" + model.Id);
+                                return Redirect("/Manager/Course/EditModule?id=" + model.Id);
                             }
                             else
                             {
@@ -428,12 +429,12 @@ namespace SharePint.Areas.Manager.Controllers
                     if (db.SaveChanges() > 0)
                     {
 
-                        return Redirect("/manager/course/ModuleList?id="+model.GroupId);
+                        return Redirect("/Manager/Course/ModuleList?id="+model.GroupId);
                     }
                     else
                     {
                         ViewBag.error = "删除课程失败！";
-                        return Redirect("/manager/course/ModuleList?id=" + model.GroupId);
+                        return Redirect("/Manager/Course/ModuleList?id=" + model.GroupId);
                     }
 
                 }
@@ -479,6 +480,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
 
                     var users = from m in db.web_course_talk
+                                where m.ChapterId == id
                                 orderby m.id descending
                                 select m;
 
@@ -552,7 +554,7 @@ namespace SharePint.Areas.Manager.Controllers
                         db.web_course_talk.Add(model);
 
                         db.SaveChanges();
-                        return Redirect("/manager/course/EditTalk?id=" + model.Id);
+                        return Redirect("/Manager/Course/EditTalk?id=" + model.Id);
 
                     }
 
@@ -592,7 +594,7 @@ namespace SharePint.Areas.Manager.Controllers
                             if (db.SaveChanges() > 0)
                             {
 
-                                return Redirect("/manager/course/EditTalk?id=" + model.Id);
+                                return Redirect("/Manager/Course/EditTalk?id=" + model.Id);
                             }
                             else
                             {
@@ -635,12 +637,12 @@ namespace SharePint.Areas.Manager.Controllers
                     if (db.SaveChanges() > 0)
                     {
 
-                        return Redirect("/manager/course/TalkList?id=" + model.ChapterId);
+                        return Redirect("/Manager/Course/TalkList?id=" + model.ChapterId);
                     }
                     else
                     {
                         ViewBag.error = "删除课程失败！";
-                        return Redirect("/manager/course/TalkList?id=" + model.ChapterId);
+                        return Redirect("/Manager/Course/TalkList?id=" + model.ChapterId);
                     }
 
                 }
@@ -686,6 +688,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
 
                     var users = from m in db.web_course_talk
+                                where m.ChapterId == id
                                 orderby m.id descending
                                 select m;
 
@@ -767,6 +770,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
 
                     var users = from m in db.web_course_talk
+                                where m.ChapterId == id
                                 orderby m.id descending
                                 select m;
 
@@ -1087,7 +1091,7 @@ namespace SharePint.Areas.Manager.Controllers
 
 
 
-                    return Redirect("/manager/course/source?id=" + mdifymodel.id);
+                    return Redirect("/Manager/Course/SourceList?id=" + mdifymodel.id);
                 }
             }
             
