@@ -15,7 +15,9 @@ export MONO_IOMAP=all
 if [ "${SKIP_BUILD:-}" != 1 ]; then
   dotnet build "$root/src/SharePint.csproj" -nologo -v q
 fi
-mkdir -p "$root/src/App_Data" "$root/src/Upload/images"
+# Folders the code writes into but never makes: uploads, the Excel import and its error copies, the
+# school list published for the mini-programs (Json/school.json).
+mkdir -p "$root/src/App_Data" "$root/src/Upload/images" "$root/src/Upload/files" "$root/src/Upload/error" "$root/src/Json"
 # The SQLite database, made from schema.sql when it is missing (the tests delete it for a fresh one).
 db="$root/src/App_Data/SharePint.db"
 if [ ! -f "$db" ]; then

@@ -358,7 +358,7 @@ namespace SharePint.Code
         {
             try
             {
-                if (filePath.StartsWith("~") || filePath.StartsWith("/"))
+                if (filePath.StartsWith("~"))
                 {
                     filePath = AppDomain.CurrentDomain.RelativeSearchPath;
                 }

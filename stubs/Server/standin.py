@@ -451,7 +451,7 @@ def partner_register(b):
 def school_notice(host):
     """A mini-program backend told that the site's Json/school.json changed keeps a copy of it."""
     try:
-        with open(os.path.join(ARGS.site, "Json", "school.json"), encoding="utf-8") as f:
+        with open(os.path.join(ARGS.site, "Json", "school.json"), encoding="utf-8-sig") as f:
             text = f.read()
         json.loads(text)
     except (OSError, ValueError, TypeError) as e:
