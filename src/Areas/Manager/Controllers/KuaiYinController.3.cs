@@ -10,7 +10,7 @@ using SharePint.Context;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class KuaiYinController : Controller
+    public partial class KuaiYinController : Controller
     {
 
         public ActionResult OrderList1()

@@ -12,7 +12,7 @@ namespace SharePint.Areas.Manager.Controllers
     /// <summary>
     /// Manager page listing paid print orders (OrderFlag 1) with keyword, date and page filters.
     /// </summary>
-    public class KuaiYinController : Controller
+    public partial class KuaiYinController : Controller
     {
 
         public ActionResult OrderList()

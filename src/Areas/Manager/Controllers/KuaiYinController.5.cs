@@ -14,13 +14,12 @@ using Aliyun.Acs.Core.Profile;
 using Aliyun.Acs.Core;
 using Aliyun.Acs.Core.Exceptions;
 using Aliyun.Acs.Dysmsapi.Model.V20170525;
-using aliyun_net_sdk_dysmsapi;
 using Codeplex.Data;
 using PagedList;
 using System.Web;
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class KuaiYinController : Controller
+    public partial class KuaiYinController : Controller
     {
         /// <summary>
         /// 快印已处理订单重新打印

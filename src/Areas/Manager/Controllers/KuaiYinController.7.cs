@@ -3,28 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using SharePint.Area;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Area.wxOpenSDk.Code;
 using PagedList;
 using System.Drawing.Imaging;
-using BWPrint;
 using SharePint.Code;
-using Child = SharePint.Code.Child;
 using Senparc.Weixin;
-using Message = BWPrint.Message;
-using InputUser = BWPrint.InputUser;
-using MyCommand = BWPrint.MyCommand;
-using Paper = SharePint.Context.Paper;
-using PilePrint = LiYinPrint.PilePrint;
 using System.Transactions;
-using Printuser = SharePint.Context.Printuser;
-using PrintUser = SharePint.Context.PrintUser;
 using Senparc.Weixin.MP.MvcExtension;
 using Senparc.Weixin.WxOpen.Helpers;
 using HttpHelper = System.Net.Http;
-using tcpserver = SharePint.Code.tcpserver;
 
 namespace SharePint.Areas.Manager.Controllers
 {

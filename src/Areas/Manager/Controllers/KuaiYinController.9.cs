@@ -7,7 +7,6 @@ using PagedList;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Models;
 
 namespace SharePint.Areas.Manager.Controllers
 {

@@ -7,12 +7,9 @@ using System.Web.WebPages;
 using PagedList;
 using App.Utils;
 using SharePint.Code.PublicCommand;
-using SharePint.Code.ToolsSet;
 using SharePint.Context;
-using SharePint.Models;
 using Senparc.Weixin.MP.AdvancedAPIs;
 using System.Dynamic;
-using SharePint.Code.WxUtils;
 
 namespace SharePint.Areas.Manager.Controllers
 {

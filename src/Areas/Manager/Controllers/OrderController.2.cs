@@ -1,13 +1,9 @@
-using LiYin.Printer;
-using LiYin.Utility.PDF;
 using Newtonsoft.Json;
 using PagedList;
 using Senparc.Weixin.MP.Entities;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Models;
-using SharePint.PrintTrans;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -17,8 +13,6 @@ using System.Security.Cryptography;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.WebPages;
-using WxPayAPI;
-using PdfDocument = LiYin.Utility.PDF.PdfDocument;
 
 namespace SharePint.Areas.Manager.Controllers
 {

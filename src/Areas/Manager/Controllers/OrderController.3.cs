@@ -6,20 +6,17 @@ using System.Web;
 using System.Web.Caching;
 using System.Web.Mvc;
 using System.Web.UI;
-using App.BLL.Common;
-using App.BLL.Pay;
 using iTextSharp.text;
 using PagedList;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
 using System.Net.NetworkInformation;
-using SharePint.Code.Common;
 using System.Web.WebPages;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class OrderController : Controller
+    public partial class OrderController : Controller
     {
         public ActionResult PrintList()
         {

@@ -9,7 +9,7 @@ using PagedList;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class OrderController:Controller
+    public partial class OrderController:Controller
     {
         public ActionResult CourseList()
         {

@@ -11,7 +11,7 @@ using System.Web.WebPages;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class OrderController : Controller
+    public partial class OrderController : Controller
     {
         /// <summary>
         /// 打印订单列表

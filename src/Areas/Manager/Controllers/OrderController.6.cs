@@ -7,7 +7,6 @@ using App.Utils;
 using EntityFramework.Extensions;
 using SharePint.Code;
 using System.IO;
-using SharePint.BLL;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
 using LiYinPrint;
@@ -15,7 +14,7 @@ using Newtonsoft.Json.Linq;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class OrderController : Controller
+    public partial class OrderController : Controller
     {
         #region 重新打印
         [HttpPost]

@@ -11,12 +11,8 @@ using Senparc.Weixin.TenPay.V3;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class OrderController : Controller
+    public partial class OrderController : Controller
     {
-        public readonly string WxPayKey= PubVar.GetPressSettingValueByKey("WxPayKey");
-        public static readonly string WxAppId = PubVar.GetPressSettingValueByKey("WxAppId");
-        public static readonly string WxMchid = PubVar.GetPressSettingValueByKey("WxMchId");
-        public static readonly string Wxsslcertpassword = PubVar.GetPressSettingValueByKey("Wxsslcertpassword");
 
         /// <summary>
         ///     出金列表

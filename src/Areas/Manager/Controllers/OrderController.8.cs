@@ -13,8 +13,6 @@ using LiYinPrint;
 using SharePint.Code;
 using PagedList;
 using SharePint.Context;
-using SharePint.Model;
-using SharePint.Areas.Manager.Models.OrderModels;
 using SharePint.Code.PublicCommand;
 
 using System.Net.Http;
@@ -22,14 +20,12 @@ using System.Web.Configuration;
 using PagedList;
 using System.Linq.Expressions;
 using Senparc.Weixin.MP.Helpers;
-using System.Web.Services;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using ICSharpCode.SharpZipLib.Zip;
 
 using Aliyun.Acs.Core;
 using Aliyun.Acs.Core.Exceptions;
-using Aliyun.Acs.Core.Http;
 using Aliyun.Acs.Core.Profile;
 using Aliyun.Acs.Dysmsapi.Model.V20170525;
 using System.Web.Configuration;

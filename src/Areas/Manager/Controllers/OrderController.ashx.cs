@@ -8,7 +8,6 @@ using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
 using PagedList;
-using SharePint.Code.Model;
 using System.Data;
 using Senparc.Weixin.TenPay;
 using Senparc.Weixin.MP.Helpers;

@@ -14,7 +14,7 @@ using System.Web.WebPages;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class OrderController : Controller
+    public partial class OrderController : Controller
     {
         public ActionResult WordList()
         {

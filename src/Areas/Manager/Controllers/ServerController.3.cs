@@ -3,7 +3,6 @@ using PagedList;
 using Senparc.Weixin.MP.AdvancedAPIs;
 using Senparc.Weixin.MP.CommonAPIs;
 using SharePint.Code;
-using SharePint.Code.MyService;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
 using System;

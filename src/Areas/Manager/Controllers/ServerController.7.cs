@@ -1,7 +1,6 @@
 using System.Data.Entity;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
-using SharePint.Code.WeChat;
 using SharePint.Context;
 using System;
 using System.Web;
