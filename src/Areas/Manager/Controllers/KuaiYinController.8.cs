@@ -49,7 +49,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     var state = int.Parse(Request.Params["isstate"]);
                     query = query.Where(m => m.State == state);
-                    ViewBag.ispay = state;
+                    ViewBag.isstate = state;
                 }
 
                 ViewBag.istype = 1000;
