@@ -120,7 +120,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     count = data.Count();
                 }
-                var list = data.ToPagedList(pageindex, pagesize);
+                var list = (data ?? Enumerable.Empty<web_userwxorder>().AsQueryable()).ToPagedList(pageindex, pagesize);
                 string urlStr = Request.RawUrl;
                 // With no page in the query string, page=1 is appended, using "&" if a query
                 // string already exists and "?" otherwise, so the URL passed to the pager always
