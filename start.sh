@@ -15,7 +15,8 @@ export MONO_IOMAP=all
 if [ "${SKIP_BUILD:-}" != 1 ]; then
   dotnet build "$root/src/SharePint.csproj" -nologo -v q
 fi
-mkdir -p "$root/src/App_Data" "$root/src/Upload"
+# Upload/files: the Manager printer import saves its upload there only when the folder exists.
+mkdir -p "$root/src/App_Data" "$root/src/Upload/files"
 # The SQLite database, made from schema.sql when it is missing (the tests delete it for a fresh one).
 db="$root/src/App_Data/SharePint.db"
 if [ ! -f "$db" ]; then
