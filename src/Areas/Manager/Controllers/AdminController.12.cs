@@ -15,7 +15,6 @@ using Aspose.Cells;
 using System.Data;
 using Aspose.Words;
 using Aspose.Slides;
-using Aspose.Pdf;
 using System.Drawing.Imaging;
 using Newtonsoft.Json;
 using Senparc.Weixin.MP;

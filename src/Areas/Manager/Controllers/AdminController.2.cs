@@ -1,8 +1,6 @@
 using PagedList;
 using SharePint.Context;
 using SharePint.Code;
-using SharePint.Models;
-using SharePint.Services;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -10,9 +8,7 @@ using System.Net.Cache;
 using System.Web.Mvc;
 using System.Dynamic;
 using System.Linq;
-using Letter.Utils;
 
-using App = LiYinPrint.SharePrintGR;
 
 namespace SharePint.Areas.Manager.Controllers
 {

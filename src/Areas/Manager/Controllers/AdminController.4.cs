@@ -7,9 +7,7 @@ using SharePint.Code;
 using SharePint.Context;
 using PagedList;
 using System.Data;
-using SharePint.Mode;
 using Senparc.Weixin.MP.AdvancedAPIs.User;
-using SharePint.Code.AppCommand;
 
 using SharePint.Code.PublicCommand;
 using Senparc.Weixin.MP.CommonAPIs;

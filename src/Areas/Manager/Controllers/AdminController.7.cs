@@ -49,7 +49,7 @@ namespace SharePint.Areas.Manager.Controllers
                 }
 
 
-                var liqulist = from m in sp.x_printshop
+                IQueryable<x_printshop> liqulist = from m in sp.x_printshop
                                orderby m.CreatTime descending
                                select m;
 

@@ -13,7 +13,7 @@ using System.Web.Mvc;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class AdminController : Controller
+    public partial class AdminController : Controller
     {
         public void GetVerificationCode()
         {

@@ -6,7 +6,6 @@ using System.Web.Mvc;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using WebGrease.Css.Extensions;
 using PagedList;
 using System.Dynamic;
 using System.Web.WebPages;
