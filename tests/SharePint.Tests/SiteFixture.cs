@@ -4,6 +4,9 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Collections.Generic;
+using System.Linq;
+using SharePint.Code.PublicCommand;
 using System.Threading;
 using Xunit;
 
@@ -52,6 +55,25 @@ namespace SharePint.Tests
         {
             var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false, UseProxy = false };
             return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
+        }
+
+        /// <summary>
+        /// A client signed in to the Manager back office, by default as the seeded admin (README):
+        /// the captcha is read from its cookie with the project's own Encrypt.
+        /// </summary>
+        public HttpClient SignInAdmin(string name = "administrator", string password = "admin123")
+        {
+            var client = NewClient();
+            var captcha = client.GetAsync("/Manager/Admin/GetVerificationCode").Result;
+            string cookie = captcha.Headers.GetValues("Set-Cookie").First(c => c.StartsWith("yzmcode="));
+            string code = Encrypt.CreateInstance().DecryptDES(cookie.Substring(8).Split(';')[0]);
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "loginnametxt", name }, { "loginpwdtxt", password }, { "logincodetxt", code }
+            });
+            string answer = client.PostAsync("/Manager/Admin/Validatalogin", form).Result.Content.ReadAsStringAsync().Result;
+            if (!answer.Contains("\"state\":true")) throw new InvalidOperationException("sign-in refused: " + answer);
+            return client;
         }
 
         private void WaitUntilServing()
