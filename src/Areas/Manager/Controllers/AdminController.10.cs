@@ -228,7 +228,7 @@ namespace SharePint.Areas.Manager.Controllers
                         // SaveChanges returns 0 when nothing changed, for example when the banner
                         // already had Flag 2 and the same text, and that case is reported as
                         // failure.
-                        return Json(db.SaveChanges() <= 0 ? new jsonback(false, "操作失败") : new jsonback(true, "审核已通过"));
+                        return Json(db.SaveChanges() <= 0 ? new jsonback(false, "操作失败") : new jsonback(true, "已驳回"));
                     }
                     else
                     {

@@ -343,8 +343,8 @@ namespace SharePint.Areas.Manager.Controllers
                                 // the FileMode is Create.
                                 string url = string.Format("/Upload/Back/Down/back-[{0}~{1}][{2:yyyy-MM-dd}].xls", s, e, DateTime.Now);
                                 // The workbook is written only after the database commit, so a
-                                // list exists only for a run whose removals were saved. The Down
-                                // folder is not created here.
+                                // list exists only for a run whose removals were saved.
+                                System.IO.Directory.CreateDirectory(Server.MapPath("/Upload/Back/Down/"));
                                 using (System.IO.FileStream fs = new System.IO.FileStream(Server.MapPath(url), System.IO.FileMode.Create))
                                 {
                                     workbook.Save(fs, new XlsSaveOptions(Aspose.Cells.SaveFormat.Xls));

@@ -73,7 +73,7 @@ namespace SharePint.Areas.Manager.Controllers
                         cms.Flag = 2;
                         cms.Bohui = text;
                         // The success message here is the same text the approval action returns.
-                        return Json(db.SaveChanges() > 0 ? new jsonback(true, "审核已通过") : new jsonback(false, "操作失败"));
+                        return Json(db.SaveChanges() > 0 ? new jsonback(true, "已驳回") : new jsonback(false, "操作失败"));
                     }
                     return Json(new jsonback(false, "编号错误"));
                 }
