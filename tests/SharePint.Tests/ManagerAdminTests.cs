@@ -106,7 +106,7 @@ namespace SharePint.Tests
         {
             var admin = site.SignInAdmin();
             string entry = Scalar("select p_id from permissioninfo where p_zhixing = '/Manager/Admin/admin_info_updateadminpwd'").ToString();
-            Post(admin, "/Manager/Admin/admin_info_add", "logintxt", "changer1", "passwordtxt", "oldpass", "nametxt", "改密", "phonetxt", "", "rows", entry);
+            Post(admin, "/Manager/Admin/admin_info_add", "logintxt", "changer1", "passwordtxt", "oldpass", "nametxt", "改密", "phonetxt", "2", "rows", entry);
             var changer = site.SignInAdmin("changer1", "oldpass");
 
             Assert.Contains("旧密码错误", Post(changer, "/Manager/Admin/admin_info_updateadminpwd", "oldpwd", "nope", "newpwd", "newpass", "confirmpwd", "newpass"));
