@@ -184,7 +184,7 @@ namespace SharePint.Controllers
                         {
                             sbPoint.Append($"new BMap.Point({print.Point}),");
                             sbMarkers.Append($"var marker{print.Id} = new BMap.Marker(point[{num}], {{ icon: myIcon }}); marker{print.Id}.setZIndex(1); map.addOverlay(marker{print.Id});");
-                            sbInfoWindow.Append($"var infoWindow{print.Id} = new BMap.InfoWindow(\"<div style='line-height:1.8em;font-size:11px;'><b>地址：</b>{print.Address}</br><b>电话：</b>{print.Tel}</br><a style='text-decoration:none;color:#2679BA;float:right' href='/AoPrinter/BuyWord/{id}?printer={print.Mac}'>选择本打印机>></a></div>\", {{ title: '<span style=\"font-size:14px;color:#0A8021\">{print.Name}</span>' }});marker{print.Id}.addEventListener(\"click\", function () {{ this.openInfoWindow(infoWindow{print.Id}); }});");
+                            sbInfoWindow.Append($"var infoWindow{print.Id} = new BMap.InfoWindow(\"<div style='line-height:1.8em;font-size:11px;'><b>地址：</b>{print.Address}</br><b>电话：</b>{print.Tel}</br><a style='text-decoration:none;color:#2679BA;float:right' href='/AoPrinter/BuyWordOk/{id}?printer={print.Mac}'>选择本打印机>></a></div>\", {{ title: '<span style=\"font-size:14px;color:#0A8021\">{print.Name}</span>' }});marker{print.Id}.addEventListener(\"click\", function () {{ this.openInfoWindow(infoWindow{print.Id}); }});");
                             num += 1;
                         }
                     }
@@ -1101,7 +1101,7 @@ namespace SharePint.Controllers
 
                     var wxorder = new Context.web_userwxorder
                     {
-                        OrderNo = string.Concat(DateTime.Now.ToString("YYMMddHHmmss"),
+                        OrderNo = string.Concat(DateTime.Now.ToString("yyMMddHHmmss"),
                             Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4)),
                         UerId = user.Id,
                         Balance = activeOrder.PrintPrice + activeOrder.WordPrice,
@@ -1118,7 +1118,7 @@ namespace SharePint.Controllers
                         Entranceid = Entranceid
                     };
 
-                    var print = LiYinPrint.Api.Query.GetPrinter(int.Parse(activeOrder.PrinterNo));
+                    var print = activeOrder.tongdao == 2 ? null : LiYinPrint.Api.Query.GetPrinter(int.Parse(activeOrder.PrinterNo));
                     if (couponId > 0)
                     {
                         if (print != null)
@@ -1334,7 +1334,7 @@ namespace SharePint.Controllers
 
                     var wxorder = new Context.web_userwxorder
                     {
-                        OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4),
+                        OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4),
                         UerId = user.Id,
                         Balance = activeOrder.PrintPrice + activeOrder.WordPrice,
                         OrderType = 4,
@@ -1348,7 +1348,7 @@ namespace SharePint.Controllers
                         PressId = pressId,
                         Entranceid = Entranceid
                     };
-                    var print = LiYinPrint.Api.Query.GetPrinter(int.Parse(activeOrder.PrinterNo));
+                    var print = activeOrder.tongdao == 2 ? null : LiYinPrint.Api.Query.GetPrinter(int.Parse(activeOrder.PrinterNo));
                     if (couponId > 0)
                     {
                         if (print != null)
@@ -1660,7 +1660,7 @@ namespace SharePint.Controllers
 
                             var wxorder = new Context.web_userwxorder
                             {
-                                OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4),
+                                OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4),
                                 UerId = user.Id,
                                 Balance = order.PrintPrice + order.WordPrice,
                                 OrderType = 4,
@@ -1737,7 +1737,7 @@ namespace SharePint.Controllers
                         {
                             var wxorder = new Context.web_userwxorder
                             {
-                                OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4),
+                                OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4),
                                 UerId = user.Id,
                                 Balance = 0,
                                 OrderType = 4,
@@ -1749,6 +1749,7 @@ namespace SharePint.Controllers
                                 CourseId = 0,
                                 WordId = 0
                             };
+                            activeOrder.PayFlag = 1;
                             db.web_userwxorder.Add(wxorder);
                             if (db.SaveChanges() > 0)
                             {

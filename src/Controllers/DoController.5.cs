@@ -11,7 +11,7 @@ using SharePint.Context;
 namespace SharePint.Controllers
 {
 
-    public class DoController : Controller
+    public partial class DoController : Controller
     {
         
 

@@ -11,7 +11,6 @@ using Senparc.Weixin.TenPay.V3;
 using SharePint.Code;
 using SharePint.Context;
 
-using LiYinPrint.Enum;
 using System.Net.Http;
 using System.Web.Script.Serialization;
 using App.Utils;

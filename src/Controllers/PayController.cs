@@ -10,8 +10,6 @@ using Microsoft.Ajax.Utilities;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using Senparc.Weixin.MP.AdvancedAPIs.OAuth;
-using SharePint.Models;
-using SharePint.Code.Common;
 using SharePint.Context;
 using Senparc.Weixin.MP.Helpers;
 
@@ -611,7 +609,7 @@ namespace SharePint.Controllers
                             {
                                 var pm = new x_printmoney { };
                                 pm.PrintShopId = shop.Id;
-                                pm.OrderNo = string.Format("P{0:YYMMddHHmmss}x{1}", DateTime.Now, shop.Id);
+                                pm.OrderNo = string.Format("P{0:yyMMddHHmmss}x{1}", DateTime.Now, shop.Id);
                                 pm.DoBalance = to;
                                 pm.Introduce = string.Format("{0}打印{1}个订单共{2}页收款", shop.Name, porder.Count().ToString(), porder.Sum(m => m.Pages).ToString());
                                 pm.Flag = 0;

@@ -1,10 +1,8 @@
 using LiYinPrint.Api;
 using LiYinPrint.Model;
 using SharePint.Code;
-using SharePint.Code.Insert;
 using SharePint.Code.Models;
 using SharePint.Code.PublicCommand;
-using SharePint.Code.WxPay;
 using SharePint.Context;
 using Senparc.Weixin.MP;
 using Senparc.Weixin.MP.AdvancedAPIs;
