@@ -16,6 +16,10 @@ if [ "${SKIP_BUILD:-}" != 1 ]; then
   dotnet build "$root/src/SharePint.csproj" -nologo -v q
 fi
 mkdir -p "$root/src/App_Data" "$root/src/Upload"
+# Do/UploadFile turns text into PDF with ~/Assets/fonts/MicrosoftYaHei.ttf, a font the sources do not
+# hold: a CJK TrueType font of this machine (Debian's fonts-droid-fallback) stands in for it.
+font=$root/src/Assets/fonts/MicrosoftYaHei.ttf
+[ -e "$font" ] || { mkdir -p "$(dirname "$font")"; ln -sf /usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf "$font"; }
 # The SQLite database, made from schema.sql when it is missing (the tests delete it for a fresh one).
 db="$root/src/App_Data/SharePint.db"
 if [ ! -f "$db" ]; then

@@ -123,7 +123,7 @@ def add(table, row):
     row = {**defaults, **row}
     key = ID_FIELD.get(table, "id")
     if row.get(key) in (None, "") and key != "unionid":
-        row[key] = max([int(r.get(key) or 0) for r in STATE[table]] + [0]) + 1
+        row[key] = max([int(r[key]) for r in STATE[table] if str(r.get(key)).isdigit()] + [0]) + 1
     if table in ("printers", "cards") and not row.get("printingName", row.get("printingname")):
         row["printingName" if table == "printers" else "printingname"] = (one("shops", id=row["printingid"]) or {}).get("name", "")
     STATE[table].append(row)
