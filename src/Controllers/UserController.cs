@@ -134,7 +134,7 @@ namespace SharePint.Controllers
                             userInfo.Userdianhua = usercenterPhone;
                         }
                         context.web_user.Add(userInfo);
-                        Response.Redirect(context.SaveChanges() > 0 ? fromUrl : "/Error/Login/系统错误,请稍后再试");
+                        Response.Redirect(context.SaveChanges() > 0 ? fromUrl : "/Error/Login/系统错误,请稍后再试", false);
                     }
                     catch (Exception)
                     {
@@ -1660,7 +1660,7 @@ namespace SharePint.Controllers
                                 System.Drawing.Bitmap map = bmp;
                                 string path = Server.MapPath(ConfigHelper.GetConfigString("UploadPath"));
                                 string date = DateTime.Now.ToString("yyyyMMdd", System.Globalization.DateTimeFormatInfo.InvariantInfo);
-                                path += $@"image\{date}\";
+                                path += $"image/{date}/";
                                 if (!System.IO.Directory.Exists(path))
                                 {
                                     System.IO.Directory.CreateDirectory(path);
