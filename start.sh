@@ -17,6 +17,10 @@ if [ "${SKIP_BUILD:-}" != 1 ]; then
 fi
 # Upload/files: the Manager printer import saves its upload there only when the folder exists.
 mkdir -p "$root/src/App_Data" "$root/src/Upload/images" "$root/src/Upload/files"
+# Do/UploadFile turns text into PDF with ~/Assets/fonts/MicrosoftYaHei.ttf, a font the sources do not
+# hold: a CJK TrueType font of this machine (Debian's fonts-droid-fallback) stands in for it.
+font=$root/src/Assets/fonts/MicrosoftYaHei.ttf
+[ -e "$font" ] || { mkdir -p "$(dirname "$font")"; ln -sf /usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf "$font"; }
 # The SQLite database, made from schema.sql when it is missing (the tests delete it for a fresh one).
 db="$root/src/App_Data/SharePint.db"
 if [ ! -f "$db" ]; then
@@ -25,6 +29,20 @@ if [ ! -f "$db" ]; then
     "$db.new" "$root/src/App_Data/schema.sql"
   mv "$db.new" "$db"
 fi
+# The settings that name this site's own address, for the port it is served on (Web.config's
+# appSettings read this file over their defaults for port 8080).
+site="http://127.0.0.1:$PORT"
+cat > "$root/src/App_Data/Local.config" <<CONF
+<appSettings>
+  <add key="Domain" value="$site" />
+  <add key="SharePintUrl" value="$site" />
+  <add key="wxNotifyUrl" value="$site/Pay/NotifyUrl" />
+  <add key="wxKuaiYinNotifyUrl" value="$site/Pay/KuaiYinNotifyUrl" />
+  <add key="kyPrintTaskNotifyUrl" value="$site/KuaiYin/PrintTaskNotifyUrl" />
+  <add key="kyTransferFileNotifyUrl" value="$site/KuaiYin/TransferFileNotifyUrl" />
+  <add key="kyScanNotifyUrl" value="$site/KuaiYin/ScanNotifyUrl" />
+</appSettings>
+CONF
 
 run=$(mktemp -d)
 pids=()
