@@ -1693,3 +1693,9 @@ INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
   (22, '分享2', '0', 22),
   (23, '分享%', '30', 23),
   (24, '分享天数', '7', 24);
+-- J53: the quick-print help, disclaimer and about texts that KuaiYin/HelperSet shows and
+-- HelperSet_Action updates (it only updates rows that exist).
+INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
+  (10016, '快印帮助', '', 0),
+  (10017, '快印免责声明', '', 0),
+  (10018, '快印关于我们', '', 0);
