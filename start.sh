@@ -15,9 +15,14 @@ export MONO_IOMAP=all
 if [ "${SKIP_BUILD:-}" != 1 ]; then
   dotnet build "$root/src/SharePint.csproj" -nologo -v q
 fi
-# Folders the code writes into but never makes: uploads, the Excel import and its error copies, the
-# school list published for the mini-programs (Json/school.json).
+# Folders the code writes into but never makes: uploads (Upload/files: the Manager printer and
+# document imports save their upload there only when it exists), the document import's error copies,
+# the school list published for the mini-programs (Json/school.json).
 mkdir -p "$root/src/App_Data" "$root/src/Upload/images" "$root/src/Upload/files" "$root/src/Upload/error" "$root/src/Json"
+# Do/UploadFile turns text into PDF with ~/Assets/fonts/MicrosoftYaHei.ttf, a font the sources do not
+# hold: a CJK TrueType font of this machine (Debian's fonts-droid-fallback) stands in for it.
+font=$root/src/Assets/fonts/MicrosoftYaHei.ttf
+[ -e "$font" ] || { mkdir -p "$(dirname "$font")"; ln -sf /usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf "$font"; }
 # The SQLite database, made from schema.sql when it is missing (the tests delete it for a fresh one).
 db="$root/src/App_Data/SharePint.db"
 if [ ! -f "$db" ]; then

@@ -6,20 +6,17 @@ using System.Web;
 using System.Web.Caching;
 using System.Web.Mvc;
 using System.Web.UI;
-using App.BLL.Common;
-using App.BLL.Pay;
 using iTextSharp.text;
 using PagedList;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
 using System.Net.NetworkInformation;
-using SharePint.Code.Common;
 using System.Web.WebPages;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class OrderController : Controller
+    public partial class OrderController : Controller
     {
         public ActionResult PrintList()
         {
@@ -123,7 +120,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     count = data.Count();
                 }
-                var list = data.ToPagedList(pageindex, pagesize);
+                var list = (data ?? Enumerable.Empty<web_userwxorder>().AsQueryable()).ToPagedList(pageindex, pagesize);
                 string urlStr = Request.RawUrl;
                 // With no page in the query string, page=1 is appended, using "&" if a query
                 // string already exists and "?" otherwise, so the URL passed to the pager always
