@@ -7,7 +7,6 @@ using System.Web;
 using System.Web.Mvc;
 using App.Utils;
 using iTextSharp.text.pdf;
-using JalbeNiaPrint.Helper;
 using Senparc.Weixin.TenPay;
 using Senparc.Weixin.TenPay.V2;
 using Senparc.Weixin.TenPay.V3;

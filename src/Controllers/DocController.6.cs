@@ -13,7 +13,7 @@ namespace SharePint.Controllers
     /// Student pages and JSON endpoints: chapter viewing, bought lectures, the account page,
     /// cascading school/college/major lists and paged print orders.
     /// </summary>
-    public class DocController : Controller
+    public partial class DocController : Controller
     {
         #region 课程
         public ActionResult ChapterInfo(int id)

@@ -15,26 +15,15 @@ using System.Text;
 using Senparc.Weixin.MP.MvcExtension;
 using Senparc.Weixin;
 using PagedList;
-using SharePint.Models;
 using Newtonsoft.Json;
 using SharePint.Code.PublicCommand;
 using Senparc.Weixin.TenPay.V3;
 using Senparc.Weixin.TenPay;
-using SharePint.Code.Member;
 
 namespace SharePint.Controllers
 {
-    public class DocController : Controller
+    public partial class DocController : Controller
     {
-        public readonly string WxPayKey = "YOUR_WXPAY_KEY";
-        public static readonly string WxAppId = System.Configuration.ConfigurationManager.AppSettings["WxOpenAppId"];
-        public static readonly string WxMchid = System.Configuration.ConfigurationManager.AppSettings["WxPayPartnerId"];
-        /// <summary>
-        /// Payment results are posted to this address, which is on the Document controller, not
-        /// this one.
-        /// </summary>
-        public static readonly string NotifyUrl = System.Configuration.ConfigurationManager.AppSettings["SharePintUrl"] + "/Document/WxPayNotify2";
-
         /// <summary>
         /// 获取待支付的订单
         /// </summary>

@@ -14,7 +14,7 @@ namespace SharePint.Controllers
     /// section pages. Each JSON answer is a JsonMsg whose state is false with "暂无数据" when there is
     /// nothing to show.
     /// </summary>
-    public class DocController : Controller
+    public partial class DocController : Controller
     {
         public ActionResult Index()
         {
