@@ -365,7 +365,7 @@ namespace SharePint.Controllers
                             var order1 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 3 && m.OrderFlag == 1 && m.CourseId == id && (m.ChapterId == null || m.ChapterId == 0));
                             if (order1 == 0)
                             {
-                                var order2 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 4 && m.OrderFlag == 1 && m.CourseId == id && m.CodeId == codemodel.Id && (m.ChapterId == null || m.ChapterId == 0));
+                                var order2 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 5 && m.OrderFlag == 1 && m.CourseId == id && m.CodeId == codemodel.Id && (m.ChapterId == null || m.ChapterId == 0));
                                 if (order2 == 0)
                                 {
                                     //前台订单生成
@@ -576,7 +576,7 @@ namespace SharePint.Controllers
                             var order1 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 3 && m.OrderFlag == 1 && m.CourseId == chapter.CourseId && m.ChapterId == id);
                             if (order1 == 0)
                             {
-                                var order2 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 4 && m.OrderFlag == 1 && m.CourseId == id && m.ChapterId == id && m.CodeId == codemodel.Id);
+                                var order2 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 5 && m.OrderFlag == 1 && m.CourseId == chapter.CourseId && m.ChapterId == id && m.CodeId == codemodel.Id);
                                 if (order2 == 0)
                                 {
                                     //前台订单生成

@@ -128,7 +128,7 @@ namespace SharePint.Controllers
         //余额充值
         public ActionResult MyBalance()
         {
-            PubVar.UserLoginState("/Doc/FreeVip");
+            PubVar.UserLoginState("/Doc/MyBalance");
             var user = PubVar.GetLoginUser(SessionHelper.GetSession(PubVar.SessionOpenId).ToString());
             return View(user);
         }
