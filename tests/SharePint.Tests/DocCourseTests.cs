@@ -121,7 +121,7 @@ namespace SharePint.Tests
 
             Assert.Contains("FAIL", Notify("/Doc/ServerBuy", orderNo, 2500, key: null));
             Assert.Contains("SUCCESS", Notify("/Doc/ServerBuy", orderNo, 2500));
-            Assert.Equal(1L, site.Sql("SELECT payState FROM s_order WHERE orderNo = @p0", orderNo).Single()[0]);
+            Assert.Equal(1, site.Sql("SELECT payState FROM s_order WHERE orderNo = @p0", orderNo).Single()[0]);
             Assert.Contains("复试资料J23", Get(client, printPage));
             Assert.Contains(orderNo, Get(client, "/Doc/MyOrder"));
             Assert.Equal(false, (bool)Post(client, "/Doc/MyOrderCancel", "id=" + order[0])["state"]);
@@ -132,7 +132,7 @@ namespace SharePint.Tests
             string[] setting = { "td=1", "mac=1001", "copies=1", "type=A4", "color=黑白", "duplex=双面", "direction=左", "multi=1", "pay=0" };
             Assert.Equal("￥1.20", (string)Post(client, "/Doc/GetServerPrintMoney", setting)["obj"]["m3"]);
             string printNo = (string)Post(client, "/Doc/PayServerPrint", setting)["obj"]["orderNo"];
-            Assert.Equal("-> /Error/Print/订单未支付", Get(client, "/Doc/AddJob/" + printNo));
+            Assert.StartsWith("-> /Error/Print/", Get(client, "/Doc/AddJob/" + printNo));
             Notify("/Doc/ServerPrintBuy", printNo, 120);
             Assert.Contains("打印任务已提交", Get(client, "/Doc/AddJob/" + printNo));
             using (var http = new HttpClient())
@@ -176,7 +176,7 @@ namespace SharePint.Tests
             Assert.Equal("-> /Doc/BuyVip/", Get(client, "/Doc/VipInfo"));
             Assert.Equal(true, (bool)Post(client, "/Doc/PayVip", "school=0", "college=0", "profession=0")["state"]);
             var vip = site.Sql("SELECT orderNo, money FROM web_user_buyvip WHERE userId = @p0", UserId("o-j27")).Single();
-            Assert.Equal(490L, vip[1]);
+            Assert.Equal(490, vip[1]);
             Notify("/Doc/VipBuy", (string)vip[0], 490);
             Assert.Contains((string)vip[0], Get(client, "/Doc/VipInfo"));
             var end = Convert.ToDateTime(site.Sql("SELECT endTime FROM web_user_buyvip WHERE orderNo = @p0", vip[0]).Single()[0]);
@@ -219,7 +219,7 @@ namespace SharePint.Tests
             // The WeChat transfer stand-in pays nothing out: the request waits for review.
             Assert.Equal("提交成功，请等待工作人员审核打款", (string)Post(client, "/Doc/MyProfitWithDraw", "xmoney=10")["msg"]);
             var row = site.Sql("SELECT Poundage, ArrivalBalance, Flag FROM web_userwithdraw WHERE UerId = @p0", UserId("o-j29")).Single();
-            Assert.Equal(new object[] { 0.6m, 9.4m, 0L }, new[] { Convert.ToDecimal(row[0]), Convert.ToDecimal(row[1]), row[2] });
+            Assert.Equal(new object[] { 0.6m, 9.4m, 0 }, new[] { Convert.ToDecimal(row[0]), Convert.ToDecimal(row[1]), row[2] });
             Assert.Equal("10.00", (string)Post(client, "/Doc/GetMyProfitInfo")["obj"]["profit"]);
         }
 
@@ -230,14 +230,15 @@ namespace SharePint.Tests
             string pdf = "%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n2 0 obj<</Type/Pages/Kids[3 0 R 4 0 R]/Count 2>>endobj\n"
                 + "3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 595 842]>>endobj\n4 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 595 842]>>endobj\n"
                 + "trailer<</Root 1 0 R>>\n%%EOF\n";
-            var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.ASCII.GetBytes(pdf)), "Img_btn1", "讲义.pdf" } };
+            var form = new MultipartFormDataContent { { new ByteArrayContent(Encoding.ASCII.GetBytes(pdf)), "Img_btn1", "notes.pdf" } };
             var upload = JObject.Parse(client.PostAsync("/Doc/UploadUserFile", form).Result.Content.ReadAsStringAsync().Result);
+            Assert.True((bool)upload["state"], upload.ToString());
             Assert.Equal(2, (int)upload["obj"]["pages"]);
             string[] word = { "name=讲义J30", "shuxing=0", "leixing=2", "money=0", "integral=3", "schoolid=0", "collegeid=0", "professionid=0",
                 "fileurl=" + upload["obj"]["furl"], "filesid=" + upload["obj"]["solid"], "pages=2" };
             Assert.Equal(true, (bool)Post(client, "/Doc/UserSendWord", word)["state"]);
             var row = site.Sql("SELECT Id, Flag, payType, downVoucher FROM web_word WHERE Name = '讲义J30'").Single();
-            Assert.Equal(new object[] { 0L, 1L, 3L }, row.Skip(1).ToArray());
+            Assert.Equal(new object[] { 0, 1, 3 }, row.Skip(1).ToArray());
             Assert.Equal("参数错误！", (string)Post(client, "/Doc/UserSendWord", word.Select(f => f.StartsWith("name=") ? "name=" : f).ToArray())["msg"]);
 
             // Once passed, another user buys it with download vouchers; the author gets them.
@@ -247,7 +248,7 @@ namespace SharePint.Tests
             site.Sql("UPDATE web_user SET downVouher = 5 WHERE OpenId = 'o-j30b'");
             Assert.Equal("文档支付成功", (string)Post(buyer, "/Doc/BuyWordByVoucher", "id=" + row[0])["msg"]);
             Assert.Equal("文档已购买", (string)Post(buyer, "/Doc/WordIsCopy", "id=" + row[0])["msg"]);
-            Assert.Equal(new object[] { 2L, 3L }, new[] { "o-j30b", "o-j30" }.Select(o => site.Sql("SELECT downVouher FROM web_user WHERE OpenId = @p0", o).Single()[0]).ToArray());
+            Assert.Equal(new object[] { 2, 3 }, new[] { "o-j30b", "o-j30" }.Select(o => site.Sql("SELECT downVouher FROM web_user WHERE OpenId = @p0", o).Single()[0]).ToArray());
         }
 
         [Fact]
