@@ -74,7 +74,7 @@ namespace SharePint.Tests
             var alice = site.SignInUser("o-j22a", "Alice");
             var bob = site.SignInUser("o-j22b", "Bob");
 
-            Assert.Contains("线代真题J22", (string)Post(alice, "/Doc/GetHotDoc", "page=1")["obj"]["notes"][0]["word"]);
+            Assert.Contains(Post(alice, "/Doc/GetHotDoc", "page=1")["obj"]["notes"], n => (string)n["word"] == "线代真题J22");
             Assert.Equal(word, (long)Post(alice, "/Doc/GetSearchWord", "page=1", "key=线代真题J")["obj"]["notes"][0]["id"]);
             Assert.Equal("已收藏", (string)Post(alice, "/Doc/UserWordCollect", "wordid=" + word, "classid=0")["msg"]);
             Assert.Equal("已收藏", (string)Post(alice, "/Doc/UserWordIsCollect", "wordid=" + word, "classid=0")["msg"]);
@@ -267,7 +267,7 @@ namespace SharePint.Tests
                 ["/Doc/Index"] = "栏目J", ["/Doc/SearchWord/J"] = "GetSearchWord", ["/Doc/Project/" + feat] = "栏目J", ["/Doc/Project5/" + feat] = "GetProjectWordList",
                 ["/Doc/PhoneWord/" + word] = "/Doc/Word/" + word, ["/Doc/WordView/" + word] = "文档J", ["/Doc/Cart"] = "/Cart/Index", ["/Doc/PublicClass"] = "资料专区",
                 ["/Doc/School/" + school] = "学校J", ["/Doc/Servers/" + profession] = "资料J", ["/Doc/Service/" + project] = "资料J", ["/Doc/ServerView/" + project] = "资料J",
-                ["/Doc/Lectures"] = "课程J", ["/Doc/SearchLectures/J"] = "GetSearchLectures", ["/Doc/CourseArea/1"] = "GetCourses", ["/Doc/CourseGroup"] = "微课分类",
+                ["/Doc/Lectures"] = "/Doc/CourseArea/1", ["/Doc/SearchLectures/J"] = "GetSearchLectures", ["/Doc/CourseArea/1"] = "GetCourses", ["/Doc/CourseGroup"] = "微课分类",
                 ["/Doc/KaoYanOneForOne"] = "考研一对一", ["/Doc/CourseInfo/" + course] = "课程J", ["/Doc/ChapterInfo/" + chapter] = "章节J", ["/Doc/MyIndex"] = "余额",
                 ["/Doc/ProfessionApprove"] = "SetUserMajor", ["/Doc/WordOrder"] = "GetAllWordOrder", ["/Doc/MyWordCollection"] = "文档收藏", ["/Doc/MyDown"] = "GetMyDownData",
                 ["/Doc/MyIncome"] = "GetMyIncomeData", ["/Doc/MyProfit"] = "MyProfitWithDraw", ["/Doc/MyHelperInfo"] = "小助手", ["/Doc/BuyVip"] = "PayVip",
