@@ -170,6 +170,20 @@ namespace SharePint.Tests
         }
 
         [Fact]
+        public void PaidCourseIsBookedOnceThePaymentNoticeArrives()
+        {
+            long course = Insert("INSERT INTO web_course (CourseName, Price, Flag) VALUES ('付费课J26b', 4.5, 1)");
+            var client = site.SignInUser("o-j26b");
+            Assert.Contains("paySign", Get(client, "/Course/BookCourse/" + course));
+            var order = site.Sql("SELECT OrderNo, Balance FROM web_userwxorder WHERE UerId = @p0 AND OrderType = 3", UserId("o-j26b")).Single();
+            Assert.Equal(4.5m, Convert.ToDecimal(order[1]));
+            Assert.DoesNotContain("付费课J26b", Get(client, "/Doc/MyLectures"));
+            Notify("/Pay/NotifyUrl", (string)order[0], 450);
+            Assert.Equal("-> /Doc/CourseInfo/" + course, Get(client, "/Course/BookCourse/" + course));
+            Assert.Contains("付费课J26b", Get(client, "/Doc/MyLectures"));
+        }
+
+        [Fact]
         public void PaidVipLastsThreeMonthsAndFreeVipOneYear()
         {
             var client = site.SignInUser("o-j27");
