@@ -171,7 +171,7 @@ namespace SharePint.Controllers
                         //前台订单生成
                         web_userwxorder neworder = new web_userwxorder()
                         {
-                            OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                            OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                             UerId = user.Id,
                             Balance = course.Price,
                             OrderType = 3,
@@ -271,7 +271,7 @@ namespace SharePint.Controllers
                             //前台订单生成
                             web_userwxorder neworder = new web_userwxorder()
                             {
-                                OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                                OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                                 UerId = user.Id,
                                 Balance = 0,
                                 OrderType = 3,
@@ -371,7 +371,7 @@ namespace SharePint.Controllers
                                     //前台订单生成
                                     web_userwxorder neworder = new web_userwxorder()
                                     {
-                                        OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                                        OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                                         UerId = user.Id,
                                         Balance = 0,
                                         OrderType = 5,
@@ -464,7 +464,7 @@ namespace SharePint.Controllers
                         //前台订单生成
                         web_userwxorder neworder = new web_userwxorder()
                         {
-                            OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                            OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                             UerId = user.Id,
                             Balance = chapter.Price,
                             OrderType = 5,
@@ -582,7 +582,7 @@ namespace SharePint.Controllers
                                     //前台订单生成
                                     web_userwxorder neworder = new web_userwxorder()
                                     {
-                                        OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                                        OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                                         UerId = user.Id,
                                         Balance = 0,
                                         OrderType = 5,

@@ -610,7 +610,7 @@ namespace SharePint.Controllers
                             }
                             web_userwxorder model = new web_userwxorder()
                             {
-                                OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4),
+                                OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4),
                                 UerId = user.Id,
                                 Balance = wordModel.Price,
                                 OrderType = 0,

@@ -729,7 +729,7 @@ namespace SharePint.Controllers
                     {
                         var wxorder = new web_userwxorder()
                         {
-                            OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                            OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                             UerId = user.Id,
                             Balance = rechargeInfo.Rechargebalance,
                             OrderType = 1,
@@ -787,7 +787,7 @@ namespace SharePint.Controllers
                         decimal mBalance = decimal.Parse(Request.Params["v"]);
                         var wxorder = new web_userwxorder()
                         {
-                            OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                            OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                             UerId = user.Id,
                             Balance = mBalance,
                             OrderType = 1,
