@@ -7,7 +7,6 @@ using SharePint.Code;
 using SharePint.Context;
 using PagedList;
 using SharePint.Code.PublicCommand;
-using SharePint.Code.PublicWebSite;
 
 namespace SharePint.Areas.Press.Controllers
 {
