@@ -334,7 +334,7 @@ namespace SharePint.Areas.Press.Controllers
                     ViewBag.v7 = ctx.web_course.Count(m => m.BelongId == police.Id);
                     ViewBag.v8 = ctx.web_userwxorder.Where(m => m.Fromid == police.Id && m.OrderFlag == 1 && (m.OrderType == 3 || m.OrderType == 5)).Select(q => q.Balance).ToList().Sum();
 
-                    ViewBag.v9 = ctx.web_userwxorder.Where(m => m.PressId == police.Id && m.OrderFlag == 1).Select(q => q.Balance).ToList().Sum()* (decimal)police.ShareRate;
+                    ViewBag.v9 = (ctx.web_userwxorder.Where(m => m.PressId == police.Id && m.OrderFlag == 1 && (m.OrderType == 3 || m.OrderType == 5)).Select(q => q.Balance).ToList().Sum() + ctx.web_userwordbuy.Where(m => m.FenxiaoId == police.Id && m.Flag == 1).Select(q => q.Price).ToList().Sum()) * (decimal)police.ShareRate / 100m;
 
                     ViewBag.v10 = ViewBag.v9- ctx.press_shareputmoney.Where(m => m.PressId == police.Id).Select(q => q.DoBalance).ToList().Sum();
 

@@ -180,7 +180,7 @@ namespace SharePint.Areas.Press.Controllers
                 {
                     count = cont.Count(); //数据数量
                 }
-                var list = cont.ToPagedList(pageNum, size); //获取指定页码的数据
+                var list = (cont ?? Enumerable.Empty<web_usercollection>().AsQueryable()).ToPagedList(pageNum, size); //获取指定页码的数据
 
                 string url = Request.RawUrl; //当前地址
                 if (Request.QueryString["page"] == null)
@@ -322,7 +322,7 @@ namespace SharePint.Areas.Press.Controllers
                     count = cont.Count(); //数据数量
                 }
                 
-                var list = cont.ToPagedList(pageNum, size); //获取指定页码的数据
+                var list = (cont ?? Enumerable.Empty<web_userwordbuy>().AsQueryable()).ToPagedList(pageNum, size); //获取指定页码的数据
 
                 // The same page=1 normalisation as in UserList, so pageNav gets a URL that carries
                 // a page parameter.
