@@ -313,24 +313,65 @@ namespace SharePint.Tests
             }
         }
 
+        private long PressId(string name) => (long)site.Sql("SELECT Id FROM press_user WHERE UserName = @p0", name)[0][0];
+
         [Fact]
-        public void P12_UserListsAndAKeywordMatchingNobody()
+        public void P12_UsersFavouritesAndPurchasesOfThePress()
         {
-            using (var c = SignUp(NewName("p12-")))
+            string name = NewName("p12-");
+            using (var c = SignUp(name))
             {
-                Assert.Contains("共 0 条", Get(c, "/Press/User/UserList?sex=1"));
-                Assert.Contains("共 0 条", Get(c, "/Press/User/UserCollectList?keyword=nobody-" + Guid.NewGuid().ToString("N")));
-                Assert.Contains("共 0 条", Get(c, "/Press/User/UserWordBuyList?keyword=nobody-" + Guid.NewGuid().ToString("N") + "&stime=2020-01-01"));
+                // Users come to a press through its WeChat account, and buy on the front site.
+                long press = PressId(name);
+                site.Sql("INSERT INTO web_user (OpenId, NickName, Sex, PressId) VALUES (@p0, '小明', 1, @p1)", name, press);
+                long user = (long)site.Sql("SELECT Id FROM web_user WHERE OpenId = @p0", name)[0][0];
+                site.Sql("INSERT INTO web_usercollection (UerId, CollectionType, WordId, PressId) VALUES (@p0, 0, 0, @p1)", user, press);
+                site.Sql("INSERT INTO web_userwordbuy (UerId, WordId, Flag, PayTime, Price, PressId) VALUES (@p0, 0, 1, '2024-05-01 10:00:00', 5, @p1)", user, press);
+
+                Assert.Contains("共 1 条", Get(c, "/Press/User/UserList?sex=1&keyword=小明"));
+                Assert.Contains("共 0 条", Get(c, "/Press/User/UserList?sex=2"));
+                Assert.Contains("共 1 条", Get(c, "/Press/User/UserCollectList?keyword=" + name));
+                Assert.Contains("共 1 条", Get(c, "/Press/User/UserWordBuyList?userid=" + user + "&flag=1&stime=2024-05-01&etime=2024-05-02"));
+                Assert.Contains("共 0 条", Get(c, "/Press/User/UserWordBuyList?stime=2024-05-02"));
+                // A keyword matching nobody gives an empty list.
+                Assert.Contains("共 0 条", Get(c, "/Press/User/UserCollectList?keyword=nobody-" + name));
+                Assert.Contains("共 0 条", Get(c, "/Press/User/UserWordBuyList?keyword=nobody-" + name));
             }
+            using (var other = SignUp(NewName("p12b-")))
+                Assert.Contains("共 0 条", Get(other, "/Press/User/UserList"));
         }
 
         [Fact]
-        public void P13_WithdrawalsNeedABoundWeChatAndABalance()
+        public void P13_WithdrawalsStayWithinTheBalance()
         {
-            using (var c = SignUp(NewName("p13-")))
+            string name = NewName("p13-");
+            using (var c = SignUp(name))
             {
-                Assert.Contains("请先绑定提现的微信账户", Post(c, "/Press/Order/ShareWithdraw_Action", "yuan", "1"));
                 Assert.Contains("请先绑定提现的微信账户", Post(c, "/Press/Order/PutWithdraw_Action", "yuan", "1"));
+                long press = PressId(name);
+                // Bound on the phone (P3); share rate 20% and fee 10% set by the platform; 100 yuan of
+                // documents sold by the press itself and 100 yuan of documents it distributed.
+                site.Sql("UPDATE press_user SET PutOpenid = 'o-p13', PutName = '提现人', ShareRate = 20, SharePutRate = 10 WHERE Id = @p0", press);
+                site.Sql("INSERT INTO web_userwordbuy (UerId, WordId, Flag, Price, PressId) VALUES (1, 1, 1, 100, @p0)", press);
+                site.Sql("INSERT INTO web_userwordbuy (UerId, WordId, Flag, Price, FenxiaoId) VALUES (1, 1, 1, 100, @p0)", press);
+                site.Sql("INSERT INTO web_userwordbuy (UerId, WordId, Flag, Price, PressId) VALUES (1, 1, 0, 70, @p0)", press);
+
+                Assert.Contains("金额错误", Post(c, "/Press/Order/PutWithdraw_Action", "yuan", "0"));
+                Assert.Contains("最多可提现 100", Post(c, "/Press/Order/PutWithdraw_Action", "yuan", "100.5"));
+                Assert.Contains("提现申请提交成功", Post(c, "/Press/Order/PutWithdraw_Action", "yuan", "30"));
+                Assert.Contains("最多可提现 70", Post(c, "/Press/Order/PutWithdraw_Action", "yuan", "71"));
+                Assert.Matches("可提现 70(\\.0+)? 元", Get(c, "/Press/Order/PutWithdraw"));
+
+                Assert.Contains("最多可提现 20", Post(c, "/Press/Order/ShareWithdraw_Action", "yuan", "21"));
+                Assert.Contains("提现申请提交成功", Post(c, "/Press/Order/ShareWithdraw_Action", "yuan", "10"));
+                string share = Get(c, "/Press/Order/ShareWithdraw");
+                Assert.Matches("可提现 10(\\.0+)? 元", share);
+                Assert.Matches("<td>10(\\.0+)?</td><td>10</td><td>1(\\.0+)?</td><td>9(\\.0+)?</td><td>待处理", share);
+
+                // The dashboard shows the same balances.
+                string main = Get(c, "/Press/Admin/Main");
+                Assert.Matches("分发可提现</td><td>10(\\.0+)?<", main);
+                Assert.Matches("收入可提现</td><td>70(\\.0+)?<", main);
             }
         }
     }

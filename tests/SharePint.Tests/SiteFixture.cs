@@ -63,7 +63,7 @@ namespace SharePint.Tests
         public List<object[]> Sql(string sql, params object[] args)
         {
             var rows = new List<object[]>();
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db")))
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db") + ";Journal Mode=WAL"))
             using (var command = new SqliteCommand(sql, connection))
             {
                 connection.Open();
