@@ -188,7 +188,16 @@ namespace SharePint.Tests
                 Assert.Contains("已被绑定", Post(b, "/Press/Admin/BindingInfoAction", "xname", "乙", "xaddname", "乙", "xappid", appid,
                     "xappsercet", "", "xapptoken", "", "xappaeskey", "", "xpayid", "", "xpaykey", ""));
 
-                Assert.Contains("未绑定", Get(a, "/Press/Admin/CompanyAccount"));
+                // The payout WeChat is bound on the phone, at the address the page shows.
+                string page = Get(a, "/Press/Admin/CompanyAccount");
+                Assert.Contains("未绑定", page);
+                Assert.Contains("\"state\":false", Post(a, "/Press/Admin/IsBindWeiXinAction"));
+                string id = Regex.Match(page, @"/Oauth/PressBindWeiXin/(\d+)").Groups[1].Value;
+                using (var phone = site.SignInUser(NewName("o-p3-"), "收款人"))
+                    Assert.Contains("绑定成功", Post(phone, "/Oauth/PressBindWeiXin_Action", "id", id));
+                Assert.Contains("\"state\":true", Post(a, "/Press/Admin/IsBindWeiXinAction"));
+                Assert.Contains("当前绑定：收款人", Get(a, "/Press/Admin/CompanyAccount"));
+                Assert.Contains("解绑成功", Post(a, "/Press/Admin/NoBindWeiXinAction"));
                 Assert.Contains("\"state\":false", Post(a, "/Press/Admin/IsBindWeiXinAction"));
 
                 Assert.Contains("设置成功", Post(a, "/Press/Admin/ShowQrcodeAction", "xqrcode", "/Upload/qr.png", "xcode", "TG-A1"));
