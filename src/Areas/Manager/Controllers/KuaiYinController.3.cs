@@ -10,7 +10,7 @@ using SharePint.Context;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class KuaiYinController : Controller
+    public partial class KuaiYinController : Controller
     {
 
         public ActionResult OrderList1()
@@ -117,7 +117,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     dbRecords = db.Count();
                 }
-                var list = db.ToPagedList(page, currentPage);//分页
+                var list = (db ?? Enumerable.Empty<wky_order>().AsQueryable()).ToPagedList(page, currentPage);//分页
                 string rawUrl = Request.RawUrl;//获取分页url地址
                 // Makes sure the URL passed to pageNav always carries a page parameter, using "&"
                 // when a query string already exists and "?" otherwise.
