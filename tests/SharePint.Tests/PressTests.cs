@@ -226,7 +226,8 @@ namespace SharePint.Tests
                 Assert.Equal("/Manager/Admin/Error", b.GetAsync("/Press/Admin/FlashEdit/" + flash).Result.Headers.Location.OriginalString);
                 Assert.Contains("删除失败", Post(b, "/Press/Admin/FlashDel", "ids", flash));
                 // Approved by the platform, then edited: the banner waits for review again.
-                site.Sql("UPDATE web_flash SET Flag = 1 WHERE Id = @p0", flash);
+                using (var admin = site.SignInAdmin())
+                    Assert.Contains("审核已通过", Post(admin, "/Manager/Admin/FlashTg", "ids", flash));
                 Assert.Contains("已通过", Get(a, "/Press/Admin/FlashList"));
                 Assert.Contains("修改成功", Post(a, "/Press/Admin/FlashEdit_Action", "id", flash, "fname", "新横幅", "purl", "/f2.png", "furl", "/", "sort", "1", "ftype", "1"));
                 string list = Get(a, "/Press/Admin/FlashList");
@@ -363,9 +364,12 @@ namespace SharePint.Tests
             {
                 Assert.Contains("请先绑定提现的微信账户", Post(c, "/Press/Order/PutWithdraw_Action", "yuan", "1"));
                 long press = PressId(name);
-                // Bound on the phone (P3); share rate 20% and fee 10% set by the platform; 100 yuan of
-                // documents sold by the press itself and 100 yuan of documents it distributed.
-                site.Sql("UPDATE press_user SET PutOpenid = 'o-p13', PutName = '提现人', ShareRate = 20, SharePutRate = 10 WHERE Id = @p0", press);
+                // Bound on the phone (P3); share rate 20% and its fee 10% set by the platform.
+                using (var phone = site.SignInUser(NewName("o-p13-")))
+                    Assert.Contains("绑定成功", Post(phone, "/Oauth/PressBindWeiXin_Action", "id", press.ToString()));
+                using (var admin = site.SignInAdmin())
+                    Assert.Contains("信息保存成功", Post(admin, "/Manager/Admin/PressInfoSet", "id", press.ToString(), "x1", "20", "x2", "10", "x3", "0"));
+                // Bought on the front site: 100 yuan of documents of the press, 100 yuan it distributed, 70 unpaid.
                 site.Sql("INSERT INTO web_userwordbuy (UerId, WordId, Flag, Price, PressId) VALUES (1, 1, 1, 100, @p0)", press);
                 site.Sql("INSERT INTO web_userwordbuy (UerId, WordId, Flag, Price, FenxiaoId) VALUES (1, 1, 1, 100, @p0)", press);
                 site.Sql("INSERT INTO web_userwordbuy (UerId, WordId, Flag, Price, PressId) VALUES (1, 1, 0, 70, @p0)", press);
