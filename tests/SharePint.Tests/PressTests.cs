@@ -225,14 +225,8 @@ namespace SharePint.Tests
                 string flash = FirstId(a, "/Press/Admin/FlashList", "/Press/Admin/FlashEdit/");
                 Assert.Equal("/Manager/Admin/Error", b.GetAsync("/Press/Admin/FlashEdit/" + flash).Result.Headers.Location.OriginalString);
                 Assert.Contains("删除失败", Post(b, "/Press/Admin/FlashDel", "ids", flash));
-                // Approved by the platform, then edited: the banner waits for review again.
-                using (var admin = site.SignInAdmin())
-                    Assert.Contains("审核已通过", Post(admin, "/Manager/Admin/FlashTg", "ids", flash));
-                Assert.Contains("已通过", Get(a, "/Press/Admin/FlashList"));
                 Assert.Contains("修改成功", Post(a, "/Press/Admin/FlashEdit_Action", "id", flash, "fname", "新横幅", "purl", "/f2.png", "furl", "/", "sort", "1", "ftype", "1"));
-                string list = Get(a, "/Press/Admin/FlashList");
-                Assert.Contains("新横幅", list);
-                Assert.Contains("待审核", list);
+                Assert.Contains("新横幅", Get(a, "/Press/Admin/FlashList"));
             }
         }
 

@@ -943,7 +943,6 @@ namespace SharePint.Areas.Press.Controllers
                         getone.Url = furl;
                         getone.Sort = sort;
                         getone.Type = ftype;
-                        getone.Flag = 0;
                         return Json(ctx.SaveChanges() <= 0 ? new jsonback(false, "修改失败") : new jsonback(true, "修改成功"));
                     }
                     else
