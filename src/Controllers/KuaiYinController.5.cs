@@ -25,7 +25,7 @@ using App.Utils;
 
 namespace SharePint.Controllers
 {
-    public class KuaiYinController : Controller
+    public partial class KuaiYinController : Controller
     {
         /// <summary>
         /// Prints a paid order's documents on its cloud printer, then records that the user has
