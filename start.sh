@@ -15,7 +15,7 @@ export MONO_IOMAP=all
 if [ "${SKIP_BUILD:-}" != 1 ]; then
   dotnet build "$root/src/SharePint.csproj" -nologo -v q
 fi
-mkdir -p "$root/src/App_Data" "$root/src/Upload"
+mkdir -p "$root/src/App_Data" "$root/src/Upload/down"
 
 run=$(mktemp -d)
 pids=()

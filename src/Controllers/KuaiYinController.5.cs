@@ -36,7 +36,7 @@ namespace SharePint.Controllers
         public ActionResult OyePrint(int? id)
         {
             //验证登录状态
-            PubVar.UserLoginState("/AoPrinter/OyePrint/" + id);
+            PubVar.UserLoginState("/KuaiYin/OyePrint/" + id);
             // Print logs, order state and printer usage are all saved by the single SaveChanges at
             // the end, so they are stored together or not at all.
             using (SPContext db = new SPContext())
