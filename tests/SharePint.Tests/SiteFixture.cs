@@ -59,11 +59,26 @@ namespace SharePint.Tests
             return new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(3) };
         }
 
+        /// <summary>
+        /// A client signed in as a front user through the WeChat sign-in stand-in: the callback gets
+        /// code = openid|nickname|1 (0: does not follow the account) and the state the code checks.
+        /// </summary>
+        public HttpClient SignInUser(string openId, string nickname = "tester", bool follows = true)
+        {
+            var client = NewClient();
+            string code = Uri.EscapeDataString(openId + "|" + nickname + "|" + (follows ? "1" : "0"));
+            var answer = client.GetAsync("/User/BaseCallback?code=" + code + "&state=Torrevan").Result;
+            string to = answer.Headers.Location?.ToString() ?? "";
+            if (answer.StatusCode != HttpStatusCode.Found || to.StartsWith("/Error"))
+                throw new InvalidOperationException("sign-in refused: " + answer.StatusCode + " " + to);
+            return client;
+        }
+
         /// <summary>Runs SQL on the site's database (rows a tester would enter, or a check); answers the rows read.</summary>
         public List<object[]> Sql(string sql, params object[] args)
         {
             var rows = new List<object[]>();
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db")))
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(Root, "src", "App_Data", "SharePint.db") + ";Journal Mode=WAL"))
             using (var command = new SqliteCommand(sql, connection))
             {
                 connection.Open();
