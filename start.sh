@@ -16,6 +16,7 @@ if [ "${SKIP_BUILD:-}" != 1 ]; then
   dotnet build "$root/src/SharePint.csproj" -nologo -v q
 fi
 # Upload/files: the Manager printer import saves its upload there only when the folder exists.
+# Upload/down: the KuaiYin page counts save the PDFs they make there.
 mkdir -p "$root/src/App_Data" "$root/src/Upload/images" "$root/src/Upload/files" "$root/src/Upload/down"
 # Do/UploadFile turns text into PDF with ~/Assets/fonts/MicrosoftYaHei.ttf, a font the sources do not
 # hold: a CJK TrueType font of this machine (Debian's fonts-droid-fallback) stands in for it.

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using NPOI.XWPF.UserModel;
 using Xunit;
@@ -16,7 +14,6 @@ namespace SharePint.Tests
     [Collection("site")]
     public class KuaiYinTests
     {
-        private const string PayKey = "localtestpaykey0123456789abcdef0"; // wxPay_Key in src/Web.config
         private readonly SiteFixture site;
 
         public KuaiYinTests(SiteFixture site)
@@ -71,21 +68,6 @@ namespace SharePint.Tests
             return Msg(client.PostAsync("/KuaiYin/UserUploadImage", form).Result.Content.ReadAsStringAsync().Result);
         }
 
-        /// <summary>WeChat Pay's notice that an order is paid, signed with the merchant key (MD5, as WeChat Pay documents).</summary>
-        private static string PaidNotice(string orderNo, int fee)
-        {
-            var values = new SortedDictionary<string, string>(StringComparer.Ordinal)
-            {
-                ["return_code"] = "SUCCESS", ["result_code"] = "SUCCESS", ["appid"] = "wxlocaltestappid", ["mch_id"] = "1900000001",
-                ["nonce_str"] = Guid.NewGuid().ToString("N"), ["out_trade_no"] = orderNo, ["total_fee"] = fee.ToString(),
-                ["transaction_id"] = "4200" + DateTime.Now.Ticks,
-            };
-            using (var md5 = MD5.Create())
-                values["sign"] = string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(
-                    string.Join("&", values.Select(v => v.Key + "=" + v.Value)) + "&key=" + PayKey)).Select(b => b.ToString("X2")));
-            return "<xml>" + string.Concat(values.Select(v => $"<{v.Key}><![CDATA[{v.Value}]]></{v.Key}>")) + "</xml>";
-        }
-
         /// <summary>A paid order on the printer the way OyePrint leaves it (sent, printer job id jobId); its id.</summary>
         private string SentOrder(string openId, string jobId)
         {
@@ -132,8 +114,7 @@ namespace SharePint.Tests
             Assert.Equal("/KuaiYin/Error", Location(client, "/KuaiYin/OyePrint/" + order)); // unpaid: nothing printed
 
             string orderNo = (string)One("select OrderNo from wky_order where Id = @p0", order);
-            string answer = site.NewClient().PostAsync("/Pay/KuaiYinNotifyUrl", new StringContent(PaidNotice(orderNo, 80), Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
-            Assert.Contains("SUCCESS", answer);
+            Assert.Contains("交易成功", site.PayNotice("/Pay/KuaiYinNotifyUrl", orderNo));
             Assert.Contains("/KuaiYin/PrintOrder/" + order, Get(client, "/KuaiYin/OyePrint/" + order));
 
             var jobs = JArray.Parse(new HttpClient().GetStringAsync(site.StandinUrl + "/_standin/state/jobs").Result);
@@ -142,6 +123,11 @@ namespace SharePint.Tests
             var row = site.Sql("select PrintState, XmOrderNo from wky_order where Id = @p0", order).Single();
             Assert.Equal(1L, Convert.ToInt64(row[0]));
             Assert.Equal((string)job["id"], row[1]);
+
+            // Coming back later without a session: the sign-in returns to the print page.
+            var later = site.NewClient();
+            Assert.Equal("/User/Login", Location(later, "/KuaiYin/OyePrint/" + order));
+            Assert.Equal("/KuaiYin/OyePrint/" + order, Location(later, "/User/BaseCallback?code=o-ky-doc%7Ctester%7C1&state=Torrevan"));
         }
 
         [Fact]
@@ -166,6 +152,18 @@ namespace SharePint.Tests
 
             Assert.Contains("订单删除成功", Post(client, "/KuaiYin/DelMyOrder", "id", stuck));
             Assert.Empty(site.Sql("select Id from wky_order where Id = @p0", stuck));
+        }
+
+        [Fact]
+        public void AScanTheScannerReportsBecomesPrintable()
+        {
+            var client = site.SignInUser("o-ky-scan");
+            Printer("KYSCAN");
+            site.Sql("insert into wky_scanfile (UserId, ScanType, PrinterNo, OrderNo, ScanId, ScanState) values (@p0, 1, 'KYSCAN', 'S-1', 'scan-1', 0)", One("select Id from web_user where OpenId = 'o-ky-scan'"));
+            string scan = One("select Id from wky_scanfile where OrderNo = 'S-1'").ToString();
+
+            Assert.Equal("success", Get(site.NewClient(), "/KuaiYin/ScanNotifyUrl?thirdScanNo=S-1&scanId=scan-1&scanCode=00&fileName=scan.jpg&scanFileUrl=/s/1.jpg,/s/2.jpg&MD5=abc"));
+            Assert.Contains("页码 1 - 2", Get(client, $"/KuaiYin/ConOrderPrint/scan-{scan}-KYSCAN"));
         }
 
         [Fact]

@@ -17,7 +17,6 @@ namespace SharePint.Tests
     [Collection("site")]
     public class PrintingAndPaymentTests
     {
-        private const string PayKey = "localtestpaykey0123456789abcdef0"; // wxPay_Key in src/Web.config
         private readonly SiteFixture site;
 
         public PrintingAndPaymentTests(SiteFixture site)
@@ -88,27 +87,6 @@ namespace SharePint.Tests
             }
         }
 
-        private static string Md5Sign(System.Collections.Generic.IDictionary<string, string> values)
-        {
-            string text = string.Join("&", values.Where(v => v.Value != "").OrderBy(v => v.Key, StringComparer.Ordinal).Select(v => v.Key + "=" + v.Value)) + "&key=" + PayKey;
-            using (var md5 = MD5.Create())
-                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2")));
-        }
-
-        /// <summary>Posts WeChat Pay's payment notice for the order, signed as WeChat Pay signs it (or wrongly).</summary>
-        private string Notice(string path, string orderNo, bool signed = true)
-        {
-            var values = new System.Collections.Generic.Dictionary<string, string>
-            {
-                ["appid"] = "wxlocaltestappid", ["mch_id"] = "1900000001", ["nonce_str"] = Guid.NewGuid().ToString("N"),
-                ["out_trade_no"] = orderNo, ["result_code"] = "SUCCESS", ["return_code"] = "SUCCESS", ["total_fee"] = "1", ["transaction_id"] = "4200000001"
-            };
-            values["sign"] = signed ? Md5Sign(values) : new string('0', 32);
-            string xml = "<xml>" + string.Concat(values.Select(v => $"<{v.Key}><![CDATA[{v.Value}]]></{v.Key}>")) + "</xml>";
-            using (var client = site.NewClient())
-                return client.PostAsync(path, new StringContent(xml, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
-        }
-
         private JArray Standin(string table) => JArray.Parse(new HttpClient().GetStringAsync(site.StandinUrl + "/_standin/state/" + table).Result);
 
         private JToken StandinAdd(string table, string json) =>
@@ -150,7 +128,7 @@ namespace SharePint.Tests
                 string orderNo = (string)pay["obj"]["OrderNo"];
                 Assert.Equal("/Error/Print/订单未支付", Page(client, "/Do/AddJob/" + orderNo));
 
-                Assert.Contains("交易成功", Notice("/Do/PayNotifyUrl", orderNo));
+                Assert.Contains("交易成功", site.PayNotice("/Do/PayNotifyUrl", orderNo));
                 Assert.Contains("文件已发送到打印机", Page(client, "/Do/AddJob/" + orderNo));
                 Assert.Equal(new[] { 2, 2, 1 }, Standin("jobs").Where(j => (string)j["printer"] == "T1-MAC").Select(j => (int)j["pages"]));
                 Assert.Contains(orderNo, Page(client, "/Do/Order"));
@@ -237,7 +215,7 @@ namespace SharePint.Tests
                     ["appId"] = (string)repay["appId"], ["timeStamp"] = (string)repay["timeStamp"], ["nonceStr"] = (string)repay["nonceStr"],
                     ["package"] = (string)repay["package"], ["signType"] = "MD5"
                 };
-                Assert.Equal(Md5Sign(signed), (string)repay["signType"]);   // the pay signature travels as signType
+                Assert.Equal(SiteFixture.PayMd5Sign(signed), (string)repay["signType"]);   // the pay signature travels as signType
 
                 Assert.Equal("/Error/Print/无权查看其他用户的订单", Page(other, "/Do/MyOrderInfo/" + id));
                 Assert.False((bool)Post(other, "/Do/CancelUserOrder", ("id", id))["state"]);
@@ -289,7 +267,7 @@ namespace SharePint.Tests
                 Assert.Matches(@"^\d{12}\w{4}$", orderNo);
                 Assert.Equal($"/AoPrinter/PrintOrderPay/{id}", Page(client, "/AoPrinter/PrintPay/" + id));
 
-                Assert.Contains("交易成功", Notice("/Pay/NotifyUrl", orderNo));
+                Assert.Contains("交易成功", site.PayNotice("/Pay/NotifyUrl", orderNo));
                 Assert.Equal(1L, Number("select PayFlag from web_userprintorder where Id = @p0", id));
                 Assert.Single(site.Sql("select Id from web_userwordbuy where UerId = @p0", UserId("o-ao")));
                 Assert.Contains("文件已发送到打印机", Page(client, "/AoPrinter/PrintPay/" + id));
@@ -317,7 +295,7 @@ namespace SharePint.Tests
                 Assert.True((bool)Post(client, "/AoPrinter/PayPrint", ("id", id), ("couponId", (int)coupons[2]["id"]))["state"]);
                 var wx = site.Sql("select OrderNo, Balance from web_userwxorder where PrintOrderId = @p0", id)[0];
                 Assert.Equal(0.2m, Convert.ToDecimal(wx[1]));
-                Notice("/Pay/NotifyUrl", (string)wx[0]);
+                site.PayNotice("/Pay/NotifyUrl", (string)wx[0]);
                 Assert.Contains("文件已发送到打印机", Page(client, "/AoPrinter/PrintPay/" + id));
                 Assert.Single(Standin("jobs"), j => (string)j["orderNo"] == (string)wx[0] && (int)j["copies"] == 2);
                 Assert.Equal(2, (int)Standin("coupons").First(c => (int)c["id"] == (int)coupons[2]["id"])["state"]);   // used
@@ -361,11 +339,11 @@ namespace SharePint.Tests
             site.Sql(insert, "N-RECHARGE", user, 10, 1, 0, Scalar("select max(Id) from web_userrecharge"));
             site.Sql(insert, "N-CART", user, 1, 2, 0, 0);
 
-            Assert.Contains("FAIL", Notice("/Pay/NotifyUrl", "N-RECHARGE", signed: false));
+            Assert.Contains("FAIL", site.PayNotice("/Pay/NotifyUrl", "N-RECHARGE", signed: false));
             Assert.Equal(0m, Convert.ToDecimal(Scalar("select Balance from web_user where Id = @p0", user)));
             foreach (var no in new[] { "N-WORD", "N-RECHARGE", "N-CART" })
-                Assert.Contains("交易成功", Notice("/Pay/NotifyUrl", no));
-            Assert.Contains("订单不存在", Notice("/Pay/NotifyUrl", "N-RECHARGE"));   // a repeated notice credits nothing
+                Assert.Contains("交易成功", site.PayNotice("/Pay/NotifyUrl", no));
+            Assert.Contains("订单不存在", site.PayNotice("/Pay/NotifyUrl", "N-RECHARGE"));   // a repeated notice credits nothing
 
             Assert.Equal(3L, Number("select count(*) from web_userwxorder where UerId = @p0 and OrderFlag = 1", user));
             Assert.Equal(2m, Convert.ToDecimal(Scalar("select Price from web_userwordbuy where UerId = @p0", user)));

@@ -116,6 +116,28 @@ namespace SharePint.Tests
             return rows;
         }
 
+        /// <summary>WeChat Pay's MD5 signature of the values with the merchant key (wxPay_Key in src/Web.config).</summary>
+        public static string PayMd5Sign(IDictionary<string, string> values)
+        {
+            string text = string.Join("&", values.Where(v => v.Value != "").OrderBy(v => v.Key, StringComparer.Ordinal).Select(v => v.Key + "=" + v.Value)) + "&key=localtestpaykey0123456789abcdef0";
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return string.Concat(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2")));
+        }
+
+        /// <summary>Posts WeChat Pay's payment notice for the order to a notify action, signed as WeChat Pay signs it (or wrongly).</summary>
+        public string PayNotice(string path, string orderNo, bool signed = true)
+        {
+            var values = new Dictionary<string, string>
+            {
+                ["appid"] = "wxlocaltestappid", ["mch_id"] = "1900000001", ["nonce_str"] = Guid.NewGuid().ToString("N"),
+                ["out_trade_no"] = orderNo, ["result_code"] = "SUCCESS", ["return_code"] = "SUCCESS", ["total_fee"] = "1", ["transaction_id"] = "4200000001"
+            };
+            values["sign"] = signed ? PayMd5Sign(values) : new string('0', 32);
+            string xml = "<xml>" + string.Concat(values.Select(v => $"<{v.Key}><![CDATA[{v.Value}]]></{v.Key}>")) + "</xml>";
+            using (var client = NewClient())
+                return client.PostAsync(path, new StringContent(xml, System.Text.Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
+        }
+
         private void WaitUntilServing()
         {
             using (var client = NewClient())
