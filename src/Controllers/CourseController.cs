@@ -171,7 +171,7 @@ namespace SharePint.Controllers
                         //前台订单生成
                         web_userwxorder neworder = new web_userwxorder()
                         {
-                            OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                            OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                             UerId = user.Id,
                             Balance = course.Price,
                             OrderType = 3,
@@ -271,7 +271,7 @@ namespace SharePint.Controllers
                             //前台订单生成
                             web_userwxorder neworder = new web_userwxorder()
                             {
-                                OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                                OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                                 UerId = user.Id,
                                 Balance = 0,
                                 OrderType = 3,
@@ -365,13 +365,13 @@ namespace SharePint.Controllers
                             var order1 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 3 && m.OrderFlag == 1 && m.CourseId == id && (m.ChapterId == null || m.ChapterId == 0));
                             if (order1 == 0)
                             {
-                                var order2 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 4 && m.OrderFlag == 1 && m.CourseId == id && m.CodeId == codemodel.Id && (m.ChapterId == null || m.ChapterId == 0));
+                                var order2 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 5 && m.OrderFlag == 1 && m.CourseId == id && m.CodeId == codemodel.Id && (m.ChapterId == null || m.ChapterId == 0));
                                 if (order2 == 0)
                                 {
                                     //前台订单生成
                                     web_userwxorder neworder = new web_userwxorder()
                                     {
-                                        OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                                        OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                                         UerId = user.Id,
                                         Balance = 0,
                                         OrderType = 5,
@@ -464,7 +464,7 @@ namespace SharePint.Controllers
                         //前台订单生成
                         web_userwxorder neworder = new web_userwxorder()
                         {
-                            OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                            OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                             UerId = user.Id,
                             Balance = chapter.Price,
                             OrderType = 5,
@@ -576,13 +576,13 @@ namespace SharePint.Controllers
                             var order1 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 3 && m.OrderFlag == 1 && m.CourseId == chapter.CourseId && m.ChapterId == id);
                             if (order1 == 0)
                             {
-                                var order2 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 4 && m.OrderFlag == 1 && m.CourseId == id && m.ChapterId == id && m.CodeId == codemodel.Id);
+                                var order2 = spc.web_userwxorder.Count(m => m.UerId == user.Id && m.OrderType == 5 && m.OrderFlag == 1 && m.CourseId == chapter.CourseId && m.ChapterId == id && m.CodeId == codemodel.Id);
                                 if (order2 == 0)
                                 {
                                     //前台订单生成
                                     web_userwxorder neworder = new web_userwxorder()
                                     {
-                                        OrderNo = DateTime.Now.ToString("YYMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
+                                        OrderNo = DateTime.Now.ToString("yyMMddHHmmss") + TenPayUtil.BuildRandomStr(4),
                                         UerId = user.Id,
                                         Balance = 0,
                                         OrderType = 5,

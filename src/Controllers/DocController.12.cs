@@ -7,7 +7,6 @@ using System.Web;
 using System.Web.Mvc;
 using App.Utils;
 using iTextSharp.text.pdf;
-using JalbeNiaPrint.Helper;
 using Senparc.Weixin.TenPay;
 using Senparc.Weixin.TenPay.V2;
 using Senparc.Weixin.TenPay.V3;
@@ -129,7 +128,7 @@ namespace SharePint.Controllers
         //余额充值
         public ActionResult MyBalance()
         {
-            PubVar.UserLoginState("/Doc/FreeVip");
+            PubVar.UserLoginState("/Doc/MyBalance");
             var user = PubVar.GetLoginUser(SessionHelper.GetSession(PubVar.SessionOpenId).ToString());
             return View(user);
         }
