@@ -25,7 +25,7 @@ using App.Utils;
 
 namespace SharePint.Controllers
 {
-    public class KuaiYinController : Controller
+    public partial class KuaiYinController : Controller
     {
         /// <summary>
         /// Prints a paid order's documents on its cloud printer, then records that the user has
@@ -36,7 +36,7 @@ namespace SharePint.Controllers
         public ActionResult OyePrint(int? id)
         {
             //验证登录状态
-            PubVar.UserLoginState("/AoPrinter/OyePrint/" + id);
+            PubVar.UserLoginState("/KuaiYin/OyePrint/" + id);
             // Print logs, order state and printer usage are all saved by the single SaveChanges at
             // the end, so they are stored together or not at all.
             using (SPContext db = new SPContext())
