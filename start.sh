@@ -16,9 +16,10 @@ if [ "${SKIP_BUILD:-}" != 1 ]; then
   dotnet build "$root/src/SharePint.csproj" -nologo -v q
 fi
 # Folders the code writes into but never makes: uploads (Upload/files: the Manager printer and
-# document imports save their upload there only when it exists), the document import's error copies,
-# the school list published for the mini-programs (Json/school.json).
-mkdir -p "$root/src/App_Data" "$root/src/Upload/images" "$root/src/Upload/files" "$root/src/Upload/error" "$root/src/Json"
+# document imports save their upload there only when it exists; Upload/down: the KuaiYin page counts
+# save the PDFs they make there), the document import's error copies, the school list published for
+# the mini-programs (Json/school.json).
+mkdir -p "$root/src/App_Data" "$root/src/Upload/images" "$root/src/Upload/files" "$root/src/Upload/down" "$root/src/Upload/error" "$root/src/Json"
 # Do/UploadFile turns text into PDF with ~/Assets/fonts/MicrosoftYaHei.ttf, a font the sources do not
 # hold: a CJK TrueType font of this machine (Debian's fonts-droid-fallback) stands in for it.
 font=$root/src/Assets/fonts/MicrosoftYaHei.ttf
