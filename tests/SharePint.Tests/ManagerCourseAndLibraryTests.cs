@@ -19,6 +19,8 @@ namespace SharePint.Tests
     public class ManagerCourseAndLibraryTests
     {
         private const string Refused = "登录过期或没有该操作权限";
+        /// <summary>The publisher (press) whose shares the tests write: an id no signed-up press reaches.</summary>
+        private const int Press = 990015;
         private readonly SiteFixture site;
         private readonly HttpClient admin;
 
@@ -135,22 +137,22 @@ namespace SharePint.Tests
         public void J27_SharedCoursesAndChaptersAreAcceptedOnceAndCancelled()
         {
             string course = Unique("出版社课"), chapter = Unique("出版社章");
-            int shared = Insert("insert into web_course(CourseName,BelongId,IsShare,CreatId,Flag) values (@p0,5,1,5,1)", course);
-            int sharedChapter = Insert("insert into web_chapter(CourseId,Name,BelongId,IsShare,CreatId,Flag) values (@p0,@p1,5,1,5,1)", shared, chapter);
+            int shared = Insert("insert into web_course(CourseName,BelongId,IsShare,CreatId,Flag) values (@p0,@p1,1,@p1,1)", course, Press);
+            int sharedChapter = Insert("insert into web_chapter(CourseId,Name,BelongId,IsShare,CreatId,Flag) values (@p0,@p1,@p2,1,@p2,1)", shared, chapter, Press);
             int mine = Insert("insert into web_course(CourseName,BelongId,Flag) values (@p0,0,1)", Unique("本站课"));
 
             Assert.Contains(course, Get("/Manager/Course/CourseSharedNo?page=" + LastPage("web_course")));
             Assert.Contains("接受共享成功", Post("/Manager/Course/CourseSharedNo_Shared", "id", shared));
             int copy = Int("select Id from web_course where FromId = @p0", shared);
-            Assert.Equal(5, Int("select CreatId from web_course where Id = @p0", copy));
+            Assert.Equal(Press, Int("select CreatId from web_course where Id = @p0", copy));
             Assert.DoesNotContain(course, Get("/Manager/Course/CourseSharedNo?page=" + LastPage("web_course")));
-            Assert.Contains("<td>" + shared + "</td><td>5</td>", Get("/Manager/Course/CourseShared?page=" + (Int("select count(*) from web_course where BelongId = 0 and CreatId != 0 and FromId != 0") + 9) / 10));
+            Assert.Contains("<td>" + shared + "</td><td>" + Press + "</td>", Get("/Manager/Course/CourseShared?page=" + (Int("select count(*) from web_course where BelongId = 0 and CreatId != 0 and FromId != 0") + 9) / 10));
             Assert.Contains("取消共享成功", Post("/Manager/Course/CourseShared_Shared", "id", copy));
 
             Assert.Contains(chapter, Get("/Manager/Course/ChapterSharedNo?page=" + LastPage("web_chapter")));
             Assert.Contains("接受共享成功", Post("/Manager/Course/ChapterSharedNo_Shared", "id", sharedChapter, "cid", mine));
             Assert.Equal(mine, Int("select CourseId from web_chapter where FromId = @p0 and BelongId = 0", sharedChapter));
-            Assert.Equal(5, Int("select BelongId from web_chapter where Id = @p0", sharedChapter));
+            Assert.Equal(Press, Int("select BelongId from web_chapter where Id = @p0", sharedChapter));
             int chapterCopy = Int("select Id from web_chapter where FromId = @p0", sharedChapter);
             Assert.Contains("取消共享成功", Post("/Manager/Course/ChapterShared_Shared", "id", chapterCopy));
         }
@@ -289,7 +291,7 @@ namespace SharePint.Tests
         public void J36_SharedDocumentsAreAcceptedAsCopiesAndCancelled()
         {
             string word = Unique("共享文档");
-            int shared = Insert("insert into web_word(UserId,Flag,Name,IsShare,CreatId,BelongId) values (0,1,@p0,1,6,6)", word);
+            int shared = Insert("insert into web_word(UserId,Flag,Name,IsShare,CreatId,BelongId) values (0,1,@p0,1,@p1,@p1)", word, Press);
             int cls = Insert("insert into web_classtype(Name,BelongId) values (@p0,0)", Unique("类"));
             Assert.Contains(word, Get("/Manager/Word/WordSharedNo?page=" + LastPage("web_word")));
             Assert.Contains("接受共享成功", Post("/Manager/Word/WordSharedNo_Shared", "id", shared, "cid", cls, "aid", 0, "fid", 0));
