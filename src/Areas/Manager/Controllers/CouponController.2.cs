@@ -1,7 +1,6 @@
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using ManagerService;
 using PagedList;
 using System;
 using System.Linq;

@@ -14,7 +14,7 @@ using PagedList;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class CouponController : Controller
+    public partial class CouponController : Controller
     {
         #region 用户优惠券管理
         public ActionResult UserCouponList()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using SharePint.Context;
-using SharePint.Code.EnumCommand;
 using SharePint.Code;
 using PagedList;
 using SharePint.Code.PublicCommand;
@@ -15,7 +14,7 @@ namespace SharePint.Areas.Manager.Controllers
     /// (web_givecoupon). The list and form actions return views, and the write actions return a
     /// jsonback result with a success flag and a message.
     /// </summary>
-    public class CouponController : Controller
+    public partial class CouponController : Controller
     {
         /// <summary>
         /// 充值记录管理/！列表层

@@ -6,8 +6,6 @@ using SharePint.Context;
 using PagedList;
 using SharePint.Code.PublicCommand;
 using Aspose.Words;
-using SharePint.Code.WeChat;
-using SharePint.JoinWs;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Web.Mvc;
 using System.Web.WebPages;

@@ -2,14 +2,8 @@ using LiYinPrint;
 using Newtonsoft.Json;
 using PagedList;
 using SharePint.Code;
-using SharePint.Code.Message;
 using SharePint.Code.PublicCommand;
-using SharePint.Code.SPEnum;
-using SharePint.Code.ThirdParty.Sms;
 using SharePint.Context;
-using SharePint.Print;
-using SharePint.Print.yingtao;
-using SharePint.Service;
 using System;
 using System.Dynamic;
 using System.Linq;
@@ -17,12 +11,10 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.WebPages;
 using Newtonsoft.Json.Linq;
-using SharePint.Code.Hardware;
-using SharePint.Service.FrontEnd;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class UserController : Controller
+    public partial class UserController : Controller
     {
 
         //User控制器 - 用户余额流水记录

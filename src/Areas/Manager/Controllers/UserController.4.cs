@@ -11,7 +11,7 @@ using System.Web.WebPages;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class UserController : Controller
+    public partial class UserController : Controller
     {
 //----------------------------------------------------------------------------------------------用户返利记录管理
         public ActionResult UserProfitList()

@@ -1,10 +1,8 @@
-using LiYinPrint.LiYinDali.Service;
 using Newtonsoft.Json.Linq;
 using PagedList;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Models.Api;
 using System;
 using System.Linq;
 using System.Transactions;
@@ -17,7 +15,7 @@ using System.Web.WebPages;
 namespace SharePint.Areas.Manager.Controllers
 {
     //用户管理、字数管理模块
-    public class UserController : Controller
+    public partial class UserController : Controller
     {
         public ActionResult UserWordBuyList()
         {

@@ -9,7 +9,6 @@ using SharePint.Context;
 using SharePint.Code.PublicCommand;
 using PagedList;
 using Senparc.Weixin.TenPay.V3;
-using SharePint.Code.jsApiPay;
 using StringHelper = SharePint.Code.StringHelper;
 
 namespace SharePint.Areas.Manager.Controllers {

@@ -9,7 +9,7 @@ using System.Web.WebPages;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class UserController : Controller
+    public partial class UserController : Controller
     {
 
         public ActionResult UserList()
