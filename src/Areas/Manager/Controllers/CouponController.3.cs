@@ -83,9 +83,8 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // A keyword that matches no user clears the whole query rather than adding
-                        // a filter, so the date filters below are skipped and the count stays 0.
-                        usercoupon = null;
+                        // A keyword that matches no user leaves an empty list and a count of 0.
+                        usercoupon = usercoupon.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }
@@ -118,8 +117,6 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     totalCount = usercoupon.Count();
                 }
-                // When the keyword matched no user, usercoupon is null here and totalCount stays
-                // 0, so this call depends on how ToPagedList treats a null source.
                 var pageList = usercoupon.ToPagedList(pageIndex, pageSize);
                 string pageUrl = Request.RawUrl;
                 // Adds page=1 when absent so the page links built from pageUrl always carry a page

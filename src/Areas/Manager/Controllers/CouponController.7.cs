@@ -51,7 +51,7 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["groupid"]) && Request.Params["groupid"].Is<int>() && int.Parse(Request.Params["groupid"]) != 1000)
                 {
                     int groupid = int.Parse(Request.Params["groupid"]);
-                    query = query.Where(m => m.GroupId == groupid);
+                    query = query.Where(m => m.PrivilegeId == groupid);
                     ViewBag.groupid = groupid;
                 }   
                 // 1000 again means both used and unused coupons are listed.
@@ -74,7 +74,7 @@ namespace SharePint.Areas.Manager.Controllers
                         query = query.Where(m=>userids.Contains(m.UerId));
                     }
                     else {
-                        query = null;
+                        query = query.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }

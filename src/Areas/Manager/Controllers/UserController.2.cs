@@ -83,8 +83,8 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // With no matching users the query is dropped, so the total stays 0.
-                        resultlist = null;
+                        // With no matching users the list is empty, so the total stays 0.
+                        resultlist = resultlist.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }

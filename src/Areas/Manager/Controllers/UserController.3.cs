@@ -76,9 +76,9 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // When the keyword matches no customer, the query is dropped so the count
+                        // When the keyword matches no customer, the list is empty so the count
                         // stays 0 rather than listing every customer's records.
-                        q = null;
+                        q = q.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }

@@ -66,11 +66,11 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     var keyword = Request.Params["keyword"];
                     // The keyword is first turned into a set of user ids. When no user matches,
-                    // the query is set to null, the date filters below skip it, and count stays 0.
+                    // the list is empty and count stays 0.
                     var userids = PubVar.GetUserIds(keyword);
                     if (userids != null && userids.Any())
                         users = users.Where(m => userids.Contains(m.UerId));
-                    else users = null;
+                    else users = users.Where(m => false);
 
                     ViewBag.keyword = keyword;
                 }

@@ -91,9 +91,8 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // Null marks a keyword that matched no users, so the date filters are
-                        // skipped and count stays 0.
-                        userWithdrawpeplist = null;
+                        // A keyword that matched no users leaves the list empty and count 0.
+                        userWithdrawpeplist = userWithdrawpeplist.Where(m => false);
                     }
 
                     ViewBag.keyword = keyword;

@@ -74,7 +74,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        i = null;
+                        i = i.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }

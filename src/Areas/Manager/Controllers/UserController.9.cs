@@ -140,9 +140,8 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // A keyword that matches no user leaves list null rather than an empty
-                        // query.
-                        list = null;
+                        // A keyword that matches no user leaves an empty query.
+                        list = list.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }
@@ -171,7 +170,6 @@ namespace SharePint.Areas.Manager.Controllers
 
 
                 int count = 0;
-                // When list is null, count stays 0.
                 if (list != null)
                 {
                     // The total is counted separately because pageNav builds its links from it,
