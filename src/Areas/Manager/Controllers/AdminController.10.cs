@@ -7,19 +7,15 @@ using System.Web.WebPages;
 using SharePint.Code;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Code.suppler;
 using Aspose.Words;
 using System.Drawing;
 using PagedList;
 using System.Security.Cryptography;
 using Senparc.Weixin.MP.AdvancedAPIs.QrCode;
 using Senparc.Weixin.MP.CommonAPIs;
-using SharePint.Code.WebCode;
 using Senparc.Weixin.MP.AdvancedAPIs;
-using SharePint.Code.PrintCode;
 using LiYinPrint;
 using Newtonsoft.Json;
-using SharePint.Code.SuplerCode;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -232,7 +228,7 @@ namespace SharePint.Areas.Manager.Controllers
                         // SaveChanges returns 0 when nothing changed, for example when the banner
                         // already had Flag 2 and the same text, and that case is reported as
                         // failure.
-                        return Json(db.SaveChanges() <= 0 ? new jsonback(false, "操作失败") : new jsonback(true, "审核已通过"));
+                        return Json(db.SaveChanges() <= 0 ? new jsonback(false, "操作失败") : new jsonback(true, "已驳回"));
                     }
                     else
                     {
