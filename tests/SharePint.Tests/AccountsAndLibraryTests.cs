@@ -318,9 +318,10 @@ namespace SharePint.Tests
             string openId = Unique("o-sharer");
             using (var c = site.SignInUser(openId))
             {
-                if (site.Sql("select c_id from cpconfiginfo where no = 10001").Count == 0)
-                    Assert.Equal("/User/MySharedCodeResult", Location(c, "/User/MySharedCode"));
-                site.Sql("insert into cpconfiginfo (c_title, c_ht, no) select '分享开关', '1', 10001 where not exists (select 1 from cpconfiginfo where no = 10001)");
+                // The switch is the seeded settings row no 10001 that Manager's SetUserShared sets (J23).
+                site.Sql("update cpconfiginfo set c_ht = '0' where no = 10001");
+                Assert.Equal("/User/MySharedCodeResult", Location(c, "/User/MySharedCode"));
+                site.Sql("update cpconfiginfo set c_ht = '1' where no = 10001");
                 Get(c, "/User/MySharedCode");
                 Assert.Contains("您的专属分享码还有30天到期", Post(c, "/User/GetMySharedImage"));
             }
