@@ -1719,3 +1719,9 @@ INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
   (20020, '昵称字号', NULL, 10020),
   (20021, '昵称X', NULL, 10021),
   (20022, '昵称Y', NULL, 10022);
+-- J53: the quick-print help, disclaimer and about texts that KuaiYin/HelperSet shows and
+-- HelperSet_Action updates (it only updates rows that exist).
+INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
+  (10016, '快印帮助', '', 0),
+  (10017, '快印免责声明', '', 0),
+  (10018, '快印关于我们', '', 0);
