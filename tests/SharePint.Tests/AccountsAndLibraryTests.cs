@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static SharePint.Tests.SiteFixture;
 
 namespace SharePint.Tests
 {
@@ -31,17 +32,6 @@ namespace SharePint.Tests
         private object Value(string sql, params object[] args) => site.Sql(sql, args).Select(row => row[0]).FirstOrDefault();
 
         private int Id(string sql, params object[] args) => Convert.ToInt32(Value(sql, args));
-
-        private static string Post(HttpClient c, string url, params object[] kv) =>
-            c.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, kv.Length / 2)
-                .Select(i => new KeyValuePair<string, string>((string)kv[2 * i], kv[2 * i + 1].ToString())))).Result.Content.ReadAsStringAsync().Result;
-
-        private static string Get(HttpClient c, string url)
-        {
-            var response = c.GetAsync(url).Result;
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
-        }
 
         /// <summary>Where the answer redirects to (the site sends some of its Chinese redirect paths as raw UTF-8).</summary>
         private static string Location(HttpClient c, string url) =>

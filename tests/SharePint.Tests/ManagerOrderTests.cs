@@ -8,6 +8,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using NPOI.HSSF.UserModel;
 using SharePint.Code.PublicCommand;
 using Xunit;
+using static SharePint.Tests.SiteFixture;
 
 namespace SharePint.Tests
 {
@@ -36,17 +37,6 @@ namespace SharePint.Tests
         private int Int(string sql, params object[] values) => Convert.ToInt32(Value(sql, values));
 
         private int Insert(string sql, params object[] values) => Int(sql + "; select last_insert_rowid()", values);
-
-        private static string Post(HttpClient c, string url, params object[] kv) =>
-            c.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, kv.Length / 2)
-                .Select(i => new KeyValuePair<string, string>((string)kv[2 * i], kv[2 * i + 1].ToString())))).Result.Content.ReadAsStringAsync().Result;
-
-        private static string Get(HttpClient c, string url)
-        {
-            var response = c.GetAsync(url).Result;
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
-        }
 
         /// <summary>A one-page PDF under src/Upload (a file a user uploaded); answers its site path.</summary>
         private static string Pdf(string name)

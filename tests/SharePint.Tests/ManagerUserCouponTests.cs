@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Xunit;
+using static SharePint.Tests.SiteFixture;
 
 namespace SharePint.Tests
 {
@@ -30,11 +31,7 @@ namespace SharePint.Tests
 
         private int Int(string sql, params object[] values) => Convert.ToInt32(Value(sql, values));
 
-        private string Post(string url, params object[] kv) => Post(admin, url, kv);
-
-        private static string Post(HttpClient c, string url, params object[] kv) =>
-            c.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, kv.Length / 2)
-                .Select(i => new KeyValuePair<string, string>((string)kv[2 * i], kv[2 * i + 1].ToString())))).Result.Content.ReadAsStringAsync().Result;
+        private string Post(string url, params object[] kv) => SiteFixture.Post(admin, url, kv);
 
         private string Get(string url)
         {
@@ -237,7 +234,7 @@ namespace SharePint.Tests
             var stranger = site.NewClient();
             var login = stranger.GetAsync("/Manager/User/UserList").Result.Headers.Location;
             Assert.Equal("/Manager/Admin/Login", login.IsAbsoluteUri ? login.AbsolutePath : login.OriginalString);
-            Assert.Contains("登录过期或没有该操作权限", Post(stranger, "/Manager/Coupon/GroupCouponAdd_Action", "gid", 1, "num", 1, "pages", 1, "day", 1, "fremark", ""));
+            Assert.Contains("登录过期或没有该操作权限", SiteFixture.Post(stranger, "/Manager/Coupon/GroupCouponAdd_Action", "gid", 1, "num", 1, "pages", 1, "day", 1, "fremark", ""));
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Net.Http;
 using NPOI.HSSF.UserModel;
 using SharePint.Code.PublicCommand;
 using Xunit;
+using static SharePint.Tests.SiteFixture;
 
 namespace SharePint.Tests
 {
@@ -48,17 +49,6 @@ namespace SharePint.Tests
         }
 
         private int ShopId(string name) => Convert.ToInt32(Value("select Id from x_printshop where UserName=@p0", name));
-
-        private static string Post(HttpClient c, string url, params object[] kv) =>
-            c.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, kv.Length / 2)
-                .Select(i => new KeyValuePair<string, string>((string)kv[2 * i], kv[2 * i + 1].ToString())))).Result.Content.ReadAsStringAsync().Result;
-
-        private static string Get(HttpClient c, string url)
-        {
-            var response = c.GetAsync(url).Result;
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
-        }
 
         private static string Location(HttpClient c, string url)
         {

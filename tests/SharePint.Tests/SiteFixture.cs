@@ -138,6 +138,19 @@ namespace SharePint.Tests
                 return client.PostAsync(path, new StringContent(xml, System.Text.Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Posts a form of name/value pairs; answers the body.</summary>
+        public static string Post(HttpClient c, string url, params object[] kv) =>
+            c.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, kv.Length / 2)
+                .Select(i => new KeyValuePair<string, string>((string)kv[2 * i], kv[2 * i + 1].ToString())))).Result.Content.ReadAsStringAsync().Result;
+
+        /// <summary>GETs a page that must answer 200; answers the body.</summary>
+        public static string Get(HttpClient c, string url)
+        {
+            var response = c.GetAsync(url).Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
         private void WaitUntilServing()
         {
             using (var client = NewClient())
