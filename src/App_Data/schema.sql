@@ -1735,6 +1735,32 @@ INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
   (22, '分享2', '0', 22),
   (23, '分享%', '30', 23),
   (24, '分享天数', '7', 24);
+-- J23: the sharing and scan rewards and the share poster's layout, which SetUserShared_Action only
+-- updates, keyed by no 10001-10022 (c_id 20001-20022, clear of J07/J08's c_id); no value, so the
+-- poster's readers use their own defaults and the campaign is off until the admin sets it.
+INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
+  (20001, '分享活动开关', NULL, 10001),
+  (20002, '分享赠券', NULL, 10002),
+  (20003, '分享赠送数量', NULL, 10003),
+  (20004, '分享赠送张数', NULL, 10004),
+  (20005, '分享券有效天数', NULL, 10005),
+  (20006, '扫码赠券', NULL, 10006),
+  (20007, '扫码赠送数量', NULL, 10007),
+  (20008, '扫码赠送张数', NULL, 10008),
+  (20009, '扫码券有效天数', NULL, 10009),
+  (20010, '海报底图', NULL, 10010),
+  (20011, '二维码宽', NULL, 10011),
+  (20012, '二维码X', NULL, 10012),
+  (20013, '二维码Y', NULL, 10013),
+  (20014, '说明', NULL, 10014),
+  (20015, '显示头像', NULL, 10015),
+  (20016, '头像宽', NULL, 10016),
+  (20017, '头像X', NULL, 10017),
+  (20018, '头像Y', NULL, 10018),
+  (20019, '显示昵称', NULL, 10019),
+  (20020, '昵称字号', NULL, 10020),
+  (20021, '昵称X', NULL, 10021),
+  (20022, '昵称Y', NULL, 10022);
 -- J53: the quick-print help, disclaimer and about texts that KuaiYin/HelperSet shows and
 -- HelperSet_Action updates (it only updates rows that exist).
 INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES

@@ -6,8 +6,6 @@ using SharePint.Context;
 using PagedList;
 using SharePint.Code.PublicCommand;
 using Aspose.Words;
-using SharePint.Code.WeChat;
-using SharePint.JoinWs;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Web.Mvc;
 using System.Web.WebPages;
@@ -85,8 +83,8 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // With no matching users the query is dropped, so the total stays 0.
-                        resultlist = null;
+                        // With no matching users the list is empty, so the total stays 0.
+                        resultlist = resultlist.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }

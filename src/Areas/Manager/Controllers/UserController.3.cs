@@ -2,14 +2,8 @@ using LiYinPrint;
 using Newtonsoft.Json;
 using PagedList;
 using SharePint.Code;
-using SharePint.Code.Message;
 using SharePint.Code.PublicCommand;
-using SharePint.Code.SPEnum;
-using SharePint.Code.ThirdParty.Sms;
 using SharePint.Context;
-using SharePint.Print;
-using SharePint.Print.yingtao;
-using SharePint.Service;
 using System;
 using System.Dynamic;
 using System.Linq;
@@ -17,12 +11,10 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.WebPages;
 using Newtonsoft.Json.Linq;
-using SharePint.Code.Hardware;
-using SharePint.Service.FrontEnd;
 
 namespace SharePint.Areas.Manager.Controllers
 {
-    public class UserController : Controller
+    public partial class UserController : Controller
     {
 
         //User控制器 - 用户余额流水记录
@@ -84,9 +76,9 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // When the keyword matches no customer, the query is dropped so the count
+                        // When the keyword matches no customer, the list is empty so the count
                         // stays 0 rather than listing every customer's records.
-                        q = null;
+                        q = q.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using SharePint.Code;
-using SharePint.Code.CommonCommand;
 using SharePint.Code.PublicCommand;
 using SharePint.Context;
-using SharePint.Code.Config;
 using Senparc.Weixin.MP.AdvancedAPIs.OAuth;
 using OAuthAccessTokenResult = Senparc.Weixin.MP.AdvancedAPIs.OAuth.OAuthAccessTokenResult;
 using System.Data.Entity.Infrastructure;
@@ -93,9 +91,8 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // Null marks a keyword that matched no users, so the date filters are
-                        // skipped and count stays 0.
-                        userWithdrawpeplist = null;
+                        // A keyword that matched no users leaves the list empty and count 0.
+                        userWithdrawpeplist = userWithdrawpeplist.Where(m => false);
                     }
 
                     ViewBag.keyword = keyword;
