@@ -42,25 +42,17 @@ namespace SharePint.Tests
         private int LastPage(string table) => Math.Max(1, (Int("select count(*) from " + table + " where IsShare = 1 and CreatId != 0 and Id not in " +
             "(select FromId from " + table + " where BelongId = 0 and CreatId != 0 and FromId != 0)") + 9) / 10);
 
-        private HttpResponseMessage Send(string url, params object[] kv) =>
-            admin.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, kv.Length / 2)
-                .Select(i => new KeyValuePair<string, string>((string)kv[2 * i], kv[2 * i + 1].ToString())))).Result;
+        private string Post(string url, params object[] kv) => SiteFixture.Post(admin, url, kv);
 
-        private string Post(string url, params object[] kv) => Send(url, kv).Content.ReadAsStringAsync().Result;
+        private string Get(string url) => SiteFixture.Get(admin, url);
 
         /// <summary>Posts a form the action answers with a redirect; answers where it leads.</summary>
         private string PostRedirect(string url, params object[] kv)
         {
-            var response = Send(url, kv);
+            var response = admin.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, kv.Length / 2)
+                .Select(i => new KeyValuePair<string, string>((string)kv[2 * i], kv[2 * i + 1].ToString())))).Result;
             Assert.Equal(HttpStatusCode.Found, response.StatusCode);
             return response.Headers.Location.OriginalString;
-        }
-
-        private string Get(string url)
-        {
-            var response = admin.GetAsync(url).Result;
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
         }
 
         private static object[] CourseForm(string name, int group, decimal price) => new object[]
@@ -375,9 +367,8 @@ namespace SharePint.Tests
         {
             var anonymous = site.NewClient();
             Assert.Equal("/Manager/Admin/Login", anonymous.GetAsync("/Manager/Course/Index").Result.Headers.Location.OriginalString);
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "ids", "1" }, { "sum", "1" } });
-            Assert.Contains(Refused, anonymous.PostAsync("/Manager/Course/CodeAdd_Action", form).Result.Content.ReadAsStringAsync().Result);
-            Assert.Contains(Refused, anonymous.PostAsync("/Manager/Word/WordImport_Action", form).Result.Content.ReadAsStringAsync().Result);
+            Assert.Contains(Refused, SiteFixture.Post(anonymous, "/Manager/Course/CodeAdd_Action", "ids", 1, "sum", 1));
+            Assert.Contains(Refused, SiteFixture.Post(anonymous, "/Manager/Word/WordImport_Action"));
         }
     }
 }
