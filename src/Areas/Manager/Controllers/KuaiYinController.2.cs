@@ -66,7 +66,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        vm = null;
+                        vm = vm.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }
@@ -95,7 +95,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     count = vm.Count();
                 }
-                var list = (vm ?? Enumerable.Empty<wky_message>().AsQueryable()).ToPagedList(page, PageItemNumber);//获取分割后的
+                var list = vm.ToPagedList(page, PageItemNumber);//获取分割后的
                 //加载分割后的HTML
                 string RawUrl = Request.RawUrl;
                 if (Request.QueryString["page"] == null)

@@ -84,9 +84,9 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // No customer matches the keyword, so the query is dropped: the later date
-                        // filters are skipped and the record count stays 0.
-                        db = null;
+                        // No customer matches the keyword, so the query is left empty and the
+                        // record count stays 0.
+                        db = db.Where(m => false);
                     }
                     ViewBag.keyword = x;
                 }
@@ -117,7 +117,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     dbRecords = db.Count();
                 }
-                var list = (db ?? Enumerable.Empty<wky_order>().AsQueryable()).ToPagedList(page, currentPage);//分页
+                var list = db.ToPagedList(page, currentPage);//分页
                 string rawUrl = Request.RawUrl;//获取分页url地址
                 // Makes sure the URL passed to pageNav always carries a page parameter, using "&"
                 // when a query string already exists and "?" otherwise.

@@ -83,9 +83,9 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // When the keyword matches no user, data is set to null so the date
-                        // filters and the count below skip it, and the count stays 0.
-                        data = null;
+                        // When the keyword matches no user, data is left empty and the count
+                        // stays 0.
+                        data = data.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }
@@ -120,7 +120,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     count = data.Count();
                 }
-                var list = (data ?? Enumerable.Empty<web_userwxorder>().AsQueryable()).ToPagedList(pageindex, pagesize);
+                var list = data.ToPagedList(pageindex, pagesize);
                 string urlStr = Request.RawUrl;
                 // With no page in the query string, page=1 is appended, using "&" if a query
                 // string already exists and "?" otherwise, so the URL passed to the pager always

@@ -99,7 +99,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        model = null;
+                        model = model.Where(m => false);
                     }
 
 
@@ -145,7 +145,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     count = model.Count();
                 }
-                IPagedList<web_userprintorder> list = (model ?? Enumerable.Empty<web_userprintorder>().AsQueryable()).ToPagedList(page, pageSize);
+                IPagedList<web_userprintorder> list = model.ToPagedList(page, pageSize);
                 //设置当前连接
                 string oriUrl = Request.RawUrl;
                 // With no page parameter in the address, "page=1" is appended, using "&" if a

@@ -79,7 +79,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        _queryable = null;
+                        _queryable = _queryable.Where(m => false);
                     }
                     
 
@@ -114,7 +114,7 @@ namespace SharePint.Areas.Manager.Controllers
                     count = _queryable.Count();
                 }
                 //5.分页方法
-                IPagedList<s_order> query = (_queryable ?? Enumerable.Empty<s_order>().AsQueryable()).ToPagedList(pageIndex, pageSize);
+                IPagedList<s_order> query = _queryable.ToPagedList(pageIndex, pageSize);
                 //5.2. 执行发页方法
                 string canshu = Request.RawUrl;
                 if (Request.QueryString["page"] == null)

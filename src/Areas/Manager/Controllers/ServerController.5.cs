@@ -74,7 +74,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        query = null;
+                        query = query.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }
@@ -107,7 +107,7 @@ namespace SharePint.Areas.Manager.Controllers
 
 
                 // A page number past the last page gives an empty list.
-                var list = (query ?? Enumerable.Empty<s_printorder>().AsQueryable()).ToPagedList(pageindex, pagenum);
+                var list = query.ToPagedList(pageindex, pagenum);
                 //构建url
                 string pageurl = Request.RawUrl;
                 // This makes the url always carry a page parameter for pageNav, e.g.

@@ -167,9 +167,8 @@ namespace SharePint.Areas.Press.Controllers
                     }
                     else
                     {
-                        // When no user matches the keyword, cont becomes null. count then stays 0
-                        // instead of running a query.
-                        cont = null;
+                        // When no user matches the keyword, cont is left empty and count stays 0.
+                        cont = cont.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }
@@ -180,7 +179,7 @@ namespace SharePint.Areas.Press.Controllers
                 {
                     count = cont.Count(); //数据数量
                 }
-                var list = (cont ?? Enumerable.Empty<web_usercollection>().AsQueryable()).ToPagedList(pageNum, size); //获取指定页码的数据
+                var list = cont.ToPagedList(pageNum, size); //获取指定页码的数据
 
                 string url = Request.RawUrl; //当前地址
                 if (Request.QueryString["page"] == null)
@@ -278,7 +277,7 @@ namespace SharePint.Areas.Press.Controllers
                     }
                     else
                     {
-                        cont = null;
+                        cont = cont.Where(m => false);
                     }
                     ViewBag.keyword = keyword;
                 }
@@ -322,7 +321,7 @@ namespace SharePint.Areas.Press.Controllers
                     count = cont.Count(); //数据数量
                 }
                 
-                var list = (cont ?? Enumerable.Empty<web_userwordbuy>().AsQueryable()).ToPagedList(pageNum, size); //获取指定页码的数据
+                var list = cont.ToPagedList(pageNum, size); //获取指定页码的数据
 
                 // The same page=1 normalisation as in UserList, so pageNav gets a URL that carries
                 // a page parameter.
