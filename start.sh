@@ -48,6 +48,8 @@ cat > "$root/src/App_Data/Local.config" <<CONF
 CONF
 
 run=$(mktemp -d)
+# nginx started as root runs its workers as nobody: they must reach the body temp folders inside.
+chmod 711 "$run"
 pids=()
 cleanup() {
   for p in "${pids[@]}"; do kill "$p" 2>/dev/null || true; done

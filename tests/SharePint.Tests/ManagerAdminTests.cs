@@ -215,8 +215,11 @@ namespace SharePint.Tests
                 return client.PostAsync("/Manager/Base/" + action, content).Result.Content.ReadAsStringAsync().Result;
             }
 
-            string image = Upload("ImgUpload", "Img_btn", "a.png", "png");
+            // A picture of real size (100 KB: over nginx's memory buffer, so its body goes through nginx's temp folder).
+            string picture = string.Concat(Enumerable.Range(0, 20000).Select(i => i.ToString("D5")));
+            string image = Upload("ImgUpload", "Img_btn", "a.png", picture);
             Assert.Matches("\"msg\":\"/Upload/image/\\d{8}/[^\"]+\\.png\"", image);
+            Assert.Equal(picture, client.GetStringAsync(image.Split(new[] { "\"msg\":\"" }, StringSplitOptions.None)[1].Split('"')[0]).Result);
             Assert.Contains("上传图片格式只能为", Upload("ImgUpload", "Img_btn", "a.exe", "exe"));
             Assert.Contains("\"state\":true", Upload("FileUpload", "Img_btn2", "a.pdf", "pdf"));
 
