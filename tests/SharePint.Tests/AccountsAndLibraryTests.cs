@@ -272,7 +272,10 @@ namespace SharePint.Tests
                 Assert.Contains("印文已存在云盘", Post(c, "/User/DownloadFileAction", "id", word));
                 file = Id("select Id from web_file where DownId = @p0", word);
                 Assert.Contains("/User/MyPanLook/" + file, Get(c, "/User/MyPan"));
-                Get(c, "/User/MyPanLook/" + file);
+                // The preview link: the viewer page, with the document's address after '#', relative to the page.
+                var look = Regex.Match(Get(c, "/User/MyPanLook/" + file), "href=\"(/Assets/plugins/viewerjs/)#([^\"]+)\"").Groups;
+                Get(c, look[1].Value);
+                Assert.Equal("%PDF-1.4", Get(c, new Uri(new Uri(site.BaseUrl + look[1].Value), look[2].Value).AbsolutePath));
             }
             using (var stranger = site.SignInUser(Unique("o-peeker")))
             {
