@@ -12,10 +12,13 @@ namespace SharePint.Code
     public static class ImgHelper
     {
         /// <summary>
-        /// 缩放到指定宽高
+        /// 等比缩放到指定宽高之内
         /// </summary>
         public static Image ZoomImage(Image src, int width, int height)
         {
+            double scale = System.Math.Min((double)width / src.Width, (double)height / src.Height);
+            width = (int)(src.Width * scale);
+            height = (int)(src.Height * scale);
             var bitmap = new Bitmap(width, height);
             using (var g = Graphics.FromImage(bitmap))
             {

@@ -72,7 +72,7 @@ namespace SharePint.Code
             string rooturl = request.CurrentExecutionFilePath;
             var permissioninfo = WebCache.CreateInstance().Getpermissioninfo().FirstOrDefault(c => c.p_zhixing != "" && rooturl == c.p_zhixing);
             if (permissioninfo == null) { return null; }
-            if (admin.a_atid.IndexOf(permissioninfo.p_id.ToString(), StringComparison.Ordinal) < 0)
+            if (!PublicCommand.StringCommand.CreateInstance().StrsToInts(admin.a_atid, ',').Contains(permissioninfo.p_id))
             {
                 return null;
             }
@@ -89,7 +89,7 @@ namespace SharePint.Code
             string rooturl = request.CurrentExecutionFilePath;
             var permissioninfo = WebCache.CreateInstance().Getpermissioninfo().FirstOrDefault(c => c.p_url != "" && rooturl.Contains(c.p_url));
             if (permissioninfo == null) { return null; }
-            if (admin.a_atid.IndexOf(permissioninfo.p_id.ToString(), StringComparison.Ordinal) < 0)
+            if (!PublicCommand.StringCommand.CreateInstance().StrsToInts(admin.a_atid, ',').Contains(permissioninfo.p_id))
             {
                 return null;
             }

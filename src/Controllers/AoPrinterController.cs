@@ -972,6 +972,7 @@ namespace SharePint.Controllers
                                 var danjia = decimal.Parse(print.Price.ToString()) / 100;
                                 foreach (var item in printDetails)
                                 {
+                                    item.PrintSum = copies;
                                     if (item.WordId > 0)
                                     {
                                         var activeWord = db.web_word.FirstOrDefault(m => m.Id == item.WordId);
@@ -1410,7 +1411,7 @@ namespace SharePint.Controllers
                         List<RechargeCard> cards = UserCenterHelper.GetUserRechargeCardList(print?.printingid ?? 0, user.unionId);
                         if (cards != null)
                         {
-                            if (cards.Sum(m => m.Balance) >= wxorder.Balance)
+                            if (cards.Sum(m => m.Balance) >= (int)(wxorder.Balance * 100))
                             {
                                 RechargeCardConsumeResult result = UserCenterHelper.RechargeCardConsume(user.unionId, print?.printingid ?? 0, wxorder.OrderNo, (int)(wxorder.Balance * 100));
                                 if (result.State)
@@ -1540,6 +1541,7 @@ namespace SharePint.Controllers
                                         }
                                         if (db.SaveChanges() > 0)
                                         {
+                                            PubVar.DealFirstWordFreePrint(wxorder);
                                             return Json(new JsonMsg().TransmitResult(true, "储值卡支付成功", id));
                                         }
                                         return Json(new JsonMsg().TransmitResult(false, "创建支付订单失败"));
@@ -1753,6 +1755,7 @@ namespace SharePint.Controllers
                             db.web_userwxorder.Add(wxorder);
                             if (db.SaveChanges() > 0)
                             {
+                                PubVar.DealFirstWordFreePrint(wxorder);
                                 return Json(new JsonMsg().TransmitResult(true, "资料购买成功，请打印！"));
                             }
                             return Json(new JsonMsg().TransmitResult(false, "订单支付信息创建失败，请刷新该页面！"));

@@ -656,6 +656,7 @@ namespace SharePint.Controllers
                                 Sort = 999
                             };
                             context.web_styletype.Add(styleInfo);
+                            context.SaveChanges();
                             classinfo.StyleId = styleInfo.Id;
                         }
                     }

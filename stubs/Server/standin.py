@@ -5,10 +5,11 @@ Stands in for: the user centre, coupon, recharge-card and PC print-order platfor
 (SharePint.Code.UserCenterHelper: the *.example hosts and the fixed IP 203.0.113.10:8080), the
 print-shop partner register (OauthController), the recharge QR code (AoPrinterController), the
 school-list notices (WordGradeController), the Oye printer cloud upload (PubVar.PostForm to
-p.oyewifi.com), the printer platform behind stubs/Lib/LiYinPrint and the SMS gateway behind
-stubs/Lib/Aliyun. The site reaches it as its HTTP proxy (start.sh sets http_proxy for the
-FastCGI server; Web.config's system.net/defaultProxy uses it): plain requests carry the absolute
-URI, https hosts come through CONNECT and get TLS with the certificate start.sh makes.
+p.oyewifi.com), the printer platform behind stubs/Lib/LiYinPrint, the SMS gateway behind
+stubs/Lib/Aliyun and the WeChat avatars (wx-avatar.example, named by stubs/Lib/Senparc). The
+site reaches it as its HTTP proxy (start.sh sets http_proxy for the FastCGI server; Web.config's
+system.net/defaultProxy uses it): plain requests carry the absolute URI, https hosts come through
+CONNECT and get TLS with the certificate start.sh makes.
 
     python3 standin.py [--port 18900] [--state DIR] [--site SRC] [--cert PEM --key PEM]
 
@@ -26,7 +27,7 @@ printers (printerId; page/colour/duplex lists, prices [{colour, page, duplex, pr
 Money is in fen. Example: curl -d '{"unionid":"u1","reductionmoney":200}' \
     http://127.0.0.1:18900/_standin/add/coupons
 """
-import argparse, datetime, json, math, os, re, ssl, threading, uuid
+import argparse, datetime, hashlib, json, math, os, re, ssl, struct, threading, uuid, zlib
 from email.parser import BytesParser
 from email.policy import HTTP
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -472,8 +473,16 @@ def send_sms(b):
     return {"Code": "OK", "Message": "OK", "BizId": str(row["id"]), "RequestId": uuid.uuid4().hex}
 
 
+def avatar(path):
+    """A WeChat avatar (host wx-avatar.example): a 132 x 132 PNG in a colour taken from the path."""
+    n, colour = 132, hashlib.md5(path.encode("utf-8")).digest()[:3]
+    chunk = lambda kind, data: struct.pack(">I", len(data)) + kind + data + struct.pack(">I", zlib.crc32(kind + data))
+    return (b"\x89PNG\r\n\x1a\n" + chunk(b"IHDR", struct.pack(">IIBBBBB", n, n, 8, 2, 0, 0, 0))
+            + chunk(b"IDAT", zlib.compress((b"\x00" + colour * n) * n)) + chunk(b"IEND", b""))
+
+
 def route(method, host, path, q, ctype, raw):
-    """Answers one request: (status, JSON-able object or str)."""
+    """Answers one request: (status, JSON-able object, str or PNG bytes)."""
     try:
         b = json.loads(raw.decode("utf-8")) if raw.strip() else {}
         b = b if isinstance(b, dict) else {}
@@ -505,6 +514,8 @@ def route(method, host, path, q, ctype, raw):
         return printer_api(m.group(1), q, b)
     if path == "/SendSms":
         return 200, send_sms(b)
+    if host == "wx-avatar.example":
+        return 200, avatar(path)
     return 404, {"code": 404, "msg": "no stand-in for %s %s%s" % (method, host, path)}
 
 
@@ -560,9 +571,9 @@ class Handler(BaseHTTPRequestHandler):
                 save()
             except Exception as e:  # a stand-in answers 500 like a broken server would
                 status, out = 500, {"msg": "%s: %s" % (type(e).__name__, e)}
-        data = (out if isinstance(out, str) else json.dumps(out, ensure_ascii=False)).encode("utf-8")
+        data = out if isinstance(out, bytes) else (out if isinstance(out, str) else json.dumps(out, ensure_ascii=False)).encode("utf-8")
         self.send_response(status)
-        self.send_header("Content-Type", "text/plain; charset=utf-8" if isinstance(out, str) else "application/json; charset=utf-8")
+        self.send_header("Content-Type", "image/png" if isinstance(out, bytes) else "text/plain; charset=utf-8" if isinstance(out, str) else "application/json; charset=utf-8")
         self.send_header("Content-Length", str(len(data)))
         self.end_headers()
         self.wfile.write(data)

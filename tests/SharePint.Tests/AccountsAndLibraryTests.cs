@@ -322,6 +322,42 @@ namespace SharePint.Tests
         }
 
         [Fact]
+        public void SharePosterIsDrawnWithTheWeChatAvatar()
+        {
+            string bg = "/Upload/images/poster-bg.png";
+            using (var image = new System.Drawing.Bitmap(600, 800))
+                image.Save(Path.Combine(SiteFixture.Root, "src") + bg, System.Drawing.Imaging.ImageFormat.Png);
+            string openId = Unique("o-poster");
+            using (var c = site.SignInUser(openId))
+            {
+                // Rows 10001 (sharing on), 10010 (the background) and 10015 (draw the avatar) as the Manager sets them.
+                site.Sql("update cpconfiginfo set c_ht = '1' where no in (10001, 10015)");
+                site.Sql("update cpconfiginfo set c_ht = @p0 where no = 10010", bg);
+                try
+                {
+                    Get(c, "/Do/ShareCoupon");
+                }
+                finally
+                {
+                    site.Sql("update cpconfiginfo set c_ht = null where no in (10001, 10010, 10015)");
+                }
+            }
+            int id = UserId(openId);
+            Assert.Equal($"/Upload/down/qrcode/{id}_head.png", Value("select HeadImgUrl from web_user where Id = @p0", id));
+            Assert.True(File.Exists(Path.Combine(SiteFixture.Root, "src", "Upload", "images", id + ".png")));
+        }
+
+        [Fact]
+        public void ASentDocumentPointsAtItsNewAuthorType()
+        {
+            string author = Unique("作者");
+            using (var c = site.SignInUser(Unique("o-sender")))
+                Assert.Contains("印文发布成功", Post(c, "/User/UserSendWord", "cname", "投稿", "cauthor", author, "price", 0, "cclassid", 1, "cstyleid", 1,
+                    "cimg", "", "wfile", "/Upload/sent.pdf", "ccon", "简介", "cimg1", "", "cimg2", "", "xpage", 1));
+            Assert.Equal(Id("select Id from web_styletype where Name = @p0", author), Id("select StyleId from web_word where Remark = @p0", author));
+        }
+
+        [Fact]
         public void PayoutWeChatAccountsAreBoundOnce()
         {
             string name = Unique("p");

@@ -87,8 +87,12 @@ namespace SharePint.Tests
 
             string card = Msg(Post(client, "/KuaiYin/UserCard_Action", "serverId1", "ky-front", "serverId2", "ky-back"));
             string url = (string)One("select FileUrl from wky_file where Id = @p0", card);
-            using (var page = Image.FromFile(Path.Combine(SiteFixture.Root, "src") + url))
+            using (var page = new Bitmap(Path.Combine(SiteFixture.Root, "src") + url))
+            {
                 Assert.Equal(new Size(1240, 1754), page.Size);
+                // Each 800 x 500 photo keeps its proportions in its 500 x 662 box (500 x 312, at y 170 and 800): blue, white between, blue.
+                Assert.Equal(new[] { true, false, true }, new[] { 300, 650, 900 }.Select(y => page.GetPixel(600, y).R < 150));
+            }
 
             string series = Msg(Post(client, "/KuaiYin/UserUploadImages", "serverIds", "ky-front,ky-back,"));
             Assert.Contains("页码 1 - 2", Get(client, $"/KuaiYin/ConOrderPrint/file-{series}-KYPHOTO"));

@@ -76,6 +76,14 @@ namespace SharePint.Tests
             Assert.Equal("/Manager/Admin/Login", Redirect(limited, "/Manager/Admin/AdminInfoList"));
             Assert.Contains(Refused, Post(limited, "/Manager/Admin/permission_type_add", "nametxt", "越权类型", "sort", "1"));
 
+            // Entries are whole ids of the list: 13 (Main) and 127 grant neither 1, 3 nor 27 (admin_info_add).
+            Post(admin, "/Manager/Admin/admin_info_add", "logintxt", "limited13", "passwordtxt", "secret13", "nametxt", "受限", "phonetxt", "1", "rows", "13,127");
+            var main = site.SignInAdmin("limited13", "secret13");
+            Get(main, "/Manager/Admin/Main");
+            Assert.Equal("/Manager/Admin/Login", Redirect(main, "/Manager/Admin/PermissionTypeList"));
+            Assert.Equal("/Manager/Admin/Login", Redirect(main, "/Manager/Admin/AdminInfoList"));
+            Assert.Contains(Refused, Post(main, "/Manager/Admin/admin_info_add", "logintxt", "x13", "passwordtxt", "x", "nametxt", "越权", "phonetxt", "1", "rows", "1"));
+
             string id = Scalar("select a_id from admininfo where a_loginname = 'limited1'").ToString();
             Assert.Contains("修改成功", Post(admin, "/Manager/Admin/admin_info_qiyong", "currentid", id, "rootid", "false"));
             Assert.Contains("该账号已被禁用", Assert.Throws<InvalidOperationException>(() => site.SignInAdmin("limited1", "secret1")).Message);

@@ -334,12 +334,15 @@ namespace SharePint.Tests
                 long press = PressId(name);
                 site.Sql("INSERT INTO web_user (OpenId, NickName, Sex, PressId) VALUES (@p0, '小明', 1, @p1)", name, press);
                 long user = (long)site.Sql("SELECT Id FROM web_user WHERE OpenId = @p0", name)[0][0];
-                site.Sql("INSERT INTO web_usercollection (UerId, CollectionType, WordId, PressId) VALUES (@p0, 0, 0, @p1)", user, press);
+                // The front stores a document favourite as CollectionType 1 (Home/UserWordCollect).
+                site.Sql("INSERT INTO web_usercollection (UerId, CollectionType, WordId, PressId) VALUES (@p0, 1, 0, @p1)", user, press);
                 site.Sql("INSERT INTO web_userwordbuy (UerId, WordId, Flag, PayTime, Price, PressId) VALUES (@p0, 0, 1, '2024-05-01 10:00:00', 5, @p1)", user, press);
 
                 Assert.Contains("共 1 条", Get(c, "/Press/User/UserList?sex=1&keyword=小明"));
                 Assert.Contains("共 0 条", Get(c, "/Press/User/UserList?sex=2"));
                 Assert.Contains("共 1 条", Get(c, "/Press/User/UserCollectList?keyword=" + name));
+                string documents = Regex.Match(Get(c, "/Press/User/UserCollectList"), "<option value=\"(\\d+)\"[^>]*>印文</option>").Groups[1].Value;
+                Assert.Contains("共 1 条", Get(c, "/Press/User/UserCollectList?keyword=" + name + "&type=" + documents));
                 Assert.Contains("共 1 条", Get(c, "/Press/User/UserWordBuyList?userid=" + user + "&flag=1&stime=2024-05-01&etime=2024-05-02"));
                 Assert.Contains("共 0 条", Get(c, "/Press/User/UserWordBuyList?stime=2024-05-02"));
                 // A keyword matching nobody gives an empty list.

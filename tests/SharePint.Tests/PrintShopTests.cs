@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using NPOI.HSSF.UserModel;
 using SharePint.Code.PublicCommand;
 using Xunit;
@@ -64,8 +65,8 @@ namespace SharePint.Tests
 
         private int PrinterId(string mac) => Convert.ToInt32(Value("select Id from x_syvenia_printers where Mac=@p0", mac));
 
-        private static string Price(HttpClient c, string action, int printer, string color, int price, int id = 0) =>
-            Post(c, "/PrintShop/Device/" + action, "id", id, "printid", printer, "pagesize", "A4", "printcolor", color, "duplex", "One", "price", price, "flag", 1,
+        private static string Price(HttpClient c, string action, int printer, string color, int price, int id = 0, string duplex = "单面") =>
+            Post(c, "/PrintShop/Device/" + action, "id", id, "printid", printer, "pagesize", "A4", "printcolor", color, "duplex", duplex, "price", price, "flag", 1,
                 "pagea", 10, "pricea", price - 5, "pageb", 50, "priceb", price - 10, "pagec", 100, "pricec", price - 15);
 
         private void Order(int shop, int from, string no, int pages, decimal total, string time, int pmid = 0) =>
@@ -110,7 +111,7 @@ namespace SharePint.Tests
             int shop = ShopId(name);
             Assert.Contains("添加成功", AddPrinter(c, mac));
             int printer = PrinterId(mac);
-            Assert.Contains("添加成功", Price(c, "PrintPriceAdd_Action", printer, "Black", 50));
+            Assert.Contains("添加成功", Price(c, "PrintPriceAdd_Action", printer, "黑白", 50));
             Order(shop, 1, Unique("W"), 10, 2.5m, "2026-03-01 09:00:00.000");
             Order(shop, 2, Unique("K"), 4, 1m, "2026-03-01 10:00:00.000");
             string payout = Unique("PM");
@@ -213,17 +214,22 @@ namespace SharePint.Tests
             var c = Shop(Unique("s6"));
             AddPrinter(c, mac);
             int printer = PrinterId(mac);
-            Assert.Contains("添加成功", Price(c, "PrintPriceAdd_Action", printer, "Black", 50));
-            Assert.Contains("当前打印机的打印价格已设置", Price(c, "PrintPriceAdd_Action", printer, "Black", 60));
-            Assert.Contains("添加成功", Price(c, "PrintPriceAdd_Action", printer, "Color", 150));
-            int black = Convert.ToInt32(Value("select Id from x_printprice where PrintId=@p0 and PrintColor='Black'", printer));
+            // The form's first colour and sides, as a shop posts them, are the values a front order is priced by: 12 pages at 0.50.
+            string form = Get(c, "/PrintShop/Device/PrintPriceAdd");
+            Func<string, string> first = name => Regex.Match(form, "name=\"" + name + "\"><option(?: value=\"([^\"]*)\")?[^>]*>([^<]*)<").Groups.Cast<Group>().Skip(1).First(g => g.Success).Value;
+            Assert.Contains("添加成功", Price(c, "PrintPriceAdd_Action", printer, first("printcolor"), 50, duplex: first("duplex")));
+            using (var user = site.SignInUser(Unique("o-s6")))
+                Assert.Contains("\"unitprice\":0.5,\"printpages\":12", Post(user, "/KuaiYin/GetPrinterPrice", "pid", printer, "ps", 1, "pe", 12, "multi", 1, "copies", 1, "type", "A4", "color", "黑白", "duplex", "单面"));
+            Assert.Contains("当前打印机的打印价格已设置", Price(c, "PrintPriceAdd_Action", printer, "黑白", 60));
+            Assert.Contains("添加成功", Price(c, "PrintPriceAdd_Action", printer, "彩色", 150));
+            int black = Convert.ToInt32(Value("select Id from x_printprice where PrintId=@p0 and PrintColor='黑白'", printer));
 
-            Assert.Contains("当前打印机的打印价格已设置", Price(c, "PrintPriceEdit_Action", printer, "Color", 70, black));
-            Assert.Contains("修改成功", Price(c, "PrintPriceEdit_Action", printer, "Black", 45, black));
-            Assert.Contains("记录未变更", Price(c, "PrintPriceEdit_Action", printer, "Black", 45, black));
+            Assert.Contains("当前打印机的打印价格已设置", Price(c, "PrintPriceEdit_Action", printer, "彩色", 70, black));
+            Assert.Contains("修改成功", Price(c, "PrintPriceEdit_Action", printer, "黑白", 45, black));
+            Assert.Contains("记录未变更", Price(c, "PrintPriceEdit_Action", printer, "黑白", 45, black));
             Assert.Equal("45,40,35", Value("select Price||','||PriceA||','||PriceB from x_printprice where Id=@p0", black));
 
-            string filtered = Get(c, "/PrintShop/Device/PrintPriceList?printid=" + printer + "&pagesize=A4&printcolor=Color&duplex=1000");
+            string filtered = Get(c, "/PrintShop/Device/PrintPriceList?printid=" + printer + "&pagesize=A4&printcolor=彩色&duplex=1000");
             Assert.Single(filtered.Split(new[] { "PrintPriceEdit/" }, StringSplitOptions.None).Skip(1));
             Assert.Equal(2, Get(c, "/PrintShop/Device/PrintPrice/" + printer).Split(new[] { "PrintPriceEdit/" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("删除成功", Post(c, "/PrintShop/Device/PrinterPriceDel", "ids", black));

@@ -255,9 +255,9 @@ namespace SharePint.Tests
             Printer("T6-MAC", 30);
             using (var client = site.SignInUser("o-ao"))
             {
-                int id = CartOrder(client, "o-ao", 3, 1.00m, 0, 2);
+                int id = CartOrder(client, "o-ao", 3, 1.00m, 0, 1);
                 Assert.Contains($"/AoPrinter/BuyWordOk/{id}?printer=T6-MAC", Page(client, "/AoPrinter/SelectPrinter/" + id));
-                Assert.Contains("打印费 1.8 元，合计 2.8 元", Page(client, $"/AoPrinter/BuyWordOk/{id}?printer=T6-MAC"));   // 3 pages x2 at 0.30 + 1.00 document
+                Assert.Contains("打印费 0.9 元，合计 1.9 元", Page(client, $"/AoPrinter/BuyWordOk/{id}?printer=T6-MAC"));   // 3 pages at 0.30 + 1.00 document
                 var money = Post(client, "/AoPrinter/GetOrderMoney", ("id", id), ("td", 2), ("mac", "T6-MAC"), ("copies", 2), ("type", "A4"),
                     ("color", "黑白"), ("duplex", "双面"), ("direction", "纵向"), ("multi", 1));
                 Assert.Equal("￥2.20", (string)money["obj"]["alljiaStr"]);   // 3 pages two-sided = 2 sheets, x2 at 0.30, + 1.00 document
@@ -271,7 +271,7 @@ namespace SharePint.Tests
                 Assert.Equal(1L, Number("select PayFlag from web_userprintorder where Id = @p0", id));
                 Assert.Single(site.Sql("select Id from web_userwordbuy where UerId = @p0", UserId("o-ao")));
                 Assert.Contains("文件已发送到打印机", Page(client, "/AoPrinter/PrintPay/" + id));
-                Assert.Single(Standin("jobs"), j => (string)j["printer"] == "T6-MAC");
+                Assert.Contains("\"io_setting_page_copies\":\"2\"", (string)Assert.Single(Standin("jobs"), j => (string)j["printer"] == "T6-MAC")["io_data"]);   // the copies paid for
             }
         }
 
@@ -308,19 +308,24 @@ namespace SharePint.Tests
         {
             using (var client = site.SignInUser("o-card"))
             {
-                var card = StandinAdd("cards", "{\"printingid\":1,\"name\":\"50元卡\",\"balance\":5000,\"buymoney\":4500}");
-                StandinAdd("userCards", "{\"unionid\":\"union_o-card\",\"cardId\":" + card["id"] + "}");
-                int id = CartOrder(client, "o-card", 3, 0m, 0, 1);
-                Assert.Contains("储值卡余额 50.00 元", Page(client, $"/AoPrinter/BuyWord/{id}?printer=1001"));
+                var card = StandinAdd("cards", "[{\"printingid\":1,\"name\":\"1元卡\",\"balance\":100,\"buymoney\":100},{\"printingid\":1,\"name\":\"5元卡\",\"balance\":500,\"buymoney\":450}]");
+                StandinAdd("userCards", "{\"unionid\":\"union_o-card\",\"cardId\":" + card[0]["id"] + "}");
+                int id = CartOrder(client, "o-card", 4, 0m, 1, 3);
+                Assert.Contains("打印费 1.6 元", Page(client, $"/AoPrinter/BuyWord/{id}?printer=1001"));   // 4 pages x2 at 0.20, the first copy free
+                Assert.Equal("储值卡余额不足", (string)Post(client, "/AoPrinter/PayPrintByBalance", ("id", id))["msg"]);
+                Assert.Equal(100, (int)Standin("userCards").Single(c => (string)c["unionid"] == "union_o-card")["balance"]);
+                StandinAdd("userCards", "{\"unionid\":\"union_o-card\",\"cardId\":" + card[1]["id"] + "}");
                 Assert.Equal("储值卡支付成功", (string)Post(client, "/AoPrinter/PayPrintByBalance", ("id", id))["msg"]);
                 Assert.Equal(1L, Number("select PayFlag from web_userprintorder where Id = @p0", id));
-                Assert.Equal(4940, (int)Standin("userCards").First(c => (string)c["unionid"] == "union_o-card")["balance"]);
+                Assert.Equal(440, Standin("userCards").Where(c => (string)c["unionid"] == "union_o-card").Sum(c => (int)c["balance"]));
+                Assert.Contains("打印费 2.4 元", Page(client, $"/AoPrinter/BuyWord/{id}?printer=1001"));   // the free copy is spent
 
                 int free = CartOrder(client, "o-card", 2, 0m, 1, 1);
                 Assert.Contains("本单免费", Page(client, $"/AoPrinter/BuyWord/{free}?printer=1001") + Page(client, "/AoPrinter/PrintOrderPay/" + free));
                 Assert.True((bool)Post(client, "/AoPrinter/ZorePrint", ("id", free))["state"]);
                 Assert.Equal(1L, Number("select PayFlag from web_userprintorder where Id = @p0", free));
                 Assert.Contains("文件已发送到打印机", Page(client, "/AoPrinter/PrintPay/" + free));
+                Assert.Equal(1L, Number("select count(*) from web_word_freeprint where WordId = (select max(Id) from web_word where FileUrl = @p0)", "/Upload/test-o-card.pdf"));
             }
         }
 

@@ -6,7 +6,8 @@
 // nickname and whether that user follows the account; the page returns to the project's redirect_uri
 // with code = "openid|nickname|1" (1 follows, 0 does not; nickname and flag may be left out).
 // The access token of that sign-in is the code itself; unionid = "union_" + openid.
-// UserApi.Info answers from what sign-in and the subscribe/unsubscribe messages told it.
+// UserApi.Info answers from what sign-in and the subscribe/unsubscribe messages told it; each user's
+// avatar (headimgurl) is an address on the host wx-avatar.example, which the stand-in server draws.
 // QR codes: a plain picture holding the scene id as text (not a scannable code), drawn into
 // ~/Upload/wxqrcode/{ticket}.png; GetShowQrCodeUrl gives its address under the Domain setting.
 // Media: MediaApi.Get writes the picture the tester put at ~/App_Data/WxMedia/{mediaId}.jpg.
@@ -60,6 +61,9 @@ namespace Senparc.Weixin
             lock (Users)
                 Users[openId] = (Users.TryGetValue(openId, out var user) ? user.nickname : openId, follows);
         }
+
+        /// <summary>The user's avatar address; the stand-in server (through the proxy setting) answers it with a picture.</summary>
+        public static string Avatar(string openId) => "http://wx-avatar.example/mmopen/" + Uri.EscapeDataString(openId ?? "") + "/132";
 
         public static (string nickname, bool follows) Get(string openId)
         {
@@ -145,7 +149,7 @@ namespace Senparc.Weixin.MP.AdvancedAPIs
             return new UserInfoJson
             {
                 subscribe = user.follows ? 1 : 0, nickname = user.nickname, sex = 0,
-                city = "", country = "", province = "", headimgurl = "", unionid = "union_" + openId
+                city = "", country = "", province = "", headimgurl = WeixinUsers.Avatar(openId), unionid = "union_" + openId
             };
         }
     }
@@ -169,7 +173,7 @@ namespace Senparc.Weixin.MP.AdvancedAPIs
             return new OAuthUserInfo
             {
                 openid = openId, nickname = WeixinUsers.Get(openId).nickname, sex = 0,
-                province = "", city = "", country = "", headimgurl = "", unionid = "union_" + openId
+                province = "", city = "", country = "", headimgurl = WeixinUsers.Avatar(openId), unionid = "union_" + openId
             };
         }
     }

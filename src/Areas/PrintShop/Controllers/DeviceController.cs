@@ -522,7 +522,7 @@ namespace SharePint.Areas.PrintShop.Controllers
                 }
 
 
-                ViewBag.printcolor = 1000;// 彩色黑白--Color：彩色，Black：黑色
+                ViewBag.printcolor = 1000;// 彩色黑白--彩色，黑白
                 if (!string.IsNullOrEmpty(Request.Params["printcolor"]) && Request.Params["printcolor"] != "1000")
                 {
                     string printcolor = Request.Params["printcolor"];
@@ -531,7 +531,7 @@ namespace SharePint.Areas.PrintShop.Controllers
                 }
 
 
-                ViewBag.duplex = 1000;//单面打  或双面打印------One:单面，Two：双面
+                ViewBag.duplex = 1000;//单面打  或双面打印------单面，双面
                 if (!string.IsNullOrEmpty(Request.Params["duplex"]) && Request.Params["duplex"] != "1000")
                 {
                     string duplex = Request.Params["duplex"];
