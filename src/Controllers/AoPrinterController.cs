@@ -1782,7 +1782,7 @@ namespace SharePint.Controllers
                 var user = PubVar.GetLoginUser(SessionHelper.GetSession(PubVar.SessionOpenId).ToString());
                 if (id > 0)
                 {
-                    var order = db.web_userwxorder.FirstOrDefault(m => m.OrderType == 4 && m.PrintOrderId == id && m.OrderFlag == 1);
+                    var order = db.web_userwxorder.FirstOrDefault(m => (m.OrderType == 4 || m.OrderType == 2) && m.PrintOrderId == id && m.OrderFlag == 1);
                     if (order != null)
                     {
                         var orderPrint = db.web_userprintorder.FirstOrDefault(m => m.Id == id && m.UerId == user.Id);

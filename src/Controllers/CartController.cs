@@ -243,7 +243,8 @@ namespace SharePint.Controllers
                             PrintSetting = 1,
                             AddTime = DateTime.Now,
                             OrderNo = string.Format("{0:yyMMddHHmmssfff}{1}", DateTime.Now, user.Id),
-                            PorP = 1
+                            PorP = 1,
+                            multi = 1
                         };
                         db.web_userprintorder.Add(order);
                         if (db.SaveChanges() > 0)

@@ -316,7 +316,7 @@ namespace SharePint.Controllers
 
                                 #region 打印印文
 
-                                if (order.OrderType == 4)
+                                if (order.OrderType == 4 || order.OrderType == 2)
                                 {
                                     var porder = db.web_userprintorder.FirstOrDefault(m => m.Id == order.PrintOrderId);
                                     if (porder != null)

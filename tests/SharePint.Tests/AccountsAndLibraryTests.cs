@@ -234,28 +234,47 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void CartCheckoutShowsItsResultPagesOnlyForAPaidOrder()
+        public void CartCheckoutIsPaidThenPrintedAndFollowsThePrinter()
         {
             string openId = Unique("o-checkout");
-            int word = Word(Unique("w"), "2");
+            int word = Word(Unique("w"), "2"), other = Word(Unique("w"), "1");
             using (var c = site.SignInUser(openId))
             {
                 Post(c, "/Home/AddWordToCart", "id", word);
-                string cart = Value("select Id from web_cart where WordId = @p0", word).ToString();
+                Post(c, "/Home/AddWordToCart", "id", other);
+                string cart = string.Join(",", site.Sql("select Id from web_cart where WordId in (@p0, @p1)", word, other).Select(r => r[0]));
                 string order = Regex.Match(Post(c, "/Cart/CreatOrder", "carts", cart), "\"obj\":(\\d+)").Groups[1].Value;
                 Assert.Empty(site.Sql("select Id from web_cart where WordId = @p0", word));
                 Get(c, "/Cart/SelectPrinter/" + order);
                 Assert.Contains("打印机已离线", Post(c, "/Cart/RightPrinter", "id", order, "pno", "", "pname", "P", "lng", "1", "lat", "1", "sid", "1", "sname", "S"));
                 Assert.Contains("打印机选择成功", Post(c, "/Cart/RightPrinter", "id", order, "pno", "1001", "pname", "P", "lng", "1", "lat", "1", "sid", "1", "sname", "S", "saddress", "A"));
-                Assert.Contains("S P（A），资料费 2 元", Get(c, "/Cart/PrintOrder/" + order));
+                Assert.Contains("S P（A），资料费 3 元", Get(c, "/Cart/PrintOrder/" + order));
                 Assert.Contains("paySign ", Get(c, "/Cart/PrintOrderPay/" + order));
                 foreach (var page in new[] { "PayResult", "PrintResultSuccess", "PrintResultError" })
                     Assert.Equal("/Cart/PrintOrderPay/" + order, Location(c, "/Cart/" + page + "/" + order));
+                Assert.Equal("/AoPrinter/PrintOrderPay/" + order, Location(c, "/AoPrinter/PrintPay/" + order));
                 Assert.Contains("打印中", Post(c, "/Cart/GetOrderPrintState", "id", order));
+
+                string orderNo = Value("select OrderNo from web_userwxorder where PrintOrderId = @p0 and OrderType = 2", order).ToString();
+                Assert.Contains("交易成功", site.PayNotice("/Pay/NotifyUrl", orderNo));
+                Assert.Equal(1, Id("select PayFlag from web_userprintorder where Id = @p0", order));
+                Assert.Equal(2, Id("select count(*) from web_userwordbuy where UerId = @p0 and WordId in (@p1, @p2)", UserId(openId), word, other));
+                string print = Regex.Match(Get(c, "/Cart/PayResult/" + order), "href=\"(/AoPrinter/PrintPay/\\d+)\"").Groups[1].Value;
+                Assert.Contains("文件已发送到打印机", Get(c, print));
+                var numbers = site.Sql("select PrinterOrderNo from web__userprintorderdetial where OrderId = @p0", order).Select(r => (string)r[0]).ToList();
+                var jobs = Newtonsoft.Json.Linq.JArray.Parse(new HttpClient().GetStringAsync(site.StandinUrl + "/_standin/state/jobs").Result);
+                Assert.Equal(2, numbers.Count(n => n != ""));
+                Assert.Equal(numbers.OrderBy(n => n), jobs.Where(j => (string)j["orderNo"] == orderNo).Select(j => (string)j["platformNo"]).OrderBy(n => n));
+
+                // The printer platform reports each job's state; the order follows it.
+                Post(c, "/Cart/PrintTaskNotifyUrl", "orderNo", numbers[0], "orderStatus", 7);
+                Assert.Contains("/Cart/PrintResultError/" + order, Post(c, "/Cart/GetOrderPrintState", "id", order));
+                Post(c, "/Cart/PrintTaskNotifyUrl", "orderNo", numbers[0], "orderStatus", 6);
+                Assert.Contains("/Cart/PrintResultSuccess/" + order, Post(c, "/Cart/GetOrderPrintState", "id", order));
+                Get(c, "/Cart/PrintResultSuccess/" + order);
             }
             using (var stranger = site.SignInUser(Unique("o-stranger")))
                 Assert.StartsWith("/Error/Index/", Location(stranger, "/Cart/PrintOrder/" + Value("select PrintOrderId from web_userwxorder where UerId = @p0", UserId(openId))));
-            Assert.Equal(new[] { 2, 0 }, site.Sql("select OrderType, OrderFlag from web_userwxorder where UerId = @p0", UserId(openId))[0].Select(Convert.ToInt32));
         }
 
         [Fact]
