@@ -116,7 +116,7 @@ namespace SharePint.Tests
             string session = SignIn(openId);
             Assert.True((bool)Call("GetUserIsSetSchoolInfo", "sessionId", session)["data"]);
             Assert.Equal(0, (int)Call("SetUserSchoolInfo", "sessionId", session, "schoolId", school, "collegeId", college, "professionId", profession)["code"]);
-            Assert.Equal(4, (int)Call("SetUserSchoolInfo", "sessionId", session, "schoolId", school, "collegeId", college, "professionId", profession)["code"]);
+            Assert.Equal(0, (int)Call("SetUserSchoolInfo", "sessionId", session, "schoolId", school, "collegeId", college, "professionId", profession)["code"]);
             Assert.False((bool)Call("GetUserIsSetSchoolInfo", "sessionId", session)["data"]);
             Assert.Equal("专A" + tag, (string)Call("GetUserProfessionInfo", "sessionId", session)["data"]["name"]);
             Assert.Contains("专A" + tag, Standin("users"));

@@ -289,9 +289,9 @@ namespace SharePint.Areas.App.Controllers {
                         user.stu_profession = professionId;
 
                         // SaveChanges returns the number of rows written; zero, for example when
-                        // the same ids are saved again, is reported as a database error and the
-                        // names are not synced.
-                        if(context.SaveChanges() > 0) {
+                        // the same ids are saved again, still counts as success and the names are
+                        // synced.
+                        if(context.SaveChanges() >= 0) {
                             // Names are looked up after the save so the user center receives
                             // readable names rather than ids.
                             string schoolName = PubVar.GetSchoolName(schoolId);
