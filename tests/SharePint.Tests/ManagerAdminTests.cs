@@ -195,17 +195,24 @@ namespace SharePint.Tests
         [Fact]
         public void OldUnclassifiedDocumentsAreBackedUpAndPurged()
         {
-            string folder = Path.Combine(SiteFixture.Root, "src", "Upload", "words", "old-test");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "old.txt"), "old");
-            site.Sql("insert into web_word (Name, FileUrl, feat_a, feat_b) values ('旧印文', '/Upload/words/old-test/old.txt', 0, 0)");
-            string id = Scalar("select Id from web_word where Name = '旧印文'").ToString();
+            foreach (string name in new[] { "old-test", "old-test2" })
+            {
+                string folder = Path.Combine(SiteFixture.Root, "src", "Upload", "words", name);
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "old.txt"), name);
+                site.Sql("insert into web_word (Name, FileUrl, feat_a, feat_b) values ('旧印文', @p0, 0, 0)", "/Upload/words/" + name + "/old.txt");
+            }
+            var ids = site.Sql("select Id from web_word where Name = '旧印文' order by Id").Select(r => r[0].ToString()).ToList();
+            string id = ids[0], last = ids[1];
             var admin = site.SignInAdmin();
 
+            // Two documents whose files share a name in different folders each keep their backup.
+            Assert.Contains("备份成功", Post(admin, "/Manager/Admin/OldWord_Action", "s", last, "e", last));
             string answer = Post(admin, "/Manager/Admin/OldWord_Action", "s", id, "e", id);
             Assert.Contains("备份成功", answer);
-            Assert.Empty(site.Sql("select Id from web_word where Id = @p0", id));
-            Assert.True(File.Exists(Path.Combine(SiteFixture.Root, "src", "Upload", "Back", "Words", "old.txt")));
+            Assert.Empty(site.Sql("select Id from web_word where Id in (@p0, @p1)", id, last));
+            Assert.Equal("old-test", File.ReadAllText(Path.Combine(SiteFixture.Root, "src", "Upload", "Back", "Words", id + "_old.txt")));
+            Assert.Equal("old-test2", File.ReadAllText(Path.Combine(SiteFixture.Root, "src", "Upload", "Back", "Words", last + "_old.txt")));
             string list = answer.Split(new[] { "href=\\\"" }, StringSplitOptions.None)[1].Split('\\')[0];
             Assert.Equal(HttpStatusCode.OK, admin.GetAsync(list.Replace("[", "%5B").Replace("]", "%5D")).Result.StatusCode);
             Assert.Contains("暂无数据处理", Post(admin, "/Manager/Admin/OldWord_Action", "s", id, "e", id));

@@ -321,10 +321,10 @@ namespace SharePint.Areas.Manager.Controllers
                                 {
                                     if (!System.IO.Directory.Exists(backdir))
                                         System.IO.Directory.CreateDirectory(backdir);
-                                    // The backup keeps only the file name, and overwrite is on.
-                                    // Two rows whose files share a name in different folders leave
-                                    // only the last copy in the backup folder.
-                                    System.IO.File.Copy(dir, backdir + System.IO.Path.GetFileName(dir), true);
+                                    // The backup name is the row Id followed by the file name, and
+                                    // overwrite is on, so files sharing a name in different folders
+                                    // each keep their own copy in the backup folder.
+                                    System.IO.File.Copy(dir, backdir + model.Id + "_" + System.IO.Path.GetFileName(dir), true);
                                     // The original is deleted only after the copy returns. A
                                     // failing copy throws before the delete, and SaveChanges is
                                     // never reached.
