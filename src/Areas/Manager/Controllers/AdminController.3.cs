@@ -61,6 +61,12 @@ namespace SharePint.Areas.Manager.Controllers
                     FileCommand.CreateInstance().WriteLog(ErrorType.后台command错误, "validatalogin()-" + ex);
                     json.write(new jsonback(false, "系统错误")); Response.Cookies.Remove("yzmcode"); return;
                 }
+                finally
+                {
+                    HttpCookie yzmcookie = Response.Cookies["yzmcode"];
+                    yzmcookie.Value = "";
+                    yzmcookie.Expires = DateTime.Now.AddDays(-1);
+                }
             }
         }
         #region 清除系统缓存
