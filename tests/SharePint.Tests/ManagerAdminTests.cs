@@ -149,10 +149,11 @@ namespace SharePint.Tests
             var admin = site.SignInAdmin();
 
             Assert.Contains("press-t", Get(admin, "/Manager/Admin/PressList?keyword=" + Uri.EscapeDataString("加盟测试")));
-            Assert.Contains("密码已重置为：abc123", Post(admin, "/Manager/Admin/Press_repwd", "currentid", press));
+            string pressReset = Post(admin, "/Manager/Admin/Press_repwd", "currentid", press);
+            Assert.Contains("密码已重置为：", pressReset);
             Assert.Contains("信息保存成功", Post(admin, "/Manager/Admin/PressInfoSet", "id", press, "x1", "11", "x2", "22", "x3", "33"));
             Assert.Contains("name=\"x3\" value=\"33\"", Get(admin, "/Manager/Admin/PressInfo?id=" + press));
-            Assert.Equal(Encrypt.CreateInstance().MD5("abc123"), Scalar("select UserPwd from press_user where Id = @p0", press));
+            Assert.Equal(Encrypt.CreateInstance().MD5(pressReset.Split('：')[1].Substring(0, 10)), Scalar("select UserPwd from press_user where Id = @p0", press));
 
             Assert.Contains("修改成功", Post(admin, "/Manager/Admin/PrintShop_qiyong", "currentid", shop, "rootid", "0"));
             Assert.Contains("shop-t", Get(admin, "/Manager/Admin/PrintShopList?userflag=0"));

@@ -247,9 +247,10 @@ namespace SharePint.Areas.Manager.Controllers
                         json.write(new jsonback(false, "没有找到数据"));
                         return;
                     }
-                    c.UserPwd = Encrypt.CreateInstance().MD5("abc123");
+                    string newPwd = CreateResetPassword(10);
+                    c.UserPwd = Encrypt.CreateInstance().MD5(newPwd);
                     db.SaveChanges();
-                    json.write(new jsonback(true, "密码已重置为：abc123"));
+                    json.write(new jsonback(true, "密码已重置为：" + newPwd));
                     return;
                 }
                 catch (Exception ex)
