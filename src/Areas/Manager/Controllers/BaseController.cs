@@ -239,7 +239,7 @@ namespace SharePint.Areas.Manager.Controllers
             }
             char[] separators = allowList.Where(c => !char.IsLetterOrDigit(c)).Distinct().ToArray();
             return allowList.Split(separators, StringSplitOptions.RemoveEmptyEntries)
-                .Any(e => string.Equals(e.Trim(), extension, StringComparison.Ordinal));
+                .Any(e => string.Equals(e.Trim(), extension, StringComparison.OrdinalIgnoreCase));
         }
 
     }
