@@ -143,9 +143,10 @@ namespace SharePint.Areas.Manager.Controllers
 
                             }
                             // When rows is empty or has no integer items, this second SaveChanges
-                            // has nothing to write and returns 0. The answer is then "添加失败"
-                            // although the group itself was already stored.
-                            return Json(entities.SaveChanges() <= 0 ? new jsonback(false, "添加失败") : new jsonback(true, "添加成功"));
+                            // has nothing to write and returns 0; the group itself was already
+                            // stored, so the add still counts as done.
+                            entities.SaveChanges();
+                            return Json(new jsonback(true, "添加成功"));
                         }
                         return Json(new jsonback(false, "添加失败"));
                     }
@@ -221,10 +222,11 @@ namespace SharePint.Areas.Manager.Controllers
                                     }
                                 }
                             }
-                            // If the name is unchanged and rows holds no integers, nothing is
-                            // pending at this point, SaveChanges returns 0 and the call reports
-                            // failure even though the old links were removed.
-                            return Json(entities.SaveChanges() <= 0 ? new jsonback(false, "修改失败") : new jsonback(true, "修改成功"));
+                            // If rows holds no integers, nothing is pending at this point and
+                            // SaveChanges returns 0; the name and link removal are already stored,
+                            // so the edit still counts as done.
+                            entities.SaveChanges();
+                            return Json(new jsonback(true, "修改成功"));
                         }
                         return Json(new jsonback(false, "该记录已存在"));
                     }
