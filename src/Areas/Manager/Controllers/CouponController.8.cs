@@ -156,10 +156,11 @@ namespace SharePint.Areas.Manager.Controllers
                                     }
                                 }
                             }
-                            // When rows is empty or holds no integers, nothing is pending here,
-                            // SaveChanges returns 0 and the response is a failure although the
-                            // coupon type itself was already saved.
-                            return Json((db.SaveChanges() <= 0) ? new SharePint.Code.jsonback(false, "添加失败", null) : new SharePint.Code.jsonback(true, "添加成功", null));
+                            // When rows is empty or holds no integers, nothing is pending here and
+                            // SaveChanges returns 0, which is still a success because the coupon
+                            // type itself was already saved.
+                            db.SaveChanges();
+                            return Json(new SharePint.Code.jsonback(true, "添加成功", null));
                         }
                         return Json(new SharePint.Code.jsonback(false, "添加失败", null));
                     }
@@ -224,8 +225,8 @@ namespace SharePint.Areas.Manager.Controllers
                             db.web_coupongroupshop.Where(m => m.GroupId == id).Delete();
                             // This SaveChanges writes the name, validday and pagers changes made
                             // above, so the final SaveChanges may see only the new shop rows and
-                            // return 0 when rows is empty, reporting failure even though the edit
-                            // was stored.
+                            // return 0 when rows is empty, which is still a success because the
+                            // edit was stored.
                             db.SaveChanges();
                             if (!string.IsNullOrEmpty(rows))
                             {
@@ -247,7 +248,8 @@ namespace SharePint.Areas.Manager.Controllers
                                 }
                             }
                             #endregion
-                            return Json((db.SaveChanges() <= 0) ? new SharePint.Code.jsonback(false, "修改失败", null) : new SharePint.Code.jsonback(true, "修改成功", null));
+                            db.SaveChanges();
+                            return Json(new SharePint.Code.jsonback(true, "修改成功", null));
                         }
                         return Json(new SharePint.Code.jsonback(false, "记录不存在", null));
                     }
