@@ -118,6 +118,9 @@ namespace SharePint.Tests
             string chapterCode = Text("select Code from web_coursecode where ChapterId = @p0 limit 1", chid);
             Assert.Contains(chapterCode, Get("/Manager/Course/ChapterCodeNoUsed/" + chid));
             Assert.Contains(chapterCode, Get("/Manager/Course/ChapterCodeDown/" + chid));
+            using (var stranger = site.NewClient())   // the exports need the admin's sign-in
+                foreach (var url in new[] { "/Manager/Course/CodeDown/" + cid, "/Manager/Course/ChapterCodeDown/" + chid })
+                    Assert.Equal(HttpStatusCode.Redirect, stranger.GetAsync(url).Result.StatusCode);
 
             site.Sql("update web_coursecode set IsUsed = 1, UseTime = '2026-01-02 10:00:00.000', UserId = 7 where Code = @p0", code);
             Assert.Contains(code, Get("/Manager/Course/CodeUsed/" + cid));

@@ -154,6 +154,7 @@ namespace SharePint.Areas.Manager.Controllers
 
         public void CodeDown(int id)
         {
+            PubVar.AdminViewLogin(Request);
             using (var db = new SPContext())
             {
                 var course = db.web_course.FirstOrDefault(m => m.Id == id);
