@@ -69,6 +69,7 @@ namespace SharePint.Areas.Manager.Controllers
         /// <param name="id">章节ID</param>
         public void ChapterCodeDown(int id)
         {
+            PubVar.AdminViewLogin(HttpContext.Request);
             using (SPContext s = new SPContext())
             {
                 var model = s.web_chapter.FirstOrDefault(m => m.Id == id);
