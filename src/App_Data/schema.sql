@@ -1693,9 +1693,11 @@ INSERT INTO "permissioninfo" ("p_id", "p_name", "p_url", "p_ptid", "p_pid", "p_l
   -- J30: the module's file page (Course/ModuleSourceFileADD hands on to UpdateChapter, whose
   -- view login check reads this action's own path)
   (401, 'ModuleSourceFileADD', '/Manager/Course/ModuleSourceFileADD', 11, 0, 0, '', 0),
-  -- J26: the code exports, which check the admin's login and permission
+  -- J26, J62: the code exports and the revenue counts, which check the admin's login and permission
   (402, 'CodeDown', '/Manager/Course/CodeDown', 11, 259, 1, '', 0),
-  (403, 'ChapterCodeDown', '/Manager/Course/ChapterCodeDown', 11, 258, 1, '', 0);
+  (403, 'ChapterCodeDown', '/Manager/Course/ChapterCodeDown', 11, 258, 1, '', 0),
+  (404, 'EntranceAppCount_Action', '', 3, 73, 1, '/Manager/Entrance/EntranceAppCount_Action', 0),
+  (405, 'EntranceAppTimeCount_Action', '', 3, 73, 1, '/Manager/Entrance/EntranceAppTimeCount_Action', 0);
 -- J01, J05: the first admin (README: administrator / admin123; the password as Encrypt.MD5 stores it),
 -- holding every permission entry. a_id 10001 and the name administrator are the ones the code
 -- protects (admin_info_del, admin_info_qiyong, admin_info_update).

@@ -264,6 +264,10 @@ namespace SharePint.Areas.Manager.Controllers
         {
             using (var context = new SPContext())
             {
+                if (PubVar.AdminActionLogin(Request) == false)
+                {
+                    return Json(new jsonback(false, "登录过期或没有该操作权限"));
+                }
                 var model = context.z_appentrance.FirstOrDefault(c => c.Id == id);
                 if (model != null)
                 {
@@ -331,6 +335,10 @@ namespace SharePint.Areas.Manager.Controllers
         {
             using (var context = new SPContext())
             {
+                if (PubVar.AdminActionLogin(Request) == false)
+                {
+                    return Json(new jsonback(false, "登录过期或没有该操作权限"));
+                }
                 var model = context.z_appentrance.FirstOrDefault(c => c.Id == id);
                 if (model != null)
                 {
