@@ -101,9 +101,8 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        // A keyword matching no user gives an empty list even if some file name
-                        // contains it, because the file-name test sits only in the other branch.
-                        model = model.Where(m => false);
+                        // A keyword matching no user still filters on the file name alone.
+                        model = model.Where(m => m.FileName.Contains(keyword));
                     }
                     ViewBag.keyword = keyword;
                 }
