@@ -65,17 +65,15 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["keyword"]))
                 {
                     var keyword = Request.Params["keyword"];
-                    // When a keyword is given but matches no user, the query becomes null and the
-                    // list is empty, even if some description contains the keyword. The
-                    // description match only applies alongside at least one matched user id.
+                    // A keyword matches entries of matching users or entries whose description
+                    // contains it. With no matched user, only the description is searched.
                     var userids = PubVar.GetUserIds(keyword);
                     if (userids != null && userids.Any())
                         query = query.Where(m => userids.Contains(m.UserId) || m.Describe.Contains(keyword));
                     else
                     {
-                        // A null query stands for "no results". Every later step checks for null
-                        // instead of running a database query.
-                        query = null;
+                        // No user matched, so only the description filter applies.
+                        query = query.Where(m => m.Describe.Contains(keyword));
                     }
                     ViewBag.keyword = keyword;
                 }
