@@ -68,7 +68,10 @@ namespace SharePint.Tests
             }
             site.Sql("insert into web_user_buyvip(userId,payState,orderNo) values (@p0,1,@p1)", user, nick + "-vip");
             Assert.Contains(nick + "-vip", Get(admin, "/Manager/Order/UserVipList"));
-            Get(admin, "/Manager/Order/UserFreePrintList");
+            // A free print made today is listed when the end date is today, given without a time.
+            site.Sql("insert into web_word_freeprint(UserId,PageType,PrintTime) values (@p0,@p1,@p2)", user, nick + "-free", DateTime.Today.AddHours(10).ToString("yyyy-MM-dd HH:mm:ss.fff"));
+            string day = DateTime.Today.ToString("yyyy-MM-dd");
+            Assert.Contains(nick + "-free", Get(admin, "/Manager/Order/UserFreePrintList?stime=" + day + "&etime=" + day));
         }
 
         [Theory]

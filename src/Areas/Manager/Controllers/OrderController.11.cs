@@ -77,8 +77,9 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
-                    // The comparison is inclusive, so an end date given without a time stops at
-                    // midnight of that day.
+                    // The comparison is inclusive, and an end date given without a time covers
+                    // that whole day.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     m = m.Where(c => c.PrintTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }
