@@ -122,6 +122,8 @@ namespace SharePint.Tests
         {
             int id = Insert("insert into press_putmoney(PressId,Flag,OrderNo) values (1,1,@p0)", Unique("PM"));
             Assert.Contains("该打款记录已处理", Post(admin, "/Manager/Order/PutWithdrawToMoney_Action", "id", id));
+            int share = Insert("insert into press_shareputmoney(PressId,Flag,OrderNo) values (1,1,@p0)", Unique("FF"));
+            Assert.Contains("该记录已打款", Post(admin, "/Manager/Order/ShareWithdrawToMoney_Action", "id", share));
         }
 
         [Fact]

@@ -167,6 +167,10 @@ namespace SharePint.Areas.Manager.Controllers
                     var pmModel = db.press_shareputmoney.FirstOrDefault(m => m.Id == id);
                     if (pmModel != null)
                     {
+                        if (pmModel.Flag == 1)
+                        {
+                            return Json(new jsonback(false, "该记录已打款"));
+                        }
                         var pressmodel = PubVar.GetPressUser(pmModel.PressId);
                         if (pressmodel != null)
                         {
