@@ -82,6 +82,10 @@ namespace SharePint.Areas.Manager.Controllers
                                 // The log entry and the order changes are saved together in this
                                 // single SaveChanges call.
                                 db.SaveChanges();
+                                if (!(obj.file_pages() && int.Parse(obj.file_pages.ToString()) > 0))
+                                {
+                                    return Json(new Code.jsonback(false, "打印任务提交失败", null));
+                                }
 
                                 // This runs only after the save succeeds, so it gets the order
                                 // with its stored job id.
