@@ -222,12 +222,12 @@ namespace SharePint.Areas.Manager.Controllers
 
                                     NPOI.SS.UserModel.IWorkbook workbook = null;
                                     var fs = new FileStream(froot, FileMode.Open, FileAccess.Read);
-                                    if (fileName.IndexOf(".xlsx", System.StringComparison.Ordinal) > 0)
+                                    if (fileName.IndexOf(".xlsx", System.StringComparison.OrdinalIgnoreCase) > 0)
                                     {
                                         // 2007版本  
                                         workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(fs);
                                     }
-                                    else if (fileName.IndexOf(".xls", System.StringComparison.Ordinal) > 0)
+                                    else if (fileName.IndexOf(".xls", System.StringComparison.OrdinalIgnoreCase) > 0)
                                     {
                                         // 2003版本  
                                         workbook = new NPOI.HSSF.UserModel.HSSFWorkbook(fs);
