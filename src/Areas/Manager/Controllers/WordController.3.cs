@@ -45,9 +45,9 @@ namespace SharePint.Areas.Manager.Controllers
                     pageIndex = 1;
                 }
 
-                // The base query keeps only rows with Flag 1 and a non-negative BelongId, so a
-                // flag filter with any other value returns no rows.
-                IQueryable<web_word> list = ent.web_word.Where(m => m.BelongId >= 0 && m.Flag == 1).OrderByDescending(m => m.Id);
+                // The base query keeps only rows with a non-negative BelongId, so the flag filter
+                // below can select any state.
+                IQueryable<web_word> list = ent.web_word.Where(m => m.BelongId >= 0).OrderByDescending(m => m.Id);
 
                 // 1000 is the "all" value for each filter. It is also put in ViewBag so the view
                 // can show the current choice.
