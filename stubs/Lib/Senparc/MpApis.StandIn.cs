@@ -237,7 +237,7 @@ namespace Senparc.Weixin.MP.CommonAPIs
         {
             MenuFull_RootButton Convert(MenuFull_RootButton b) => b.sub_button != null && b.sub_button.Count > 0
                 ? new MenuFull_RootButton { name = b.name, sub_button = b.sub_button.Select(Convert).ToList() }
-                : new MenuFull_RootButton { type = b.type, name = b.name, key = b.key, url = b.url, appid = b.appid, pagepath = b.pagepath };
+                : new MenuFull_RootButton { type = b.type, name = b.name, key = b.key, url = b.url, appid = b.appid, pagepath = b.pagepath, media_id = b.media_id };
             buttonGroupBase.button = resultFull.menu.button.Select(Convert).ToList();
             return new GetMenuResult { menu = buttonGroupBase };
         }

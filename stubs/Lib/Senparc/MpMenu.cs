@@ -24,6 +24,7 @@ namespace Senparc.Weixin.MP.Entities.Menu
         public string url { get; set; }
         public string appid { get; set; }
         public string pagepath { get; set; }
+        public string media_id { get; set; }
         public List<MenuFull_RootButton> sub_button { get; set; }
     }
 

@@ -146,7 +146,8 @@ namespace SharePint.Areas.Manager.Controllers
                                 name = child.Name
                             };
                             // A "view" button takes KeyOrUrl as its url. A "miniprogram" button
-                            // also takes url, plus appid and pagepath. Every other type stores
+                            // also takes url, plus appid and pagepath. A "media_id" or "view_limited"
+                            // button takes MediaId as its media_id. Every other type stores
                             // KeyOrUrl in key, so a new type that needs a url must get its own
                             // case here and in the parent switch below.
                             switch (child.Type)
@@ -158,6 +159,10 @@ namespace SharePint.Areas.Manager.Controllers
                                     childButton.url = child.KeyOrUrl;
                                     childButton.appid = child.Appid;
                                     childButton.pagepath = child.Pagepath;
+                                    break;
+                                case "media_id":
+                                case "view_limited":
+                                    childButton.media_id = child.MediaId;
                                     break;
                                 default:
                                     childButton.key = child.KeyOrUrl;
@@ -186,6 +191,10 @@ namespace SharePint.Areas.Manager.Controllers
                                 button.url = menu.KeyOrUrl;
                                 button.appid = menu.Appid;
                                 button.pagepath = menu.Pagepath;
+                                break;
+                            case "media_id":
+                            case "view_limited":
+                                button.media_id = menu.MediaId;
                                 break;
                             default:
                                 button.key = menu.KeyOrUrl;
