@@ -535,6 +535,10 @@ namespace SharePint.Areas.Press.Controllers
                     {
                         isfree = 1;
                     }
+                    if (!context.web_course.Any(m => m.Id == courseid && m.BelongId == press.Id))
+                    {
+                        return Json(new jsonback(false, "编号错误"), JsonRequestBehavior.AllowGet);
+                    }
                     context.web_chapter.Add(new web_chapter()
                     {
                         CourseId = courseid,
@@ -633,6 +637,10 @@ namespace SharePint.Areas.Press.Controllers
                     var model = context.web_chapter.FirstOrDefault(m => m.Id == id && m.BelongId == press.Id);
                     if (model != null)
                     {
+                        if (!context.web_course.Any(m => m.Id == courseid && m.BelongId == press.Id))
+                        {
+                            return Json(new jsonback(false, "编号错误"), JsonRequestBehavior.AllowGet);
+                        }
                         model.CourseId = courseid;
                         model.Name = fname;
                         model.ChapterType = typeid;
