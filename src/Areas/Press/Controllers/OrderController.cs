@@ -18,6 +18,9 @@ namespace SharePint.Areas.Press.Controllers
     /// </summary>
     public class OrderController : Controller
     {
+        // Serialises the balance check and the insert of withdrawal requests.
+        private static readonly object WithdrawLock = new object();
+
         /// <summary>
         /// 已购图文的订单列表
         /// </summary>
@@ -428,41 +431,44 @@ namespace SharePint.Areas.Press.Controllers
                     // Zero and negative amounts are refused here, before any balance query runs.
                     if (yuan > 0m)
                     {
-                        //获得的总收益
-                        var xx0 = (from m in db.web_userwxorder where m.PressId == loginpress.Id && m.OrderFlag == 1 && (m.OrderType == 3 || m.OrderType == 5) select m.Balance).ToList().Sum() + (from m in db.web_userwordbuy where m.FenxiaoId == loginpress.Id && m.Flag==1 select m.Price).ToList().Sum(); //获取分发的余额
-                        //已经提现的总余额 
-                        var xx1 = (from m in db.press_shareputmoney where m.PressId == loginpress.Id select m.DoBalance).ToList().Sum();
-                        // Share balance is the completed earnings times ShareRate percent, minus
-                        // everything already requested. For example, earnings of 500 at ShareRate
-                        // 20 give 100; with 30 already requested, at most 70 can be withdrawn.
-                        var xx = xx0 * decimal.Parse(loginpress.ShareRate + "") / 100m - xx1;//分发的余额
-                        if (yuan <= xx)
+                        lock (WithdrawLock)
                         {
-                            // Flag starts at 0, so the row is a pending request. This action
-                            // records the request only and moves no money.
-                            var model = new press_shareputmoney
+                            //获得的总收益
+                            var xx0 = (from m in db.web_userwxorder where m.PressId == loginpress.Id && m.OrderFlag == 1 && (m.OrderType == 3 || m.OrderType == 5) select m.Balance).ToList().Sum() + (from m in db.web_userwordbuy where m.FenxiaoId == loginpress.Id && m.Flag==1 select m.Price).ToList().Sum(); //获取分发的余额
+                            //已经提现的总余额 
+                            var xx1 = (from m in db.press_shareputmoney where m.PressId == loginpress.Id select m.DoBalance).ToList().Sum();
+                            // Share balance is the completed earnings times ShareRate percent, minus
+                            // everything already requested. For example, earnings of 500 at ShareRate
+                            // 20 give 100; with 30 already requested, at most 70 can be withdrawn.
+                            var xx = xx0 * decimal.Parse(loginpress.ShareRate + "") / 100m - xx1;//分发的余额
+                            if (yuan <= xx)
                             {
-                                PressId = loginpress.Id,
-                                DoBalance = yuan,
-                                PutRate = loginpress.SharePutRate,
-                                Poundage = yuan * decimal.Parse(loginpress.SharePutRate + "") / 100m,
-                                ArrivalBalance = yuan - (yuan * decimal.Parse(loginpress.SharePutRate + "") / 100m),
-                                Flag = 0,
-                                Introduce = string.Format("{0}分发提现{1}元。", loginpress.Name, yuan),
-                                AddTime = DateTime.Now,
-                                OrderNo = string.Format("FF{0:yyMMddHHmmss}{1}", DateTime.Now, Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4))
-                            };
-                            //保存到转账表
-                            db.press_shareputmoney.Add(model);
-                            // SaveChanges returns the number of rows written. Zero means nothing
-                            // was stored, so the press is asked to retry.
-                            return Json(db.SaveChanges() > 0 ? new jsonback(true, "提现申请提交成功", null) : new jsonback(false, "服务器繁忙，请稍后再试！", null));
-                        }
-                        else
-                        {
-                            // The refusal message shows the computed maximum, so the press can
-                            // resubmit with an amount that fits.
-                            return Json(new jsonback(false, "提现金额超出可提现金额，最多可提现 " + xx + " 元！", null));
+                                // Flag starts at 0, so the row is a pending request. This action
+                                // records the request only and moves no money.
+                                var model = new press_shareputmoney
+                                {
+                                    PressId = loginpress.Id,
+                                    DoBalance = yuan,
+                                    PutRate = loginpress.SharePutRate,
+                                    Poundage = yuan * decimal.Parse(loginpress.SharePutRate + "") / 100m,
+                                    ArrivalBalance = yuan - (yuan * decimal.Parse(loginpress.SharePutRate + "") / 100m),
+                                    Flag = 0,
+                                    Introduce = string.Format("{0}分发提现{1}元。", loginpress.Name, yuan),
+                                    AddTime = DateTime.Now,
+                                    OrderNo = string.Format("FF{0:yyMMddHHmmss}{1}", DateTime.Now, Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4))
+                                };
+                                //保存到转账表
+                                db.press_shareputmoney.Add(model);
+                                // SaveChanges returns the number of rows written. Zero means nothing
+                                // was stored, so the press is asked to retry.
+                                return Json(db.SaveChanges() > 0 ? new jsonback(true, "提现申请提交成功", null) : new jsonback(false, "服务器繁忙，请稍后再试！", null));
+                            }
+                            else
+                            {
+                                // The refusal message shows the computed maximum, so the press can
+                                // resubmit with an amount that fits.
+                                return Json(new jsonback(false, "提现金额超出可提现金额，最多可提现 " + xx + " 元！", null));
+                            }
                         }
                     }
                     else
@@ -602,35 +608,38 @@ namespace SharePint.Areas.Press.Controllers
                     }
                     if (yuan > 0m)
                     {
-                        //获得的总收益
-                        var xx0 = (from m in db.web_userwxorder where m.Fromid == loginpress.Id && m.OrderFlag == 1 && (m.OrderType == 3 || m.OrderType == 5) select m.Balance).ToList().Sum(); //按课程收益
-                        var xx01 = (from m in db.web_userwordbuy where m.PressId == loginpress.Id && m.Flag==1 select m.Price).ToList().Sum(); //按次收益
-                        //已经提现的总余额 
-                        var xx1 = (from m in db.press_putmoney where m.PressId == loginpress.Id select m.DoBalance).ToList().Sum();
-                        // Income balance is course income plus per-purchase income minus all
-                        // earlier requests. For example, 300 + 200 - 120 leaves 380 withdrawable.
-                        var xx = xx0 + xx01 - xx1;
-                        if (yuan <= xx)
+                        lock (WithdrawLock)
                         {
-                            var model = new press_putmoney
+                            //获得的总收益
+                            var xx0 = (from m in db.web_userwxorder where m.Fromid == loginpress.Id && m.OrderFlag == 1 && (m.OrderType == 3 || m.OrderType == 5) select m.Balance).ToList().Sum(); //按课程收益
+                            var xx01 = (from m in db.web_userwordbuy where m.PressId == loginpress.Id && m.Flag==1 select m.Price).ToList().Sum(); //按次收益
+                            //已经提现的总余额 
+                            var xx1 = (from m in db.press_putmoney where m.PressId == loginpress.Id select m.DoBalance).ToList().Sum();
+                            // Income balance is course income plus per-purchase income minus all
+                            // earlier requests. For example, 300 + 200 - 120 leaves 380 withdrawable.
+                            var xx = xx0 + xx01 - xx1;
+                            if (yuan <= xx)
                             {
-                                PressId = loginpress.Id,
-                                DoBalance = yuan,
-                                PutRate = loginpress.PutRate,
-                                Poundage = yuan * decimal.Parse(loginpress.PutRate + "") / 100m,
-                                ArrivalBalance = yuan - (yuan * decimal.Parse(loginpress.PutRate + "") / 100m),
-                                Flag = 0,
-                                Introduce = string.Format("{0}收入提现{1}元。", loginpress.Name, yuan),
-                                AddTime = DateTime.Now,
-                                OrderNo = string.Format("SR{0:yyMMddHHmmss}{1}", DateTime.Now, Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4))
-                            };
-                            //保存到转账表
-                            db.press_putmoney.Add(model);
-                            return Json(db.SaveChanges() > 0 ? new jsonback(true, "提现申请提交成功", null) : new jsonback(false, "服务器繁忙，请稍后再试！", null));
-                        }
-                        else
-                        {
-                            return Json(new jsonback(false, "提现金额超出可提现金额，最多可提现 " + xx + " 元！", null));
+                                var model = new press_putmoney
+                                {
+                                    PressId = loginpress.Id,
+                                    DoBalance = yuan,
+                                    PutRate = loginpress.PutRate,
+                                    Poundage = yuan * decimal.Parse(loginpress.PutRate + "") / 100m,
+                                    ArrivalBalance = yuan - (yuan * decimal.Parse(loginpress.PutRate + "") / 100m),
+                                    Flag = 0,
+                                    Introduce = string.Format("{0}收入提现{1}元。", loginpress.Name, yuan),
+                                    AddTime = DateTime.Now,
+                                    OrderNo = string.Format("SR{0:yyMMddHHmmss}{1}", DateTime.Now, Senparc.Weixin.TenPay.V2.TenPayUtil.BuildRandomStr(4))
+                                };
+                                //保存到转账表
+                                db.press_putmoney.Add(model);
+                                return Json(db.SaveChanges() > 0 ? new jsonback(true, "提现申请提交成功", null) : new jsonback(false, "服务器繁忙，请稍后再试！", null));
+                            }
+                            else
+                            {
+                                return Json(new jsonback(false, "提现金额超出可提现金额，最多可提现 " + xx + " 元！", null));
+                            }
                         }
                     }
                     else
