@@ -1195,7 +1195,12 @@ namespace SharePint.Areas.Press.Controllers
         {
             using (var db = new SPContext())
             {
-                var items = db.web_album.Where(m => m.ClassId == id);
+                if (!PubVar.PressActionLogin(this.HttpContext.Request))
+                {
+                    return "";
+                }
+                press_user user = PubVar.GetLoginPress(this.HttpContext.Request);
+                var items = db.web_album.Where(m => m.ClassId == id && m.BelongId == user.Id);
                 if (items.Any())
                 {
                     var sb = new StringBuilder();
