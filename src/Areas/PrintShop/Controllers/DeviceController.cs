@@ -676,6 +676,11 @@ namespace SharePint.Areas.PrintShop.Controllers
                     // The uniqueness rule is one row per printer, paper size, colour and duplex
                     // combination. The check does not include PrintShopId, so it counts rows from
                     // every shop that have the same PrintId.
+                    if (!db.x_syvenia_printers.Any(m => m.Id == printid && m.PrintShopId == printshop.Id))
+                    {
+                        return Json(new jsonback(false, "参数违法"));
+                    }
+
                     if (db.x_printprice.Count(m => m.PrintId == printid && m.PageSize == pagesize && m.PrintColor == printcolor && m.Duplex == duplex) > 0)
                     {
                         return Json(new jsonback(false, "当前打印机的打印价格已设置"));
@@ -777,6 +782,11 @@ namespace SharePint.Areas.PrintShop.Controllers
                     // This is the same uniqueness rule as on add, but the row being edited is
                     // excluded by Id. Without that exclusion, saving an unchanged record would
                     // always be rejected as a duplicate.
+                    if (!db.x_syvenia_printers.Any(m => m.Id == printid && m.PrintShopId == printshop.Id))
+                    {
+                        return Json(new jsonback(false, "参数违法"));
+                    }
+
                     if (db.x_printprice.Count(m => m.PrintId == printid && m.PageSize == pagesize && m.PrintColor == printcolor && m.Duplex == duplex && m.Id != id) > 0)
                     {
                         return Json(new jsonback(false, "当前打印机的打印价格已设置"));
