@@ -92,7 +92,7 @@ namespace SharePint.Code
         /// <returns></returns>
         public static CookieCollection GetCookieFromString(string str)
         {
-            const string pattern = @"((?<name>.+?)=(?<value>.+?)[:,])+?Domain=(?<domain>.+?),Path=(?<path>.+?);?";
+            const string pattern = @"((?<name>.+?)=(?<value>.+?)[:,])+?Domain=(?<domain>.+?),Path=(?<path>[^;]+);?";
             var cookieCollection = new CookieCollection();
             Regex.Matches(str, pattern).Cast<Match>()
                 .SelectMany(m => Enumerable.Range(0, m.Groups[1].Captures.Count).Select(i => new Cookie(m.Groups["name"].Captures[i].Value, m.Groups["value"].Captures[i].Value, m.Groups["path"].Value, m.Groups["domain"].Value)))
