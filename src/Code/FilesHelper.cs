@@ -229,7 +229,7 @@ namespace SharePint.Code
             CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(), CryptoStreamMode.Write);
             cs.Write(fileBuffer, 0, fileBuffer.Length);
             cs.FlushFinalBlock();
-            fr = File.OpenWrite(savePath);
+            fr = File.Create(savePath);
             foreach (byte b in ms.ToArray())
             {
                 fr.WriteByte(b);
@@ -273,7 +273,7 @@ namespace SharePint.Code
             CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(encryptedBuffer, 0, encryptedBuffer.Length);
             cs.FlushFinalBlock();
-            fr = File.OpenWrite(savePath);
+            fr = File.Create(savePath);
             foreach (byte b in ms.ToArray())
             {
                 fr.WriteByte(b);
@@ -321,6 +321,7 @@ namespace SharePint.Code
                 foreach (var item in pics)
                 {
                     string pre = DateTime.Now.ToString(CultureInfo.InvariantCulture) + "_";
+                    pre = pre.Replace("/", "");
                     pre = pre.Replace("-", "");
                     pre = pre.Replace(":", "");
                     pre = pre.Replace(" ", "");
@@ -360,7 +361,7 @@ namespace SharePint.Code
             {
                 if (filePath.StartsWith("~"))
                 {
-                    filePath = AppDomain.CurrentDomain.RelativeSearchPath;
+                    filePath = GetMapPath(filePath.TrimStart('~'));
                 }
                 File.Delete(filePath);
                 using (var fs = new FileStream(filePath, FileMode.Append, FileAccess.Write))
@@ -393,7 +394,7 @@ namespace SharePint.Code
         public static void Copy(DirectoryInfo from, DirectoryInfo to)
         {
             //如果父级不相同，拷贝到子目录，会造成无限递归
-            if (to.FullName.StartsWith(from.FullName, StringComparison.CurrentCultureIgnoreCase))
+            if ((to.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(from.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase))
                 throw new Exception("父目录不能拷贝到子目录！");
 
             if (!from.Exists) return;
@@ -462,7 +463,7 @@ namespace SharePint.Code
                 fileName = HttpUtility.UrlEncode(fileName,encoding);
             }
             Response.AddHeader("Content-Disposition", "attachment;filename=" + fileName);
-            Response.BinaryWrite(ms.GetBuffer());
+            Response.BinaryWrite(ms.ToArray());
             ms.Close();
             ms.Dispose();
             Response.Flush();
