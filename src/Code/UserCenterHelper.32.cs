@@ -44,9 +44,10 @@ namespace SharePint.Code
             if (debug == 1) { FileCommand.CreateInstance().WriteLog(ErrorType.其他, string.Format("<p>【地址】{0}</p><p>【请求】{1}</p><p>【响应】{2}</p>", item.URL, item.Postdata, result.Html)); }
             if (result.StatusCode == HttpStatusCode.OK)
             {
-                // Assumes a JSON body; text that DynamicJson cannot parse throws here rather than
-                // returning false.
-                var data = DynamicJson.Parse(result.Html.Trim());
+                // Assumes a JSON body; text that DynamicJson cannot parse yields false.
+                dynamic data;
+                try { data = DynamicJson.Parse(result.Html.Trim()); }
+                catch (Exception) { return false; }
 
                 //处理异常情况
                 if (data.errno() && data.errno == 0 && data.data() && data.data.PrintingHasCard() && data.data.userCarBalanceLessThenBlance())
