@@ -117,7 +117,27 @@ namespace SharePint.Code
                 result.CouponList = (from n in list.ToList()
                                      where (!n.satisfyMoneyY.Equals("0.00") && !n.reductionMoneyY.Equals("0.00")) || (!n.satisfyMoneyY.Equals("0.00") && n.reductionMoneyY.Equals("0.00")) || (n.satisfyMoneyY.Equals("0.00") && !n.reductionMoneyY.Equals("0.00"))
                                      select n).ToList();
-                result.CouponUsedList = list2.ToList();
+                result.CouponUsedList = (from coupon in DB.t_coupon
+                                         join userCoupon in DB.t_user_coupon on coupon.id equals userCoupon.couponId
+                                         orderby coupon.couponTimeEnd descending, coupon.obtainSource, coupon.id descending
+                                         where userCoupon.accountId == accountId && userCoupon.isUsed == (int)UserCouponState.已使用
+                                         select new { coupon, commissionRate = userCoupon.commissionRate } into f
+                                         select new CouponInfo
+                                         {
+                                             couponid = f.coupon.id,
+                                             couponName = f.coupon.couponName,
+                                             satisfyMoney = (f.coupon.satisfyMoney <= 0) ? 1 : f.coupon.satisfyMoney,
+                                             satisfyMoneyY = ((f.coupon.satisfyMoney <= 0) ? 1.0 : ((double)f.coupon.satisfyMoney / 100.0)).ToString("F2"),
+                                             reductionMoney = f.coupon.reductionMoney,
+                                             reductionMoneyY = ((double)f.coupon.reductionMoney / 100.0).ToString("F2"),
+                                             couponTimeStart = f.coupon.couponTimeStart.ToString("yyyy-MM-dd"),
+                                             couponTimeEnd = f.coupon.couponTimeEnd.ToString("yyyy-MM-dd"),
+                                             useMode = f.coupon.useMode,
+                                             useModeName = ((f.coupon.useMode == (int)CouponUseMode.打印) ? "机器可用" : "通用"),
+                                             obtainSource = f.coupon.obtainSource,
+                                             isUsed = 0,
+                                             printingidName = ((f.coupon.useMode == (int)CouponUseMode.通用) ? "" : f.coupon.t_printing.name)
+                                         }).ToList();
                 result.CouponExpiredList = (from n in list2.ToList()
                                             where (!n.satisfyMoneyY.Equals("0.00") && !n.reductionMoneyY.Equals("0.00")) || (!n.satisfyMoneyY.Equals("0.00") && n.reductionMoneyY.Equals("0.00")) || (n.satisfyMoneyY.Equals("0.00") && !n.reductionMoneyY.Equals("0.00"))
                                             select n).ToList();
@@ -234,9 +254,9 @@ namespace SharePint.Code
                 info.CouponTimeEnd = t_user_coupon.isLimit == 1 ? t_user_coupon.endTime.ToString("yyyy-MM-dd") : "长期有效";
                 if (t_user_coupon.isLimit==1)
                 {
-                    if(info.State ==1 )
+                    if(info.State == (int)UserCouponState.待使用)
                       result.CanUseList.Add(info);
-                    else if(info.State==2)
+                    else if(info.State == (int)UserCouponState.已过期)
                        result.OutTimeList.Add(info);
                 }
                 else
