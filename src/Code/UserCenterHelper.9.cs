@@ -75,7 +75,7 @@ namespace SharePint.Code
         {
             var param = new
             {
-                KEY = key,
+                key = key,
                 unionId = unionId,
                 printingId = printingId,
                 couponId = couponId
