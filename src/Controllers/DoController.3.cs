@@ -118,6 +118,8 @@ namespace SharePint.Controllers
                                             IQueryable<y_orderinfo> ones = infos.Where(m => m.PagerColor == "黑白" && m.PagerDuplex == "单面");
                                             if (ones.Any())
                                             {
+                                                order.BlackPrintPages = infos.Where(m => m.PagerColor == "黑白" && m.PagerDuplex == "单面").ToList().Sum(m => m.Pages);
+                                                order.ColorPrintPages = infos.Where(m => m.PagerColor == "彩色" && m.PagerDuplex == "单面").ToList().Sum(m => m.Pages);
                                                 // The discount uses the unit price of the first
                                                 // matching file.
                                                 int sp = ones.FirstOrDefault().Price;
@@ -270,6 +272,8 @@ namespace SharePint.Controllers
                                             IQueryable<y_orderinfo> ones = infos.Where(m => m.PagerColor == "黑白" && m.PagerDuplex == "单面");
                                             if (ones.Any())
                                             {
+                                                order.BlackPrintPages = infos.Where(m => m.PagerColor == "黑白" && m.PagerDuplex == "单面").ToList().Sum(m => m.Pages);
+                                                order.ColorPrintPages = infos.Where(m => m.PagerColor == "彩色" && m.PagerDuplex == "单面").ToList().Sum(m => m.Pages);
                                                 int sp = ones.FirstOrDefault().Price;
                                                 int comsum = ones.Sum(m => m.Pages);
                                                 if (comsum >= cou.PrintSum)
@@ -331,7 +335,6 @@ namespace SharePint.Controllers
                                                 }
                                                 order.BlackPrintPages = infos.Where(m => m.PagerColor == "黑白" && m.PagerDuplex == "单面").ToList().Sum(m => m.Pages);
                                                 order.ColorPrintPages = infos.Where(m => m.PagerColor == "彩色" && m.PagerDuplex == "单面").ToList().Sum(m => m.Pages);
-                                                order.Money = infos.Sum(m => m.Money);
                                             }
                                         }
                                         else
