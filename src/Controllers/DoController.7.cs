@@ -339,10 +339,9 @@ namespace SharePint.Controllers
                 {
                     var user = PubVar.GetLoginUser(SessionHelper.GetSession(PubVar.SessionOpenId).ToString());
                     var order = db.y_order.FirstOrDefault(m => m.Id == id && m.UserId == user.Id);
-                    // Any order of this user except a paid one (flag 1) can be cancelled.
-                    // Cancelling an already cancelled order passes again and releases the coupon
-                    // again.
-                    if (order != null && order.OrderFlag != 1)
+                    // Any order of this user except a paid one (flag 1) or an already cancelled
+                    // one (flag 3) can be cancelled.
+                    if (order != null && order.OrderFlag != 1 && order.OrderFlag != 3)
                     {
                         order.OrderFlag = 3;
                         order.UpdateTime = DateTime.Now;
