@@ -399,6 +399,11 @@ namespace SharePint.Controllers
                     {
                         return Json(new JsonMsg { state = false, msg = "参数错误！" });
                     }
+                    var webFile = db.web_file.FirstOrDefault(m => m.Id == filesid && m.UerId == user.Id);
+                    if (webFile == null || (fileurl != webFile.Url && fileurl != webFile.Url.Replace("." + webFile.Ext, ".pdf")))
+                    {
+                        return Json(new JsonMsg { state = false, msg = "参数错误！" });
+                    }
                     //payTyoe默认为人民币收费
                     var payType = 2;
                     //默认免费
