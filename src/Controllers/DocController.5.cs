@@ -351,7 +351,7 @@ namespace SharePint.Controllers
             {
                 // Reviews need a logged-in user; a null user means the session no longer matches a
                 // user record.
-                web_user _user = PubVar.GetLoginUser(SessionHelper.GetSession(PubVar.SessionOpenId).ToString());
+                web_user _user = PubVar.GetLoginUser(Convert.ToString(SessionHelper.GetSession(PubVar.SessionOpenId)));
                 if (_user != null)
                 {
                     // Posting limit: one review per user per course in any 30-minute window. A
@@ -390,7 +390,7 @@ namespace SharePint.Controllers
         {
             using (SPContext context = new SPContext())
             {
-                string openid = SessionHelper.GetSession(PubVar.SessionOpenId).ToString();
+                string openid = Convert.ToString(SessionHelper.GetSession(PubVar.SessionOpenId));
                 // The user is looked up by the session's open id in this context so the favourite
                 // row's userId matches the stored user.
                 web_user _user = context.web_user.FirstOrDefault(m => m.OpenId == openid);
