@@ -145,6 +145,8 @@ namespace SharePint.Controllers
                                                 nonceStr);
 
                                             var result = TenPayV3.Unifiedorder(requestData, 10000);
+                                            if (string.IsNullOrEmpty(result.prepay_id))
+                                                throw new InvalidOperationException(result.return_msg);
 
                                             var prepayId = $"prepay_id={result.prepay_id}";
                                             var paySign = TenPayV3.GetJsPaySign(WxAppId, timeStamp, nonceStr, prepayId, WxPayKey);

@@ -12,6 +12,7 @@ namespace Senparc.Weixin.TenPay.V3
     {
         public string return_code { get; set; }
         public string result_code { get; set; }
+        public string return_msg { get; set; }
         public string prepay_id { get; set; }
         public string sign { get; set; }
     }
