@@ -312,6 +312,16 @@ namespace SharePint.Controllers
         {
             using (var db = new SPContext())
             {
+                if (!PubVar.UserIsLogin())
+                {
+                    return Json(new JsonMsg { state = false, msg = "登录信息过期，请刷新该页面！" });
+                }
+                string loginopenid = SessionHelper.GetSession(PubVar.SessionOpenId).ToString();
+                var loginuser = db.web_user.FirstOrDefault(m => m.OpenId == loginopenid);
+                if (loginuser == null || loginuser.Id != userid)
+                {
+                    return Json(new JsonMsg { state = false, msg = "登录信息过期，请刷新该页面！" });
+                }
                 var  usercollection=
                     db.web_usercollection.FirstOrDefault(
                         m => m.AlbumId == albumid && m.UerId == userid);
@@ -433,7 +443,7 @@ namespace SharePint.Controllers
                 {
                     sb.Append("<li class=\"ui-border-t\" onclick=\"toUrl('/Home/Word/" + item.Id + "')\"><div class=\"ui-list-img ms-album-imgbox\"><span style=\"background-image:url(" +
                                 item.Image + ")\"></span></div><div class=\"ui-list-info\"><h5 class=\"ui-nowrap mx-h5\"><a href=\"/Home/Word/" + item.Id + "\">" +
-                                item.Name + "</a></h5><p class=\"ui-nowrap mx-p\">" + item.Remark +
+                                HttpUtility.HtmlEncode(item.Name) + "</a></h5><p class=\"ui-nowrap mx-p\">" + HttpUtility.HtmlEncode(item.Remark) +
                                 "</p><div class=\"ui-label-list-a\">" + PubVar.GetAllTag(item.Tag) +
                                 "<label class=\"ui-label-b\"><img src=\"/Assets/images/ico/ico1.png\"> " + item.LookSum +
                                 "</label><label class=\"ui-label-b\"><img src=\"/Assets/images/ico/ico2.png\"> " +
@@ -672,6 +682,16 @@ namespace SharePint.Controllers
         {
             using (var db = new SPContext())
             {
+                if (!PubVar.UserIsLogin())
+                {
+                    return Json(new JsonMsg { state = false, msg = "登录信息过期，请刷新该页面！" });
+                }
+                string loginopenid = SessionHelper.GetSession(PubVar.SessionOpenId).ToString();
+                var loginuser = db.web_user.FirstOrDefault(m => m.OpenId == loginopenid);
+                if (loginuser == null || loginuser.Id != userid)
+                {
+                    return Json(new JsonMsg { state = false, msg = "登录信息过期，请刷新该页面！" });
+                }
                 var usercollection =
                     db.web_usercollection.FirstOrDefault(
                         m => m.WordId == wordid && m.UerId == userid);
