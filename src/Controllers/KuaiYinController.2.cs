@@ -59,6 +59,9 @@ namespace SharePint.Controllers
                             // leaving 140 px on the right of the 1240 canvas.
                             Image img2 = ImgHelper.ZoomImage(img, 1000, 1000);
                             g.DrawImage(img2, new Rectangle(100, 300, img2.Width, img2.Height), new Rectangle(0, 0, img2.Width, img2.Height), GraphicsUnit.Pixel);
+                            img2.Dispose();
+                            img.Dispose();
+                            g.Dispose();
 
                             // UploadPath is mapped to disk for saving, while the unmapped form
                             // goes into FileUrl, so both must build the same "files/yyyyMMdd/name"
@@ -77,6 +80,7 @@ namespace SharePint.Controllers
 
                             // The composed canvas is saved, not the downloaded photo.
                             bitmap.Save(realpath);
+                            bitmap.Dispose();
 
                             wky_file file = new wky_file()
                             {
@@ -174,6 +178,7 @@ namespace SharePint.Controllers
                             // Image.Save without a format argument; the bytes written follow the
                             // image as decoded while the name always ends in .jpg.
                             img.Save(realpath);
+                            img.Dispose();
 
                             wky_file file = new wky_file()
                             {
