@@ -220,6 +220,7 @@ namespace SharePint.Controllers
                                                 Key = "io_data",//非必填
                                                 Value = "{\"io_printerid\":\"" + order.PrinterNo + "\",\"io_usertype\":\"wxpay\",\"io_userid\":\"UPLOAD_USER_ID\",\"io_setting_page_start\":\"" + order.PrintStartPage + "\",\"io_setting_page_end\":\"" + order.PrintEndPage + "\",\"io_setting_page_size\":\"" + order.Set_PageSize + "\",\"io_setting_page_color\":\"" + order.Set_PrintColor + "\",\"io_setting_page_duplex\":\"" + order.Set_Duplex + "\",\"io_setting_page_direction\":\"" + order.Set_Direction + "\",\"io_setting_page_multi\":\"" + order.Set_Multi + "\",\"io_setting_page_copies\":\"" + order.PrintSum + "\"}"
                                             });
+                                            int ffLen = ff.Length;
                                             try
                                             {
                                                 string str = PubVar.PostForm("https://p.oyewifi.com/v20181217/api/v1/uploadFile.php", formItems);
@@ -259,6 +260,10 @@ namespace SharePint.Controllers
                                             catch (Exception ex)
                                             {
                                                 FileCommand.CreateInstance().WriteLog(ErrorType.其他, string.Format("【快印-{0}】：{1}", order.OrderNo, ex));
+                                                if (ff.Length == ffLen)
+                                                {
+                                                    ff += string.Format(",{0}", ary[0]);
+                                                }
                                             }
                                             // FileUrl is rewritten after each document, so
                                             // progress is kept even if a later document fails.
@@ -316,6 +321,7 @@ namespace SharePint.Controllers
                                                     Key = "io_data",//非必填
                                                     Value = "{\"io_printerid\":\"" + order.PrinterNo + "\",\"io_usertype\":\"wxpay\",\"io_userid\":\"UPLOAD_USER_ID\",\"io_setting_page_start\":\"" + order.PrintStartPage + "\",\"io_setting_page_end\":\"" + order.PrintEndPage + "\",\"io_setting_page_size\":\"" + order.Set_PageSize + "\",\"io_setting_page_color\":\"" + order.Set_PrintColor + "\",\"io_setting_page_duplex\":\"" + order.Set_Duplex + "\",\"io_setting_page_direction\":\"" + order.Set_Direction + "\",\"io_setting_page_multi\":\"" + order.Set_Multi + "\",\"io_setting_page_copies\":\"" + order.PrintSum + "\"}"
                                                 });
+                                                int ffLen = ff.Length;
                                                 try
                                                 {
                                                     string str = PubVar.PostForm("https://p.oyewifi.com/v20181217/api/v1/uploadFile.php", formItems);
@@ -351,6 +357,10 @@ namespace SharePint.Controllers
                                                 catch (Exception ex)
                                                 {
                                                     FileCommand.CreateInstance().WriteLog(ErrorType.其他, string.Format("【快印-{0}】：{1}", order.OrderNo, ex));
+                                                    if (ff.Length == ffLen)
+                                                    {
+                                                        ff += string.Format(",{0}|{1}|0", ary[0], ary[1]);
+                                                    }
                                                 }
                                                 #endregion
                                             }
