@@ -58,7 +58,7 @@ namespace SharePint.Controllers
                     var user = db.web_user.FirstOrDefault(m => m.OpenId == SessionOpenId);
                     if (user != null)
                     {
-                        var order = db.wky_order.FirstOrDefault(m => m.Id == oid);
+                        var order = db.wky_order.FirstOrDefault(m => m.Id == oid && m.UserId == user.Id);
                         if (order != null)
                         {
                             #region---确认缺纸操作
@@ -107,7 +107,7 @@ namespace SharePint.Controllers
                     {
                         return Json(new JsonMsg { state = true, msg = "打印完成" });
                     }
-                    else if(order.PrintState > 7)
+                    else if(order.PrintState >= 7)
                     {
                         return Json(new JsonMsg { state = false, msg = "打印中断！", obj = 1 });
                     }
