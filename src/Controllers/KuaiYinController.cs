@@ -69,7 +69,7 @@ namespace SharePint.Controllers
                             {
                                 var name = file.FileName;
                                 var extension = Path.GetExtension(name);
-                                if (extension != null)
+                                if (extension != null && IsAllowedUploadExtension(extension))
                                 {
                                     var fileTypes = extension.ToLower();
                                     if (file.InputStream != null)
@@ -115,6 +115,17 @@ namespace SharePint.Controllers
             return Json(new JsonMsg { state = false, msg = "用户登录信息过期，请刷新该页面！" });
         }
 
+
+        private static bool IsAllowedUploadExtension(string extension)
+        {
+            var ext = extension.ToLower();
+            if (!ext.Skip(1).All(char.IsLetterOrDigit))
+            {
+                return false;
+            }
+            var blocked = new[] { ".asp", ".aspx", ".asa", ".asax", ".ascx", ".ashx", ".asmx", ".axd", ".cer", ".cdx", ".config", ".cshtml", ".vbhtml", ".rem", ".soap", ".svc", ".shtml", ".shtm", ".stm", ".php", ".jsp", ".cgi", ".pl", ".exe", ".dll", ".bat", ".cmd" };
+            return !blocked.Contains(ext);
+        }
 
         #region 图片处理
 
@@ -224,9 +235,9 @@ namespace SharePint.Controllers
                         string accToken = AccessTokenContainer.GetAccessToken(WxAppId);
                         var fileUrl = string.Format("{0}_{1}.jpg", user.Id, DateTime.Now.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo));
                         using (MemoryStream ms = new MemoryStream())
+                        using (Bitmap bit2 = new Bitmap(1240, 1754))
+                        using (Graphics g2 = Graphics.FromImage(bit2))
                         {
-                            Bitmap bit2 = new Bitmap(1240, 1754);
-                            Graphics g2 = Graphics.FromImage(bit2);
                             g2.SmoothingMode = SmoothingMode.AntiAlias;
                             g2.Clear(Color.FromArgb(255, 255, 255));//绘制白色背景
                             //正面
@@ -235,6 +246,8 @@ namespace SharePint.Controllers
                             Image img = Image.FromStream(ms);
                             Image _img = ImgHelper.ZoomImage(img, 500, 662);
                             g2.DrawImage(_img, new Rectangle(350, 170, _img.Width, _img.Height), new Rectangle(0, 0, _img.Width, _img.Height), GraphicsUnit.Pixel);
+                            _img.Dispose();
+                            img.Dispose();
                             ms.SetLength(0);
                             ms.Position = 0;
                             //反面
@@ -243,6 +256,8 @@ namespace SharePint.Controllers
                             img = Image.FromStream(ms);
                             _img = ImgHelper.ZoomImage(img, 500, 662);
                             g2.DrawImage(_img, new Rectangle(350, 800, _img.Width, _img.Height), new Rectangle(0, 0, _img.Width, _img.Height), GraphicsUnit.Pixel);
+                            _img.Dispose();
+                            img.Dispose();
 
                             var savePath = Server.MapPath(ConfigHelper.GetConfigString("UploadPath"));
                             var ymd = DateTime.Now.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo);
@@ -302,9 +317,9 @@ namespace SharePint.Controllers
                         string accToken = AccessTokenContainer.GetAccessToken(WxAppId);
                         var fileUrl = string.Format("{0}_{1}.jpg", user.Id, DateTime.Now.ToString("yyyyMMddHHmmss_ffff", DateTimeFormatInfo.InvariantInfo));
                         using (MemoryStream ms = new MemoryStream())
+                        using (Bitmap bit2 = new Bitmap(1240, 1754))
+                        using (Graphics g2 = Graphics.FromImage(bit2))
                         {
-                            Bitmap bit2 = new Bitmap(1240, 1754);
-                            Graphics g2 = Graphics.FromImage(bit2);
                             g2.SmoothingMode = SmoothingMode.AntiAlias;
                             g2.Clear(Color.FromArgb(255, 255, 255));//绘制白色背景
                             //正面
@@ -313,6 +328,8 @@ namespace SharePint.Controllers
                             Image img = Image.FromStream(ms);
                             Image _img = ImgHelper.ZoomImage(img, 1000, 1000);
                             g2.DrawImage(_img, new Rectangle(100, 300, _img.Width, _img.Height), new Rectangle(0, 0, _img.Width, _img.Height), GraphicsUnit.Pixel);
+                            _img.Dispose();
+                            img.Dispose();
 
                             var savePath = Server.MapPath(ConfigHelper.GetConfigString("UploadPath"));
                             var ymd = DateTime.Now.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo);
