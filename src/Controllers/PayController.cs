@@ -89,7 +89,7 @@ namespace SharePint.Controllers
                     //微信订单号
                     string out_trade_no = resHandler.GetParameter("out_trade_no");
                     string returnCode = resHandler.GetParameter("return_code");
-                    if ("SUCCESS".Equals(returnCode))
+                    if ("SUCCESS".Equals(returnCode) && "SUCCESS".Equals(resHandler.GetParameter("result_code")))
                     {
                         using (var db = new SPContext())
                         {
@@ -537,7 +537,7 @@ namespace SharePint.Controllers
                 //微信订单号
                 string out_trade_no = resHandler.GetParameter("out_trade_no");
                 string returnCode = resHandler.GetParameter("return_code");
-                if ("SUCCESS".Equals(returnCode))
+                if ("SUCCESS".Equals(returnCode) && "SUCCESS".Equals(resHandler.GetParameter("result_code")))
                 {
                     using (var db = new SPContext())
                     {
@@ -599,7 +599,7 @@ namespace SharePint.Controllers
                     if (!string.IsNullOrEmpty(shop.WxOpenid)) {
 
                        
-                        var porder = db.x_printorder.Where(m => m.PrintShopId == shop.Id&&m.Pmid==0&&(m.FromId==1||m.FromId==3));
+                        var porder = db.x_printorder.Where(m => m.PrintShopId == shop.Id&&m.Pmid==0&&(m.FromId==1||m.FromId==3)).ToList();
 
                         if (porder.Any())
                         {

@@ -345,6 +345,7 @@ namespace SharePint.Tests
             site.Sql(insert, "N-CART", user, 1, 2, 0, 0);
 
             Assert.Contains("FAIL", site.PayNotice("/Pay/NotifyUrl", "N-RECHARGE", signed: false));
+            Assert.Contains("FAIL", site.PayNotice("/Pay/NotifyUrl", "N-RECHARGE", result: "FAIL"));   // signed, but the payment failed
             Assert.Equal(0m, Convert.ToDecimal(Scalar("select Balance from web_user where Id = @p0", user)));
             foreach (var no in new[] { "N-WORD", "N-RECHARGE", "N-CART" })
                 Assert.Contains("交易成功", site.PayNotice("/Pay/NotifyUrl", no));

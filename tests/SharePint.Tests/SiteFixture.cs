@@ -124,13 +124,13 @@ namespace SharePint.Tests
                 return string.Concat(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("X2")));
         }
 
-        /// <summary>Posts WeChat Pay's payment notice for the order to a notify action, signed as WeChat Pay signs it (or wrongly).</summary>
-        public string PayNotice(string path, string orderNo, bool signed = true)
+        /// <summary>Posts WeChat Pay's payment notice for the order to a notify action, signed as WeChat Pay signs it (or wrongly), with the payment's result.</summary>
+        public string PayNotice(string path, string orderNo, bool signed = true, string result = "SUCCESS")
         {
             var values = new Dictionary<string, string>
             {
                 ["appid"] = "wxlocaltestappid", ["mch_id"] = "1900000001", ["nonce_str"] = Guid.NewGuid().ToString("N"),
-                ["out_trade_no"] = orderNo, ["result_code"] = "SUCCESS", ["return_code"] = "SUCCESS", ["total_fee"] = "1", ["transaction_id"] = "4200000001"
+                ["out_trade_no"] = orderNo, ["result_code"] = result, ["return_code"] = "SUCCESS", ["total_fee"] = "1", ["transaction_id"] = "4200000001"
             };
             values["sign"] = signed ? PayMd5Sign(values) : new string('0', 32);
             string xml = "<xml>" + string.Concat(values.Select(v => $"<{v.Key}><![CDATA[{v.Value}]]></{v.Key}>")) + "</xml>";
