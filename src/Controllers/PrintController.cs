@@ -83,9 +83,9 @@ namespace SharePint.Controllers
                     // anything else resets it to 1 below.
                     if (tempnum != null && tempnum.IsInt() && int.Parse(tempnum) > 0)
                     {
-                        // The user-info call is given the OAuth access token rather than the
-                        // service account's token.
-                        var userinfo = UserApi.Info(temp.access_token, temp.openid);
+                        // The user-info call is given the shop service account's token.
+                        var shopToken = Senparc.Weixin.MP.Containers.AccessTokenContainer.TryGetAccessToken(shop.WxAppid, shop.WxAppsecret);
+                        var userinfo = UserApi.Info(shopToken, temp.openid);
 
                         // A user who does not follow the shop's account sees the shop page instead
                         // of being sent on.

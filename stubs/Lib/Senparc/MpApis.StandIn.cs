@@ -92,6 +92,9 @@ namespace Senparc.Weixin.MP.Containers
     public static class AccessTokenContainer
     {
         public static string GetAccessToken(string appId, bool getNewToken = false) => "standin_access_token_" + appId;
+
+        /// <summary>Another account given by appId and appSecret (a print shop's): its token, as for the site's own.</summary>
+        public static string TryGetAccessToken(string appId, string appSecret, bool getNewToken = false) => GetAccessToken(appId, getNewToken);
     }
 }
 
