@@ -38,7 +38,7 @@ namespace SharePint.Controllers
             }
             else
             {
-                return Content("failed:" + postModel.Signature + "," + CheckSignature.GetSignature(postModel.Timestamp, postModel.Nonce, Token) + "。" +
+                return Content("failed:" + postModel.Signature + "。" +
                                  "如果你在浏览器中看到这句话，说明此地址可以被作为微信公众账号后台的Url，请注意保持Token一致。");
             }
         }
@@ -65,7 +65,6 @@ namespace SharePint.Controllers
             //自定义MessageHandler，对微信请求的详细判断操作都在这里面。
             var messageHandler = new CustomMessageHandler(Request.InputStream, postModel, maxRecordCount, false);
             messageHandler.OmitRepeatedMessage = true;
-            messageHandler.Execute();//执行微信处理过程
 
 
             /* 如果需要添加消息去重功能，只需打开OmitRepeatedMessage功能，SDK会自动处理。
