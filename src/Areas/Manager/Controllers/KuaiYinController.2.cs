@@ -66,7 +66,7 @@ namespace SharePint.Areas.Manager.Controllers
                     }
                     else
                     {
-                        vm = vm.Where(m => false);
+                        vm = vm.Where(m => m.Title.Contains(keyword));
                     }
                     ViewBag.keyword = keyword;
                 }
