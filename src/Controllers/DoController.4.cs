@@ -535,7 +535,7 @@ namespace SharePint.Controllers
             {
                 string out_trade_no = handler.GetParameter("out_trade_no");
                 string return_code = handler.GetParameter("return_code");
-                if ("SUCCESS".Equals(return_code))
+                if ("SUCCESS".Equals(return_code) && "SUCCESS".Equals(handler.GetParameter("result_code")))
                 {
                     #region 订单支付成功
                     using (SPContext db = new SPContext())

@@ -444,7 +444,7 @@ namespace SharePint.Controllers
                 var outTradeNo = resHandler.GetParameter("out_trade_no");
                 //支付结果
                 var payResult = resHandler.GetParameter("return_code");
-                if ("SUCCESS".Equals(payResult))
+                if ("SUCCESS".Equals(payResult) && "SUCCESS".Equals(resHandler.GetParameter("result_code")))
                 {
                     using (var db = new SPContext())
                     {

@@ -205,7 +205,7 @@ namespace SharePint.Controllers
                 string outTradeNo = resHandler.GetParameter("out_trade_no");
                 string returnCode = resHandler.GetParameter("return_code");
                 string totalFee = resHandler.GetParameter("total_fee");
-                if ("SUCCESS".Equals(returnCode))
+                if ("SUCCESS".Equals(returnCode) && "SUCCESS".Equals(resHandler.GetParameter("result_code")))
                 {
                     using (var db = new SPContext())
                     {

@@ -237,9 +237,9 @@ namespace SharePint.Controllers
                 //商户订单号
                 string outTradeNo = reqHandler.GetParameter("out_trade_no");
                 string return_code = reqHandler.GetParameter("return_code");
-                // Only a SUCCESS return code marks the order paid. Any other code answers FAIL and
-                // leaves the order unchanged.
-                if ("SUCCESS".Equals(return_code))
+                // Only a SUCCESS return code and result code mark the order paid. Anything else
+                // answers FAIL and leaves the order unchanged.
+                if ("SUCCESS".Equals(return_code) && "SUCCESS".Equals(reqHandler.GetParameter("result_code")))
                 {
                     using (SPContext sp = new SPContext())
                     {
