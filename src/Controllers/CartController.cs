@@ -515,6 +515,8 @@ namespace SharePint.Controllers
                                     string nonceStr = Senparc.Weixin.TenPay.V3.TenPayV3Util.GetNoncestr();
                                     var dataInfo = new Senparc.Weixin.TenPay.V3.TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, wxorder.Instroduce, wxorder.OrderNo, (int)(wxorder.Balance * 100), Request.UserHostAddress, WxNotifyUrl, Senparc.Weixin.TenPay.TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
                                     var result = Senparc.Weixin.TenPay.V3.TenPayV3.Unifiedorder(dataInfo);
+                                    if (string.IsNullOrEmpty(result.prepay_id))
+                                        throw new InvalidOperationException(result.return_msg);
                                     string package = string.Format("prepay_id={0}", result.prepay_id);
                                     ViewData["appId"] = WxAppId;
                                     ViewData["timeStamp"] = timeStamp;

@@ -436,6 +436,8 @@ namespace SharePint.Controllers
                                     string nonceStr = Senparc.Weixin.TenPay.V3.TenPayV3Util.GetNoncestr();
                                     var data = new TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, string.Format("极速打印{0}份文件费用支付", printSum), order.OrderNo, order.Money, this.Request.UserHostAddress, NotifyUrl, TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
                                     var result = TenPayV3.Unifiedorder(data, 10000);
+                                    if (string.IsNullOrEmpty(result.prepay_id))
+                                        throw new InvalidOperationException(result.return_msg);
 
                                     string package = $"prepay_id={result.prepay_id}";
                                     var paymentInfo = new

@@ -426,6 +426,8 @@ namespace SharePint.Controllers
                             // The timeout is 10000 ms. A failed or timed-out request lands in the
                             // catch, and the order is left unchanged.
                             var resultUnifiedorder = TenPayV3.Unifiedorder(result, 10000);
+                            if (string.IsNullOrEmpty(resultUnifiedorder.prepay_id))
+                                throw new InvalidOperationException(resultUnifiedorder.return_msg);
                             // The JSAPI payment call needs the package in the form
                             // "prepay_id=...". The timestamp and nonce signed here must be the
                             // same ones sent to the client.

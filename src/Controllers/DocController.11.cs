@@ -405,6 +405,8 @@ namespace SharePint.Controllers
                                 );
                             var result =
                                 Senparc.Weixin.TenPay.V3.TenPayV3.Unifiedorder(xdata);
+                            if (string.IsNullOrEmpty(result.prepay_id))
+                                throw new InvalidOperationException(result.return_msg);
                             var prepay_id = string.Format("prepay_id={0}", result.prepay_id);
 
                             var data = new

@@ -172,6 +172,8 @@ namespace SharePint.Controllers
                               PayBalanceNotifyUrl, TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr                             
                             );
                             var result = TenPayV3.Unifiedorder(xmlDataInfo);
+                            if (string.IsNullOrEmpty(result.prepay_id))
+                                throw new InvalidOperationException(result.return_msg);
                             var package = string.Format("prepay_id={0}", result.prepay_id);
                             dynamic jspayinfo = new
                             {

@@ -186,6 +186,8 @@ namespace SharePint.Controllers
                             var xmlDataInfo = new Senparc.Weixin.TenPay.V3.TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, "考研资料购买", order.orderNo, feeMoney, Request.UserHostAddress, NotifyUrl, Senparc.Weixin.TenPay.TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
                             //统一下单
                             Senparc.Weixin.TenPay.V3.UnifiedorderResult uniResult = Senparc.Weixin.TenPay.V3.TenPayV3.Unifiedorder(xmlDataInfo);
+                            if (string.IsNullOrEmpty(uniResult.prepay_id))
+                                throw new InvalidOperationException(uniResult.return_msg);
                             //支付包参数
                             string package = $"prepay_id={uniResult.prepay_id}";
                             //创建请求应答对象

@@ -229,9 +229,11 @@ namespace SharePint.Controllers
                         string nonceStr = TenPayV3Util.GetNoncestr();
 
                         TenPayV3UnifiedorderRequestData data = new TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, "考研资料购买", model.orderNo, totalfee, Request.UserHostAddress, NotifyUrl, Senparc.Weixin.TenPay.TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
-                        // The second argument is the timeout in milliseconds. If prepay_id comes
-                        // back empty, the package is still built and returned.
+                        // The second argument is the timeout in milliseconds. An empty prepay_id
+                        // throws into the catch below.
                         var result = TenPayV3.Unifiedorder(data, 10000);//统一订单
+                        if (string.IsNullOrEmpty(result.prepay_id))
+                            throw new InvalidOperationException(result.return_msg);
                         string package = string.Format("prepay_id={0}", result.prepay_id);
                         // The JSAPI payment call in the client needs this same timestamp, nonce
                         // and package, signed with the same key. A sign made from other values is
@@ -312,6 +314,8 @@ namespace SharePint.Controllers
                         // stays as it was.
                         TenPayV3UnifiedorderRequestData data = new TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, "考研资料购买", order.orderNo, totalfee, Request.UserHostAddress, NotifyUrl, Senparc.Weixin.TenPay.TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
                         var result = TenPayV3.Unifiedorder(data, 10000);//统一订单
+                        if (string.IsNullOrEmpty(result.prepay_id))
+                            throw new InvalidOperationException(result.return_msg);
                         string package = string.Format("prepay_id={0}", result.prepay_id);
                         var modelss = new { app_id = WxAppId, time_stamp = timestamp, nonce_str = nonceStr, package = package, sign = TenPayV3.GetJsPaySign(WxAppId, timestamp, nonceStr, package, WxPayKey, "MD5"), oper_id = order.orderNo };
                         return Json(new JsonMsg() { state = true, msg = "支付订单创建成功", obj = modelss }, JsonRequestBehavior.AllowGet);

@@ -752,6 +752,8 @@ namespace SharePint.Controllers
                                 #region 新版（适用于3.9.1以后，具体支付方式由TradeType确定）
                                 TenPayV3UnifiedorderRequestData dataInfo = new TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, wxorder.Instroduce, wxorder.OrderNo, (int)(wxorder.Balance * 100), Request.UserHostAddress, WxNotifyUrl, TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
                                 var result = TenPayV3.Unifiedorder(dataInfo);//统一订单  10秒超时
+                                if (string.IsNullOrEmpty(result.prepay_id))
+                                    throw new InvalidOperationException(result.return_msg);
                                 #endregion
                                 string package = $"prepay_id={result.prepay_id}";
 
@@ -810,6 +812,8 @@ namespace SharePint.Controllers
                                 #region 新版（适用于3.9.1以后，具体支付方式由TradeType确定）
                                 TenPayV3UnifiedorderRequestData dataInfo = new TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, wxorder.Instroduce, wxorder.OrderNo, (int)(wxorder.Balance * 100), Request.UserHostAddress, WxNotifyUrl, TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
                                 var result = TenPayV3.Unifiedorder(dataInfo);//统一订单  10秒超时
+                                if (string.IsNullOrEmpty(result.prepay_id))
+                                    throw new InvalidOperationException(result.return_msg);
                                 #endregion
                                 string package = $"prepay_id={result.prepay_id}";
                                 ViewData["appId"] = WxAppId;
