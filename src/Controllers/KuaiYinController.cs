@@ -116,7 +116,7 @@ namespace SharePint.Controllers
         }
 
 
-        private static bool IsAllowedUploadExtension(string extension)
+        internal static bool IsAllowedUploadExtension(string extension)
         {
             var ext = extension.ToLower();
             if (!ext.Skip(1).All(char.IsLetterOrDigit))

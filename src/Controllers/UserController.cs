@@ -1143,7 +1143,7 @@ namespace SharePint.Controllers
                             {
                                 string filename = uploadfile.FileName;
                                 string fileEx = System.IO.Path.GetExtension(filename);
-                                if (fileEx != null)
+                                if (fileEx != null && KuaiYinController.IsAllowedUploadExtension(fileEx))
                                 {
                                     var ext = fileEx.ToLower();
                                     if (uploadfile.InputStream != null)
