@@ -104,10 +104,11 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     if (usercoupon != null)
                     {
-                        // The end time is inclusive, so a date-only value such as 2020-01-31 keeps
-                        // only coupons taken at exactly midnight of that day.
+                        // The end time is inclusive, and a date-only value such as 2020-01-31
+                        // covers that whole day.
                         usercoupon = usercoupon.Where(m => m.GetTime <= etime);
                     }
                     ViewBag.etime = Request.Params["etime"];

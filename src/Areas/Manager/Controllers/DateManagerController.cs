@@ -113,9 +113,10 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
-                    // The upper bound is inclusive. A date given without a time parses to
-                    // midnight, so with such a value the range ends at the start of that day.
+                    // The upper bound is inclusive, and a date given without a time covers that
+                    // whole day.
                     queryable = queryable.Where(m => m.AddTime <= etime).OrderByDescending(m => m.Id);
 
                     ViewBag.etime = Request.Params["etime"];
@@ -199,6 +200,7 @@ namespace SharePint.Areas.Manager.Controllers
                     if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                     {
                         var etime = DateTime.Parse(Request.Params["etime"]);
+                        if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
                         queryable = queryable.Where(m => m.AddTime <= etime).OrderByDescending(m => m.Id);
 
@@ -490,6 +492,7 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
                     queryable = queryable.Where(m => m.JobCreatTime <= etime).OrderByDescending(m => m.Id);
 
@@ -558,6 +561,7 @@ namespace SharePint.Areas.Manager.Controllers
                     if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                     {
                         var etime = DateTime.Parse(Request.Params["etime"]);
+                        if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
                         queryable = queryable.Where(m => m.JobCreatTime <= etime).OrderByDescending(m => m.Id);
 
@@ -840,6 +844,7 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
                     queryable = queryable.Where(m => m.time <= etime).OrderByDescending(m => m.id);
 
@@ -910,6 +915,7 @@ namespace SharePint.Areas.Manager.Controllers
                     if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                     {
                         var etime = DateTime.Parse(Request.Params["etime"]);
+                        if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
                         queryable = queryable.Where(m => m.time <= etime).OrderByDescending(m => m.id);
 
@@ -1188,9 +1194,10 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
-                    // The end bound is inclusive. A bare date stops at midnight, as in the other
-                    // lists.
+                    // The end bound is inclusive, and a bare date covers that whole day, as in the
+                    // other lists.
                     queryable = queryable.Where(m => m.AddTime <= etime).OrderByDescending(m => m.Id);
 
                     ViewBag.etime = Request.Params["etime"];

@@ -346,6 +346,7 @@ namespace SharePint.Areas.Manager.Controllers
                     {
                         DateTime stime = DateTime.Parse(Request.Params["s"]);
                         DateTime etime = DateTime.Parse(Request.Params["e"]);
+                        if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
                         var dayopayorders = context.y_order.Where(m => m.Entranceid == model.Id && m.OrderFlag == 1 && m.UpdateTime <= etime && m.UpdateTime >= stime).ToList().Sum(m => m.Money);
                         var daywpayorders = context.web_userwxorder.Where(m => m.Entranceid == model.Id && m.OrderFlag == 1 && m.OrderType == 4 && m.AddTime <= etime && m.AddTime >= stime).ToList().Sum(m => m.Balance);

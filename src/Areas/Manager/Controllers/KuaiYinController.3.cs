@@ -106,6 +106,7 @@ namespace SharePint.Areas.Manager.Controllers
                 if ((!string.IsNullOrEmpty(Request.Params["etime"])) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     if (db != null)
                     {
                         db = db.Where(m => m.AddTime <= etime);

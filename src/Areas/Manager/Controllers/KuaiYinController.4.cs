@@ -77,8 +77,9 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
-                    // The end bound is inclusive; a date-only value such as 2020-05-01 parses to
-                    // midnight, so orders later that day are excluded.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // The end bound is inclusive; a date-only value such as 2020-05-01 covers that
+                    // whole day.
                     orderList = orderList.Where(m => m.CreatTime<=etime);
                   
                     ViewBag.etime = Request.Params["etime"];

@@ -121,8 +121,8 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     //结束时间
                     var etime = DateTime.Parse(Request.Params["etime"]);
-                    // A date-only end value parses to midnight, so files added later that same day
-                    // fall outside the range.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // A date-only end value covers that whole day.
                     model = model.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -83,8 +83,7 @@ namespace SharePint.Areas.Manager.Controllers
                 {
                     var stime = DateTime.Parse(Request.Params["stime"]);
                     // The date bounds are inclusive. A date-only stime such as 2020-01-05 means
-                    // midnight, so an etime with the same date keeps only entries from exactly
-                    // midnight.
+                    // midnight, and an etime with the same date covers that whole day.
                     if (query != null)
                         query = query.Where(m => m.AddTime >= stime);
                     ViewBag.stime = Request.Params["stime"];
@@ -93,6 +92,7 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     if (query != null)
                         query = query.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];

@@ -94,8 +94,9 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
-                    // The comparison is inclusive. A date-only value such as "2020-01-31" parses
-                    // to midnight, so orders later that day are left out.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // The comparison is inclusive, and a date-only value such as "2020-01-31"
+                    // covers that whole day.
                     entitys = entitys.Where(m => m.CreatTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
 

@@ -59,8 +59,8 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
-                    // A date with no time part parses as midnight, so purchases later on the end
-                    // day fall outside the range.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // A date with no time part covers the whole end day.
                     list = list.Where(m =>  m.payTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -105,8 +105,8 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
-                    // The end time is compared as given, so a date with no time part stops at
-                    // midnight and leaves out the rest of that day.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // The end time is inclusive, and a date with no time part covers the whole day.
                     dal = dal.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

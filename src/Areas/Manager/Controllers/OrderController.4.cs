@@ -83,8 +83,8 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
-                    // The comparison is inclusive. A date-only etime parses to midnight, so orders
-                    // later that same day are left out.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // The comparison is inclusive, and a date-only etime covers that whole day.
                     companyorders = companyorders.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

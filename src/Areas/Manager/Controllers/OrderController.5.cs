@@ -127,11 +127,12 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!String.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime= DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 
                     if (model != null)
                     {
-                        // The end time is compared as given, so a date with no time part covers
-                        // orders up to midnight at the start of that day.
+                        // The end time is inclusive, and a date with no time part covers that whole
+                        // day.
                         model = model.Where(m => m.AddTime <= etime);
                     }
 

@@ -58,8 +58,8 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["stime"]) && Request.Params["stime"].Is<DateTime>())
                 {
                     var stime = DateTime.Parse(Request.Params["stime"]);
-                    // Both date bounds are inclusive. A bare date such as 2020-01-05 given as
-                    // etime parses to midnight, so later requests from that day are left out.
+                    // Both date bounds are inclusive, and a bare date given as etime covers that
+                    // whole day.
                     search = search.Where(m => m.AddTime >= stime);
                     ViewBag.stime = Request.Params["stime"];
                 }
@@ -67,6 +67,7 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     search = search.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -98,8 +98,8 @@ namespace SharePint.Areas.Manager.Controllers {
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
-                    // The end time is inclusive. A date with no time parses to midnight, so later
-                    // payments on that day are left out.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // The end time is inclusive, and a date with no time covers that whole day.
                     queryList = queryList.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

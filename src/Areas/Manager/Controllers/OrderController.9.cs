@@ -61,8 +61,9 @@ namespace SharePint.Areas.Manager.Controllers
                     if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                     {
                         DateTime etime = DateTime.Parse(Request.Params["etime"]);
-                        // The end bound is inclusive. A date-only etime such as 2020-05-01 parses
-                        // to midnight, so payouts added later on that day are excluded.
+                        if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                        // The end bound is inclusive, and a date-only etime such as 2020-05-01
+                        // covers that whole day.
                         propertylist = propertylist.Where(m => m.AddTime <= etime);
 
                         ViewBag.etime = Request.Params["etime"];

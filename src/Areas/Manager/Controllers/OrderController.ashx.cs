@@ -74,8 +74,7 @@ namespace SharePint.Areas.Manager.Controllers
                 ViewBag.stime = "";
                 if (!string.IsNullOrEmpty(Request.Params["stime"]) && Request.Params["stime"].Is<DateTime>())
                 {
-                    // A date-only value parses to midnight, so an etime of a plain date excludes
-                    // entries later on that same day.
+                    // A date-only etime covers that whole day.
                     DateTime stime = DateTime.Parse(Request.Params["stime"]);
                     list = list.Where(m => m.AddTime >= stime);
                     // The raw strings are echoed back so the filter form shows what the user
@@ -86,6 +85,7 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     list = list.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -111,6 +111,7 @@ namespace SharePint.Areas.Manager.Controllers
                     && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     if (queryable != null)
                     {
                         queryable = queryable.Where(m => m.AddTime <= etime);

@@ -93,8 +93,9 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
-                    // The end bound is inclusive, and a date with no time part parses to midnight,
-                    // so later orders from that day fall outside the range.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // The end bound is inclusive, and a date with no time part covers that whole
+                    // day.
                     query = query.Where(m => m.time <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -94,6 +94,7 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime _etime = DateTime.Parse(Request.Params["etime"]);
+                    if (_etime.TimeOfDay == TimeSpan.Zero) _etime = _etime.AddDays(1).AddTicks(-1);
                     result = result.Where(m => m.time <= _etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -95,8 +95,8 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
-                    // A date-only etime parses to midnight, so records later that same day fall
-                    // outside the range.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // A date-only etime covers that whole day.
                     q = q.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -86,9 +86,9 @@ namespace SharePint.Areas.Manager.Controllers
                 ViewBag.etime = "";
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
-                    // A date given without a time parses to midnight, so records added later on
-                    // that day fall outside the range.
+                    // A date given without a time covers that whole day.
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     if (users != null)
                         users = users.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];

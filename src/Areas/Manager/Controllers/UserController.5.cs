@@ -115,10 +115,11 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     if (userWithdrawpeplist != null)
                     {
-                        // The end bound is inclusive; a date given without a time parses to
-                        // midnight, so requests later that day fall outside it.
+                        // The end bound is inclusive; a date given without a time covers that whole
+                        // day.
                         userWithdrawpeplist = userWithdrawpeplist.Where(m => m.AddTime <= etime);
                     }
                     ViewBag.etime = Request.Params["etime"];

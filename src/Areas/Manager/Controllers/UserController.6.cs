@@ -134,8 +134,9 @@ namespace SharePint.Areas.Manager.Controllers
                     if (Request.Params["etime"].Is<DateTime>())
                     {
                         DateTime etime = DateTime.Parse(Request.Params["etime"]);
-                        // The end bound is inclusive. A date with no time parses to midnight, so
-                        // later purchases on that day are excluded.
+                        if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                        // The end bound is inclusive, and a date with no time covers that whole
+                        // day.
                         list = list.Where(m => m.PayTime <= etime);
                         ViewBag.etime = Request.Params["etime"];
                     }

@@ -93,6 +93,7 @@ namespace SharePint.Areas.Manager.Controllers {
 
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>()) {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     iquserwidthdraw = iquserwidthdraw.Where(m => m.AddTime <= etime);
 
                     ViewBag.etime = Request.Params["etime"];

@@ -91,8 +91,8 @@ namespace SharePint.Areas.Manager.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
-                    // The end bound is inclusive, and a date without a time parses to midnight, so
-                    // entries later on that day are left out.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // The end bound is inclusive, and a date without a time covers that whole day.
                     i = i.Where(m => m.time <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -161,9 +161,9 @@ namespace SharePint.Areas.Manager.Controllers
                 ViewBag.etime = "";
                 if (!String.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
-                    // This bound is also inclusive. A date-only value parses to midnight, so
-                    // etime=2020-05-01 leaves out records later that same day.
+                    // This bound is also inclusive, and a date-only value covers that whole day.
                     DateTime time = DateTime.Parse(Request.Params["etime"]);
+                    if (time.TimeOfDay == TimeSpan.Zero) time = time.AddDays(1).AddTicks(-1);
                     list = list.Where(m => m.time <= time);
                     ViewBag.etime = Request.Params["etime"];
                 }

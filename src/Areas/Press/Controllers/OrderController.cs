@@ -129,8 +129,9 @@ namespace SharePint.Areas.Press.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
-                    // The end bound is inclusive of that exact moment. A date typed without a time
-                    // parses to midnight, so later records on that day are left out.
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
+                    // The end bound is inclusive, and a date typed without a time covers that whole
+                    // day.
                     li = from m in li where m.AddTime <= etime select m;
                     ViewBag.etime = Request.Params["etime"];
                 }
@@ -267,6 +268,7 @@ namespace SharePint.Areas.Press.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     li = from m in li where m.AddTime <= etime select m;
                     ViewBag.etime = Request.Params["etime"];
                 }
@@ -364,6 +366,7 @@ namespace SharePint.Areas.Press.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     li = from m in li where m.AddTime <= etime select m;
                     ViewBag.etime = Request.Params["etime"];
                 }
@@ -542,6 +545,7 @@ namespace SharePint.Areas.Press.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     li = from m in li where m.AddTime <= etime select m;
                     ViewBag.etime = Request.Params["etime"];
                 }

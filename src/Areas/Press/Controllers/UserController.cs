@@ -304,9 +304,9 @@ namespace SharePint.Areas.Press.Controllers
                 //根据结束时间
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
-                    // The end bound is inclusive. A date without a time parses to midnight, so
-                    // payments later that same day fall outside the range.
+                    // The end bound is inclusive, and a date without a time covers that whole day.
                     var etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     if (cont != null)
                     {
                         cont = cont.Where(m => m.PayTime <= etime);

@@ -1328,6 +1328,7 @@ namespace SharePint.Areas.Press.Controllers
                 if (!string.IsNullOrEmpty(Request.Params["etime"]) && Request.Params["etime"].Is<DateTime>())
                 {
                     DateTime etime = DateTime.Parse(Request.Params["etime"]);
+                    if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
                     lst = lst.Where(m => m.AddTime <= etime);
                     ViewBag.etime = Request.Params["etime"];
                 }

@@ -67,6 +67,7 @@ namespace SharePint.Areas.PrintShop.Controllers
 				if (!String.IsNullOrEmpty(this.Request.Params["etime"]) && this.Request.Params["etime"].Is<DateTime>())
 				{
 					DateTime etime = DateTime.Parse(this.Request.Params["etime"]);
+					if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 					xlist = xlist.Where(m => m.AddTime <= etime);
 					ViewBag.etime = this.Request.Params["etime"];
 				}
@@ -129,6 +130,7 @@ namespace SharePint.Areas.PrintShop.Controllers
 					if (!String.IsNullOrEmpty(this.Request.Params["etime"]) && this.Request.Params["etime"].Is<DateTime>())
 					{
 						DateTime etime = DateTime.Parse(this.Request.Params["etime"]);
+						if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 						xlist = xlist.Where(m => m.AddTime <= etime);
 						ViewBag.etime = this.Request.Params["etime"];
 					}
@@ -315,6 +317,7 @@ namespace SharePint.Areas.PrintShop.Controllers
 				if (!String.IsNullOrEmpty(this.Request.Params["etime"]) && this.Request.Params["etime"].Is<DateTime>())
 				{
 					DateTime etime = DateTime.Parse(this.Request.Params["etime"]);
+					if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 					xlist = xlist.Where(m => m.AddTime <= etime);
 					ViewBag.etime = this.Request.Params["etime"];
 				}
@@ -367,6 +370,7 @@ namespace SharePint.Areas.PrintShop.Controllers
 					if (!String.IsNullOrEmpty(this.Request.Params["etime"]) && this.Request.Params["etime"].Is<DateTime>())
 					{
 						DateTime etime = DateTime.Parse(this.Request.Params["etime"]);
+						if (etime.TimeOfDay == TimeSpan.Zero) etime = etime.AddDays(1).AddTicks(-1);
 						xlist = xlist.Where(m => m.AddTime <= etime);
 						ViewBag.etime = this.Request.Params["etime"];
 					}
