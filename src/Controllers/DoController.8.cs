@@ -1,8 +1,0 @@
-using System.Web.Mvc;
-
-namespace SharePint.Controllers
-{
-    public partial class DoController : Controller
-    {
-    }
-}
