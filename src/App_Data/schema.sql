@@ -1253,7 +1253,7 @@ CREATE TABLE "z_data_paperword" (
 );
 
 -- Seed (only rows a job cannot start without, each with a comment naming the job)
--- J01-J05 (and every Manager page and action, manager.md §0): the permission categories, one per
+-- Permissions (every Manager page and action): the permission categories, one per
 -- Manager controller, and entries: a p_url row for every action that calls PubVar.AdminViewLogin
 -- (ToolCommand.ValidataRoot: the request path contains p_url; the list pages are top level, their
 -- other pages and actions are children) and a p_zhixing row for every action that calls
@@ -1275,7 +1275,7 @@ INSERT INTO "permissiontype" ("pt_id", "pt_name", "pt_img", "sort") VALUES
   (14, '打印机', '', 50),
   (15, '公众号', '', 40);
 INSERT INTO "permissioninfo" ("p_id", "p_name", "p_url", "p_ptid", "p_pid", "p_level", "p_zhixing", "sort") VALUES
-  -- Admin (J01-J14)
+  -- Admin
   (1, 'PermissionTypeList', '/Manager/Admin/PermissionTypeList', 1, 0, 0, '', 400),
   (2, 'PermissionInfoList', '/Manager/Admin/PermissionInfoList', 1, 0, 0, '', 399),
   (3, 'AdminInfoList', '/Manager/Admin/AdminInfoList', 1, 0, 0, '', 398),
@@ -1339,7 +1339,7 @@ INSERT INTO "permissioninfo" ("p_id", "p_name", "p_url", "p_ptid", "p_pid", "p_l
   (61, 'MenuTg', '', 1, 11, 1, '/Manager/Admin/MenuTg', 340),
   (62, 'MenuBh', '', 1, 11, 1, '/Manager/Admin/MenuBh', 339),
   (63, 'MenuDel', '', 1, 11, 1, '/Manager/Admin/MenuDel', 338),
-  -- DateManager (J61)
+  -- DateManager
   (64, 'WenYinData', '/Manager/DateManager/WenYinData', 2, 0, 0, '', 337),
   (65, 'KuaiYinData', '/Manager/DateManager/KuaiYinData', 2, 0, 0, '', 336),
   (66, 'ServerData', '/Manager/DateManager/ServerData', 2, 0, 0, '', 335),
@@ -1349,7 +1349,7 @@ INSERT INTO "permissioninfo" ("p_id", "p_name", "p_url", "p_ptid", "p_pid", "p_l
   (70, 'KuaiYinDataOutput', '', 2, 65, 1, '/Manager/DateManager/KuaiYinDataOutput', 331),
   (71, 'DoOrderDetails', '/Manager/DateManager/DoOrderDetails', 2, 64, 1, '', 330),
   (72, 'ServerDataOutput', '', 2, 66, 1, '/Manager/DateManager/ServerDataOutput', 329),
-  -- Entrance (J62)
+  -- Entrance
   (73, 'EntranceAppList', '/Manager/Entrance/EntranceAppList', 3, 0, 0, '', 328),
   (74, 'EntranceAppDel', '', 3, 73, 1, '/Manager/Entrance/EntranceAppDel', 327),
   (75, 'EntranceAppAdd', '/Manager/Entrance/EntranceAppAdd', 3, 73, 1, '', 326),
@@ -1357,7 +1357,7 @@ INSERT INTO "permissioninfo" ("p_id", "p_name", "p_url", "p_ptid", "p_pid", "p_l
   (77, 'EntranceAppEdit', '/Manager/Entrance/EntranceAppEdit', 3, 73, 1, '', 324),
   (78, 'EntranceAppEdit_Action', '', 3, 73, 1, '/Manager/Entrance/EntranceAppEdit_Action', 323),
   (79, 'EntranceAppCount', '/Manager/Entrance/EntranceAppCount', 3, 73, 1, '', 322),
-  -- DataDo (J63)
+  -- DataDo
   (80, 'UserInfo_PaperWord_List', '/Manager/DataDo/UserInfo_PaperWord_List', 4, 0, 0, '', 321),
   -- Order
   (81, 'WordList', '/Manager/Order/WordList', 5, 0, 0, '', 320),
@@ -1690,20 +1690,20 @@ INSERT INTO "permissioninfo" ("p_id", "p_name", "p_url", "p_ptid", "p_pid", "p_l
   (398, 'ReplyAdd_Action', '', 15, 389, 1, '/Manager/Wx/ReplyAdd_Action', 3),
   (399, 'ReplyEdit', '/Manager/Wx/ReplyEdit', 15, 389, 1, '', 2),
   (400, 'ReplyEdit_Action', '', 15, 389, 1, '/Manager/Wx/ReplyEdit_Action', 1),
-  -- J30: the module's file page (Course/ModuleSourceFileADD hands on to UpdateChapter, whose
+  -- The course module's file page (Course/ModuleSourceFileADD hands on to UpdateChapter, whose
   -- view login check reads this action's own path)
   (401, 'ModuleSourceFileADD', '/Manager/Course/ModuleSourceFileADD', 11, 0, 0, '', 0),
-  -- J26, J62: the code exports and the revenue counts, which check the admin's login and permission
+  -- The code exports and the revenue counts, which check the admin's login and permission
   (402, 'CodeDown', '/Manager/Course/CodeDown', 11, 259, 1, '', 0),
   (403, 'ChapterCodeDown', '/Manager/Course/ChapterCodeDown', 11, 258, 1, '', 0),
   (404, 'EntranceAppCount_Action', '', 3, 73, 1, '/Manager/Entrance/EntranceAppCount_Action', 0),
   (405, 'EntranceAppTimeCount_Action', '', 3, 73, 1, '/Manager/Entrance/EntranceAppTimeCount_Action', 0);
--- J01, J05: the first admin (README: administrator / admin123; the password as Encrypt.MD5 stores it),
+-- The first admin (README: administrator / admin123; the password as Encrypt.MD5 stores it),
 -- holding every permission entry. a_id 10001 and the name administrator are the ones the code
 -- protects (admin_info_del, admin_info_qiyong, admin_info_update).
 INSERT INTO "admininfo" ("a_id", "a_atid", "a_ciid", "a_loginname", "a_password", "a_name", "a_phone", "a_qiyong")
   SELECT 10001, group_concat("p_id", ','), 0, 'administrator', '0192023A7BBD73250516F069DF18B500', '超级管理员', '', 1 FROM "permissioninfo";
--- J07 and J08: the platform settings and texts, which Setting_Action and DetialsSetting_Action only
+-- The platform settings and texts, which Setting_Action and DetialsSetting_Action only
 -- update, keyed by c_id (no 0, so that no reader by no finds them; 10016-10018 are KuaiYin's)...
 INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
   (10001, '充值协议', '', 0),
@@ -1740,8 +1740,8 @@ INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
   (22, '分享2', '0', 22),
   (23, '分享%', '30', 23),
   (24, '分享天数', '7', 24);
--- J23: the sharing and scan rewards and the share poster's layout, which SetUserShared_Action only
--- updates, keyed by no 10001-10022 (c_id 20001-20022, clear of J07/J08's c_id); no value, so the
+-- The sharing and scan rewards and the share poster's layout, which SetUserShared_Action only
+-- updates, keyed by no 10001-10022 (c_id 20001-20022, clear of the settings' c_id); no value, so the
 -- poster's readers use their own defaults and the campaign is off until the admin sets it.
 INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
   (20001, '分享活动开关', NULL, 10001),
@@ -1766,7 +1766,7 @@ INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
   (20020, '昵称字号', NULL, 10020),
   (20021, '昵称X', NULL, 10021),
   (20022, '昵称Y', NULL, 10022);
--- J53: the quick-print help, disclaimer and about texts that KuaiYin/HelperSet shows and
+-- The quick-print help, disclaimer and about texts that KuaiYin/HelperSet shows and
 -- HelperSet_Action updates (it only updates rows that exist).
 INSERT INTO "cpconfiginfo" ("c_id", "c_title", "c_ht", "no") VALUES
   (10016, '快印帮助', '', 0),

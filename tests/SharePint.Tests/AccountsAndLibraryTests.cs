@@ -330,7 +330,7 @@ namespace SharePint.Tests
             string openId = Unique("o-sharer");
             using (var c = site.SignInUser(openId))
             {
-                // The switch is the seeded settings row no 10001 that Manager's SetUserShared sets (J23).
+                // The switch is the seeded settings row no 10001 that Manager's SetUserShared sets.
                 site.Sql("update cpconfiginfo set c_ht = '0' where no = 10001");
                 Assert.Equal("/User/MySharedCodeResult", Location(c, "/User/MySharedCode"));
                 site.Sql("update cpconfiginfo set c_ht = '1' where no = 10001");

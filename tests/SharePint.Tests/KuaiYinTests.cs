@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SharePint.Tests
 {
-    /// <summary>KuaiYin quick print (J18-J21): capture files, order, pay and print, track a print, files and help.</summary>
+    /// <summary>KuaiYin quick print: capture files, order, pay and print, track a print, files and help.</summary>
     [Collection("site")]
     public class KuaiYinTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SharePint.Tests
 {
-    /// <summary>Manager back office: sign-in, permission gates and platform set-up (issue 12, jobs J01-J15, J61-J63).</summary>
+    /// <summary>Manager back office: sign-in, permission gates and platform set-up .</summary>
     [Collection("site")]
     public class ManagerAdminTests
     {
@@ -67,7 +67,7 @@ namespace SharePint.Tests
             Assert.Contains(Refused, Post(anonymous, "/Manager/Admin/FlashDel", "ids", "1"));
             Assert.Contains("无数据导出", Get(anonymous, "/Manager/DateManager/WenYinDataOutput"));
 
-            // J05: an account holding only entry 1 (the permission-category list).
+            // An account holding only entry 1 (the permission-category list).
             var admin = site.SignInAdmin();
             Assert.Contains("添加成功", Post(admin, "/Manager/Admin/admin_info_add",
                 "logintxt", "limited1", "passwordtxt", "secret1", "nametxt", "受限", "phonetxt", "1", "rows", "1"));

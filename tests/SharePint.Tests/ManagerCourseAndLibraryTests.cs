@@ -10,8 +10,8 @@ using Xunit;
 namespace SharePint.Tests
 {
     /// <summary>
-    /// Manager back office, issue 15: courses (Course), the document library (Word) and the school
-    /// and feature trees (WordGrade), jobs J24-J40, signed in as the seeded admin. Reviews, user
+    /// Manager back office: courses (Course), the document library (Word) and the school and
+    /// feature trees (WordGrade), signed in as the seeded admin. Reviews, user
     /// uploads and what other tenants share come from other parts of the program, so tests write
     /// them straight into the database.
     /// </summary>
@@ -70,7 +70,7 @@ namespace SharePint.Tests
         };
 
         [Fact]
-        public void J24_J28_GroupsAndCoursesAreAddedEditedSharedAndDeleted()
+        public void GroupsAndCoursesAreAddedEditedSharedAndDeleted()
         {
             string group = Unique("组"), course = Unique("课");
             Assert.Contains("添加成功", Post("/Manager/Course/GroupAdd_Action", "name", group, "allname", group, "logo", "/l.png", "image", "/i.png", "sort", 1));
@@ -96,7 +96,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J25_J26_ChaptersGetActivationCodesThatAreListedAndExported()
+        public void ChaptersGetActivationCodesThatAreListedAndExported()
         {
             string course = Unique("付费课"), chapter = Unique("章");
             Post("/Manager/Course/CourseAdd_Action", CourseForm(course, 0, 5));
@@ -129,7 +129,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J27_SharedCoursesAndChaptersAreAcceptedOnceAndCancelled()
+        public void SharedCoursesAndChaptersAreAcceptedOnceAndCancelled()
         {
             string course = Unique("出版社课"), chapter = Unique("出版社章");
             int shared = Insert("insert into web_course(CourseName,BelongId,IsShare,CreatId,Flag) values (@p0,@p1,1,@p1,1)", course, Press);
@@ -153,7 +153,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J29_ReviewsAreListedByStateAndApproved()
+        public void ReviewsAreListedByStateAndApproved()
         {
             string text = Unique("评价");
             int id = Insert("insert into web_course_talk(courseId,userId,score,appraisal,ispass,time) values (1,3,5,@p0,0,'2026-01-01 10:00:00.000')", text);
@@ -166,7 +166,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J30_PackagesModulesTalksAndFilesAreKeptInStep()
+        public void PackagesModulesTalksAndFilesAreKeptInStep()
         {
             string name = Unique("课程包");
             string edit = PostRedirect("/Manager/Course/Add", "GroupName", name, "Summary", "简介", "FengMian", "/f.png", "Price", 30);
@@ -203,7 +203,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J31_J32_J33_CategoriesAlbumsAndDocumentsAreKeptAndShared()
+        public void CategoriesAlbumsAndDocumentsAreKeptAndShared()
         {
             string cls = Unique("分类"), album = Unique("专辑"), word = Unique("文档");
             Assert.Contains("添加成功", Post("/Manager/Word/ClassTypeAdd_Action", "fname", cls, "purl", "/c.png", "fremark", "", "sort", 1));
@@ -241,7 +241,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J34_UserUploadsAreReviewedAndRejectedWithAReason()
+        public void UserUploadsAreReviewedAndRejectedWithAReason()
         {
             string word = Unique("上传");
             int id = Insert("insert into web_word(UserId,Flag,Name,FileUrl,AddTime) values (9,0,@p0,'/Upload/u.pdf','2026-01-01 10:00:00.000')", word);
@@ -254,7 +254,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J35_ExcelImportKeepsGoodRowsAndMarksBadOnes()
+        public void ExcelImportKeepsGoodRowsAndMarksBadOnes()
         {
             string name = Unique("导入");
             var book = new HSSFWorkbook();
@@ -283,7 +283,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J36_SharedDocumentsAreAcceptedAsCopiesAndCancelled()
+        public void SharedDocumentsAreAcceptedAsCopiesAndCancelled()
         {
             string word = Unique("共享文档");
             int shared = Insert("insert into web_word(UserId,Flag,Name,IsShare,CreatId,BelongId) values (0,1,@p0,1,@p1,@p1)", word, Press);
@@ -300,7 +300,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J37_J38_SchoolTreeIsBuiltPublishedAndDeletedDownToDocuments()
+        public void SchoolTreeIsBuiltPublishedAndDeletedDownToDocuments()
         {
             string school = Unique("大学");
             Assert.Contains("添加成功", Post("/Manager/WordGrade/AddSchoolAction", "areaid", 0, "name", school, "allname", school, "logo", "", "image", "", "sort", 1, "ishow", 1));
@@ -330,7 +330,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J39_DocumentCountsPerSchoolAreShownAndExported()
+        public void DocumentCountsPerSchoolAreShownAndExported()
         {
             string school = Unique("统计大学");
             int sid = Insert("insert into stu_school(Name,AllName,Sort,IsShow) values (@p0,@p0,0,1)", school);
@@ -344,7 +344,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J40_FeatureTreeIsBuiltAndDeletingCTakesDAndE()
+        public void FeatureTreeIsBuiltAndDeletingCTakesDAndE()
         {
             string a = Unique("A");
             Assert.Contains("添加成功", Post("/Manager/WordGrade/AddFeatA_Action", "name", a, "logo", "", "image", "", "sort", 1, "have", 1, "menu", 1, "profession", 0, "code", "ky", "vip", 0));

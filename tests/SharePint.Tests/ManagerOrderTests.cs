@@ -13,9 +13,9 @@ using static SharePint.Tests.SiteFixture;
 namespace SharePint.Tests
 {
     /// <summary>
-    /// Manager back office, issue 13: orders and payouts (Order), quick print (KuaiYin), study
-    /// materials (Server), printers (SyveNiaPrinters) and the WeChat menu and replies (Wx), jobs
-    /// J44-J60, J64, J65, signed in as the seeded admin. Orders, users and feedback come from the
+    /// Manager back office: orders and payouts (Order), quick print (KuaiYin), study materials
+    /// (Server), printers (SyveNiaPrinters) and the WeChat menu and replies (Wx), signed in as the
+    /// seeded admin. Orders, users and feedback come from the
     /// front of the program, so tests write them straight into the database.
     /// </summary>
     [Collection("site")]
@@ -53,7 +53,7 @@ namespace SharePint.Tests
         private string StandinJobs() => new WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString(site.StandinUrl + "/_standin/state/jobs");
 
         [Fact]
-        public void J44_OrderLedgersListEachOrderTypeOfTheUserFound()
+        public void OrderLedgersListEachOrderTypeOfTheUserFound()
         {
             string nick = Unique("n");
             int user = User(nick);
@@ -87,7 +87,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J45_ReprintSendsTheFileToThePrinterCloudAndLogsTheJob()
+        public void ReprintSendsTheFileToThePrinterCloudAndLogsTheJob()
         {
             string no = Unique("P");
             int order = Insert("insert into web_userprintorder(UerId,PrinterNo,OrderNo,PayFlag) values (1,@p0,@p0,1)", no);
@@ -102,7 +102,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J46_PayoutsToFranchiseesAreRefusedByTheBillingStandInAndStayUnpaid()
+        public void PayoutsToFranchiseesAreRefusedByTheBillingStandInAndStayUnpaid()
         {
             string openid = Unique("op");
             int press = Insert("insert into press_user(UserName,Name,PutOpenid) values (@p0,@p0,@p0)", openid);
@@ -127,7 +127,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J47_PrintShopPayoutsListSettleAndExport()
+        public void PrintShopPayoutsListSettleAndExport()
         {
             string no = Unique("XM");
             int shop = Insert("insert into x_printshop(Name,Flag) values (@p0,1)", no);
@@ -145,7 +145,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J49_QuickPrintHomeTilesAreAddedEditedAndDeleted()
+        public void QuickPrintHomeTilesAreAddedEditedAndDeleted()
         {
             string name = Unique("tile");
             Assert.Contains("添加成功", Post(admin, "/Manager/KuaiYin/MenuAdd_Action", "fname", name, "fremark", "d", "pictures", "/p.png", "purl", "/KuaiYin", "colors", "red", "sort", 1, "colors1", "", "colors2", "", "zhiling", "", "isad", 0));
@@ -158,7 +158,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J50_ANotificationReachesTheChosenUsers()
+        public void ANotificationReachesTheChosenUsers()
         {
             string nick = Unique("n");
             int user = User(nick);
@@ -177,7 +177,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J51_LegacyQuickPrintOrdersAndFilesAreListed()
+        public void LegacyQuickPrintOrdersAndFilesAreListed()
         {
             string nick = Unique("n");
             int user = User(nick);
@@ -189,7 +189,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J52_ExpressPrintOrderIsReprintedWithItsOwnSettings()
+        public void ExpressPrintOrderIsReprintedWithItsOwnSettings()
         {
             string mac = Unique("MAC");
             site.Sql("insert into x_syvenia_printers(Mac,Name,Point) values (@p0,@p0,'1,1')", mac);
@@ -208,7 +208,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J53_HelpTextsAndServiceArticlesAreKept()
+        public void HelpTextsAndServiceArticlesAreKept()
         {
             string text = Unique("help");
             Assert.Contains("设置成功", Post(admin, "/Manager/KuaiYin/HelperSet_Action", "bangzhu", text, "shengming", text + "s", "guanyu", text + "g"));
@@ -223,7 +223,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J54_FeedbackIsHandledThenFinishedAndTheUserIsTold()
+        public void FeedbackIsHandledThenFinishedAndTheUserIsTold()
         {
             string nick = Unique("n");
             int user = User(nick);
@@ -240,7 +240,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J55_StudyMaterialProjectsAreKeptAndPackedForDownload()
+        public void StudyMaterialProjectsAreKeptAndPackedForDownload()
         {
             string name = Unique("proj");
             Assert.Contains("添加成功", Post(admin, "/Manager/Server/PublicProjectAdd_Action", "name", name, "banner", "", "oldprice", 10, "price", 8, "con", "c", "sort", 1, "fileurl", Pdf(name), "pages", 1, "word", ""));
@@ -264,7 +264,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J56_MaterialPurchaseOrdersShowTheirItems()
+        public void MaterialPurchaseOrdersShowTheirItems()
         {
             string nick = Unique("n");
             int user = User(nick);
@@ -275,7 +275,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J57_APaidMaterialPrintOrderIsPrintedAndCounted()
+        public void APaidMaterialPrintOrderIsPrintedAndCounted()
         {
             string mac = Unique("MAC");
             int project = Insert("insert into s_project(name,type,filePath) values (@p0,1,@p1)", mac, Pdf(mac));
@@ -291,7 +291,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J58_PrintersAreAddedEditedImportedAndGetTheirQrCode()
+        public void PrintersAreAddedEditedImportedAndGetTheirQrCode()
         {
             string mac = Unique("MAC");
             Assert.Contains("添加成功", Post(admin, "/Manager/SyveNiaPrinters/SyveNiaPrintersAdd_Action", "ayid", 1, "mac", mac, "name", "P", "price", 20, "address", "A", "point", "116.3,39.9", "tell", "1", "isused", 1, "isenabled", 1, "isblack", 0));
@@ -327,7 +327,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J59_APrinterHasOnePricePerPaperColourAndSide()
+        public void APrinterHasOnePricePerPaperColourAndSide()
         {
             int printer = Insert("insert into x_syvenia_printers(Mac,Name,Point) values (@p0,@p0,'1,1')", Unique("MAC"));
             object[] Price(int id, string duplex, int price) => new object[] { "id", id, "printid", printer, "pagesize", "A4", "printcolor", "黑白", "duplex", duplex, "price", price, "flag", 1, "pagea", 10, "pricea", price - 2, "pageb", 0, "priceb", 0, "pagec", 0, "pricec", 0 };
@@ -342,7 +342,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J60_PrintJobLogIsSearchedByOrderNumber()
+        public void PrintJobLogIsSearchedByOrderNumber()
         {
             string no = Unique("L");
             site.Sql("insert into web_printlog(OrderNo,JobId,Pages) values (@p0,@p1,3)", no, no + "-job");
@@ -350,7 +350,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J64_TheWeChatMenuIsEditedAndPublished()
+        public void TheWeChatMenuIsEditedAndPublished()
         {
             string name = Unique("m");
             Assert.Contains("添加成功", Post(admin, "/Manager/Wx/MenuAdd_Action", "mfid", 0, "mname", name, "mtype", "click", "mkeyurl", "k", "mmediaid", "", "mappid", "", "mpagepath", "", "msort", 1));
@@ -371,7 +371,7 @@ namespace SharePint.Tests
         }
 
         [Fact]
-        public void J65_KeywordRepliesAreUniqueByKeyword()
+        public void KeywordRepliesAreUniqueByKeyword()
         {
             string key = Unique("k");
             object[] Reply(int id, string k) => new object[] { "id", id, "keyword", k, "type", 0, "title", "", "context", "回复" + k, "imgurl", "", "linkurl", "", "isused", 1 };

@@ -9,8 +9,8 @@ using static SharePint.Tests.SiteFixture;
 namespace SharePint.Tests
 {
     /// <summary>
-    /// The Manager back office's users, coupons and sharing (User, Coupon and Share controllers; jobs
-    /// J16-J23, J36, J41-J43), signed in as the seeded admin. Users, print shops, ledgers and shared
+    /// The Manager back office's users, coupons and sharing (User, Coupon and Share controllers),
+    /// signed in as the seeded admin. Users, print shops, ledgers and shared
     /// content come from other parts of the program, so they are written straight into the database.
     /// </summary>
     [Collection("site")]
