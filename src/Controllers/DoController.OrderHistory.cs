@@ -422,10 +422,10 @@ namespace SharePint.Controllers
                             string nonceStr = TenPayV3Util.GetNoncestr();
                             // The amount is passed unchanged as the payment total, which this
                             // payment API reads in fen. For example, 150 is 1.50 yuan.
-                            var result = new TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, $"极速打印{documentCount}份文件费用支付", order.OrderNo, order.Money, Request.UserHostAddress, NotifyUrl, Senparc.Weixin.TenPay.TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
+                            var requestData = new TenPayV3UnifiedorderRequestData(WxAppId, WxMchid, $"极速打印{documentCount}份文件费用支付", order.OrderNo, order.Money, Request.UserHostAddress, NotifyUrl, Senparc.Weixin.TenPay.TenPayV3Type.JSAPI, user.OpenId, WxPayKey, nonceStr);
                             // The timeout is 10000 ms. A failed or timed-out request lands in the
                             // catch, and the order is left unchanged.
-                            var resultUnifiedorder = TenPayV3.Unifiedorder(result, 10000);
+                            var resultUnifiedorder = TenPayV3.Unifiedorder(requestData, 10000);
                             if (string.IsNullOrEmpty(resultUnifiedorder.prepay_id))
                                 throw new InvalidOperationException(resultUnifiedorder.return_msg);
                             // The JSAPI payment call needs the package in the form

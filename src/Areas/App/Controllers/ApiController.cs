@@ -291,19 +291,16 @@ namespace SharePint.Areas.App.Controllers {
                         // SaveChanges returns the number of rows written; zero, for example when
                         // the same ids are saved again, still counts as success and the names are
                         // synced.
-                        if(context.SaveChanges() >= 0) {
-                            // Names are looked up after the save so the user center receives
-                            // readable names rather than ids.
-                            string schoolName = PubVar.GetSchoolName(schoolId);
-                            string collegeName = PubVar.GetCollegeName(collegeId);
-                            string pName = PubVar.GetProfessionName(professionId);
+                        context.SaveChanges();
+                        // Names are looked up after the save so the user center receives
+                        // readable names rather than ids.
+                        string schoolName = PubVar.GetSchoolName(schoolId);
+                        string collegeName = PubVar.GetCollegeName(collegeId);
+                        string pName = PubVar.GetProfessionName(professionId);
 
-                            UserCenterHelper.SyncUserInfo(user.unionId, schoolName, collegeName, pName);
+                        UserCenterHelper.SyncUserInfo(user.unionId, schoolName, collegeName, pName);
 
-                            return Json(ResponseHelper.Success("专业设置成功"));
-                        }
-
-                        return Json(ResponseHelper.SqlError());
+                        return Json(ResponseHelper.Success("专业设置成功"));
                     } else {
                         return Json(ResponseHelper.NoLogin());
                     }
