@@ -312,12 +312,7 @@ namespace SharePint.Controllers
         {
             using (var db = new SPContext())
             {
-                if (!PubVar.UserIsLogin())
-                {
-                    return Json(new JsonMsg { state = false, msg = "登录信息过期，请刷新该页面！" });
-                }
-                string loginopenid = SessionHelper.GetSession(PubVar.SessionOpenId).ToString();
-                var loginuser = db.web_user.FirstOrDefault(m => m.OpenId == loginopenid);
+                var loginuser = PubVar.UserIsLogin() ? PubVar.GetLoginUser(SessionHelper.GetSession(PubVar.SessionOpenId).ToString()) : null;
                 if (loginuser == null || loginuser.Id != userid)
                 {
                     return Json(new JsonMsg { state = false, msg = "登录信息过期，请刷新该页面！" });
@@ -682,12 +677,7 @@ namespace SharePint.Controllers
         {
             using (var db = new SPContext())
             {
-                if (!PubVar.UserIsLogin())
-                {
-                    return Json(new JsonMsg { state = false, msg = "登录信息过期，请刷新该页面！" });
-                }
-                string loginopenid = SessionHelper.GetSession(PubVar.SessionOpenId).ToString();
-                var loginuser = db.web_user.FirstOrDefault(m => m.OpenId == loginopenid);
+                var loginuser = PubVar.UserIsLogin() ? PubVar.GetLoginUser(SessionHelper.GetSession(PubVar.SessionOpenId).ToString()) : null;
                 if (loginuser == null || loginuser.Id != userid)
                 {
                     return Json(new JsonMsg { state = false, msg = "登录信息过期，请刷新该页面！" });
