@@ -1697,7 +1697,11 @@ INSERT INTO "permissioninfo" ("p_id", "p_name", "p_url", "p_ptid", "p_pid", "p_l
   (402, 'CodeDown', '/Manager/Course/CodeDown', 11, 259, 1, '', 0),
   (403, 'ChapterCodeDown', '/Manager/Course/ChapterCodeDown', 11, 258, 1, '', 0),
   (404, 'EntranceAppCount_Action', '', 3, 73, 1, '/Manager/Entrance/EntranceAppCount_Action', 0),
-  (405, 'EntranceAppTimeCount_Action', '', 3, 73, 1, '/Manager/Entrance/EntranceAppTimeCount_Action', 0);
+  (405, 'EntranceAppTimeCount_Action', '', 3, 73, 1, '/Manager/Entrance/EntranceAppTimeCount_Action', 0),
+  -- The module file upload, the talks' file-list rewrite and the platform statistics report
+  (406, 'MulitUpload', '', 11, 280, 1, '/Manager/Course/MulitUpload', 0),
+  (407, 'ChangeScore', '', 11, 274, 1, '/Manager/Course/ChangeScore', 0),
+  (408, 'GetSystemInfo', '/Api/GetSystemInfo', 2, 64, 1, '', 0);
 -- The first admin (README: administrator / admin123; the password as Encrypt.MD5 stores it),
 -- holding every permission entry. a_id 10001 and the name administrator are the ones the code
 -- protects (admin_info_del, admin_info_qiyong, admin_info_update).

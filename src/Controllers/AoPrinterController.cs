@@ -143,6 +143,8 @@ namespace SharePint.Controllers
                             catch (Exception e)
                             {
                                 PublicCommand.FileCommand.CreateInstance().WriteLog(PublicCommand.ErrorType.其他, $"【打印订单创建失败:{carts}】：{e}");
+                                // Only the order is removed: the lines and cart removals queued before the failure are dropped first.
+                                foreach (var entry in db.ChangeTracker.Entries().ToList()) entry.State = entry.State == System.Data.Entity.EntityState.Added ? System.Data.Entity.EntityState.Detached : System.Data.Entity.EntityState.Unchanged;
                                 db.web_userprintorder.Remove(order);
                                 db.SaveChanges();
                                 return Json(new JsonMsg().TransmitResult(false, "订单创建失败，请刷新页面重试！"));

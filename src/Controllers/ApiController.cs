@@ -162,6 +162,7 @@ namespace SharePint.Controllers
         /// <returns></returns>
         public string GetSystemInfo()
         {
+            PubVar.AdminViewLogin(Request);
             using (SPContext dc = new SPContext())
             {
                 //平台注册用户数据总数
@@ -262,6 +263,7 @@ namespace SharePint.Controllers
         /// <returns></returns>
         public string GetSystemInfoEndTime(string id)
         {
+            PubVar.AdminViewLogin(Request);
             if (id.IsNullOrEmpty())
             {
                 return "请在路径后面增加统计截止日期，例如：https://www.printshop.example/Api/GetSystemInfoEndTime/2020-09-30";

@@ -301,6 +301,8 @@ namespace SharePint.Controllers
                             catch (Exception ex)
                             {
                                 FileCommand.CreateInstance().WriteLog(ErrorType.其他, string.Format("【打印订单创建失败:{0}】：{1}", carts, ex));
+                                // Only the order is removed: the lines and cart removals queued before the failure are dropped first.
+                                foreach (var entry in db.ChangeTracker.Entries().ToList()) entry.State = entry.State == System.Data.Entity.EntityState.Added ? System.Data.Entity.EntityState.Detached : System.Data.Entity.EntityState.Unchanged;
                                 db.web_userprintorder.Remove(order);
                                 db.SaveChanges();
                                 return Json(new JsonMsg()

@@ -193,6 +193,17 @@ namespace SharePint.Controllers
                         return Json(new JsonMsg { state = false, msg = "参数错误" });
                     }
                     var _userlogin = PubVar.GetLoginUser(SessionHelper.GetSession(PubVar.SessionOpenId).ToString());
+                    // The price is taken from the printer's price list, as GetPrinterPrice shows it, not from the form.
+                    var _printer = db.x_syvenia_printers.FirstOrDefault(m => m.Mac == pno);
+                    if (_printer == null)
+                    {
+                        return Json(new JsonMsg { state = false, msg = "打印机不存在！" });
+                    }
+                    x_printprice _pm = db.x_printprice.FirstOrDefault(m => m.PrintId == _printer.Id && m.PageSize == type && m.PrintColor == color && m.Duplex == duplex && m.Flag == 1);
+                    var _pages = pe - ps + 1;
+                    printpages = (_pages % multi == 0 ? _pages / multi : _pages / multi + 1) * copies;
+                    printprice = (decimal)(_pm != null ? _pm.Price : _printer.Price) / 100;
+                    printallprice = printprice * printpages;
                     wky_order _order = new wky_order
                     {
                         UserId = _userlogin.Id,

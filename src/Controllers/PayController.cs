@@ -584,8 +584,17 @@ namespace SharePint.Controllers
 
         #region 印享全实时到账转账脚本
 
+        // Serialises the payout runs, so that two runs never pay the same unsettled orders.
+        private static readonly object SettlementLock = new object();
+
+        // Run by the server's own scheduler: a request from another machine is refused.
         public string PrintShopSettlement()
         {
+            if (!Request.IsLocal)
+            {
+                return "FAIL";
+            }
+            lock (SettlementLock)
             using (var db = new SPContext())
             {
 

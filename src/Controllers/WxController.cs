@@ -162,6 +162,11 @@ namespace SharePint.Controllers
         [HttpPost]
         public JsonResult PushText(string openid, string con)
         {
+            // Pushed by the platform's own systems on this server: a request from another machine is refused.
+            if (!Request.IsLocal)
+            {
+                return Json(new bh<bool, string>(false, "发送失败（无权限）"));
+            }
             try
             {
                 string access_token = AccessTokenContainer.GetAccessToken(AppId, false);
@@ -185,6 +190,11 @@ namespace SharePint.Controllers
         [HttpPost]
         public JsonResult PushNews(string openid, string title, string con, string url, string image)
         {
+            // Pushed by the platform's own systems on this server: a request from another machine is refused.
+            if (!Request.IsLocal)
+            {
+                return Json(new bh<bool, string>(false, "发送失败（无权限）"));
+            }
             try
             {
                 string access_token = AccessTokenContainer.GetAccessToken(AppId, false);

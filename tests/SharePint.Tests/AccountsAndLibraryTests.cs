@@ -401,8 +401,9 @@ namespace SharePint.Tests
         [Fact]
         public void StatisticsReportCountsEvenBeforeAnySale()
         {
-            using (var c = site.NewClient())
+            using (var c = site.SignInAdmin())
             {
+                Assert.Equal("/Manager/Admin/Login", site.NewClient().GetAsync("/Api/GetSystemInfo").Result.Headers.Location.OriginalString);
                 Assert.Contains("04、平台注册用户数据总数：", Get(c, "/Api/GetSystemInfo"));
                 Assert.Contains("04、平台注册用户数据总数：0</p>", Get(c, "/Api/GetSystemInfoEndTime/2000-01-01"));
                 Assert.Contains("时间格式错误", Get(c, "/Api/GetSystemInfoEndTime/yesterday"));

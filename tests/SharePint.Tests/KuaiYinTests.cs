@@ -112,8 +112,10 @@ namespace SharePint.Tests
             string price = Post(client, "/KuaiYin/GetPrinterPrice", "pid", pid, "ps", "1", "pe", "2", "multi", "1", "copies", "2", "type", "A4", "color", "黑白", "duplex", "单面");
             Assert.Contains("\"allprice\":0.8", price);
             string order = Msg(Post(client, "/KuaiYin/ApplyOrder", "fid", "file-" + file, "pno", "KYDOC", "pname", "一号机", "lng", "116.30", "lat", "39.90",
-                "sid", pid, "sname", "图书馆", "saddress", "图书馆一楼", "printprice", "0.2", "printpages", "4", "printallprice", "0.8",
+                "sid", pid, "sname", "图书馆", "saddress", "图书馆一楼", "printprice", "0.2", "printpages", "2", "printallprice", "0.4",
                 "ps", "1", "pe", "2", "type", "A4", "color", "黑白", "duplex", "单面", "direction", "1", "multi", "1", "copies", "2"));
+            // The form still holds the total priced for one copy; the order is priced for the two copies asked.
+            Assert.Equal(0.8m, Convert.ToDecimal(One("select PrintMoney from wky_order where Id = @p0", order)));
             Assert.Contains("prepay_id=", Get(client, "/KuaiYin/OrderPay/" + order));
             Assert.Equal("/KuaiYin/Error", Location(client, "/KuaiYin/OyePrint/" + order)); // unpaid: nothing printed
 

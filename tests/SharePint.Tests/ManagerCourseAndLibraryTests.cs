@@ -372,6 +372,13 @@ namespace SharePint.Tests
             Assert.Equal("/Manager/Admin/Login", anonymous.GetAsync("/Manager/Course/Index").Result.Headers.Location.OriginalString);
             Assert.Contains(Refused, SiteFixture.Post(anonymous, "/Manager/Course/CodeAdd_Action", "ids", 1, "sum", 1));
             Assert.Contains(Refused, SiteFixture.Post(anonymous, "/Manager/Word/WordImport_Action"));
+
+            // The module file upload and the talks' file-list rewrite are for signed-in admins only.
+            Assert.Contains(Refused, SiteFixture.Get(anonymous, "/Manager/Course/ChangeScore"));
+            Func<HttpClient, string> upload = c => c.PostAsync("/Manager/Course/MulitUpload?action=upload",
+                new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 1 }), "Filedata", "a.txt" } }).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains(Refused, upload(anonymous));
+            Assert.Contains("\"state\":\"SUCCESS\"", upload(admin));
         }
     }
 }

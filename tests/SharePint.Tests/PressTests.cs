@@ -116,7 +116,10 @@ namespace SharePint.Tests
                 Assert.Contains("登录过期", Post(c, "/Press/Admin/press_updatepwd", "oldpwd", "pw-2", "newpwd", "pw-3", "confirmpwd", "pw-3"));
 
                 Assert.Contains("验证码错误", Post(c, "/Press/Admin/LoginAction", "loginnametxt", name, "loginpwdtxt", "pw-2", "logincodetxt", "zzzz"));
-                Assert.Contains("账号/密码错误", Post(c, "/Press/Admin/LoginAction", "loginnametxt", name, "loginpwdtxt", "pw-1", "logincodetxt", Captcha(c)));
+                string code = Captcha(c);
+                Assert.Contains("账号/密码错误", Post(c, "/Press/Admin/LoginAction", "loginnametxt", name, "loginpwdtxt", "pw-1", "logincodetxt", code));
+                // A captcha serves one try: the same answer sent again is refused.
+                Assert.Contains("验证码错误", Post(c, "/Press/Admin/LoginAction", "loginnametxt", name, "loginpwdtxt", "pw-2", "logincodetxt", code));
                 // Signed in, though the account waits to be enabled.
                 Assert.Contains("该账户未启用", Post(c, "/Press/Admin/LoginAction", "loginnametxt", name, "loginpwdtxt", "pw-2", "logincodetxt", Captcha(c)));
                 Assert.Contains(name, Get(c, "/Press/Admin/Index"));

@@ -32,13 +32,17 @@ namespace SharePint.Tests
 
         private object Value(string sql, params object[] values) => site.Sql(sql, values).Select(row => row[0]).FirstOrDefault();
 
+        private readonly Dictionary<HttpClient, CookieContainer> jars = new Dictionary<HttpClient, CookieContainer>();
+
         /// <summary>A browser holding the captcha cookie that /Manager/Admin/GetVerificationCode sets.</summary>
         private HttpClient Browser()
         {
             var cookies = new CookieContainer();
             cookies.Add(new Uri(site.BaseUrl), new Cookie("yzmcode", Encrypt.CreateInstance().EncryptDES(Captcha)));
             var handler = new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false, UseProxy = false };
-            return new HttpClient(handler) { BaseAddress = new Uri(site.BaseUrl) };
+            var browser = new HttpClient(handler) { BaseAddress = new Uri(site.BaseUrl) };
+            jars[browser] = cookies;
+            return browser;
         }
 
         /// <summary>A new shop account, signed in by its registration.</summary>
@@ -57,8 +61,12 @@ namespace SharePint.Tests
             return location.IsAbsoluteUri ? location.AbsolutePath : location.OriginalString;
         }
 
-        private static string Login(HttpClient c, string name, string pwd, string code = Captcha) =>
-            Post(c, "/PrintShop/Admin/LoginAction", "loginnametxt", name, "loginpwdtxt", pwd, "logincodetxt", code);
+        /// <summary>Signs in after a new captcha, as the sign-in page shows one for each try.</summary>
+        private string Login(HttpClient c, string name, string pwd, string code = Captcha)
+        {
+            jars[c].Add(new Uri(site.BaseUrl), new Cookie("yzmcode", Encrypt.CreateInstance().EncryptDES(Captcha)));
+            return Post(c, "/PrintShop/Admin/LoginAction", "loginnametxt", name, "loginpwdtxt", pwd, "logincodetxt", code);
+        }
 
         private static string AddPrinter(HttpClient c, string mac, string point = "116.3,39.9") =>
             Post(c, "/PrintShop/Device/SyveNiaPrintersAdd_Action", "mac", mac, "name", "P", "price", 10, "address", "A", "point", point, "tell", "1", "isused", 1, "isenabled", 1, "isblack", 0);
@@ -94,6 +102,8 @@ namespace SharePint.Tests
             Assert.Equal("/PrintShop/Admin/Login", Location(c, "/PrintShop/Admin/Index"));
             Assert.Contains("验证码错误", Login(c, name, "pw", "AAAA"));
             Assert.Contains("账号/密码错误", Login(c, name, "bad"));
+            // A captcha serves one try: the same answer sent again is refused.
+            Assert.Contains("验证码错误", Post(c, "/PrintShop/Admin/LoginAction", "loginnametxt", name, "loginpwdtxt", "pw", "logincodetxt", Captcha));
             Assert.Contains("该账户未启用", Login(c, name, "pw"));
 
             Assert.Contains("新密码与确认密码不一致", Post(c, "/PrintShop/Admin/printshop_updatepwd", "oldpwd", "pw", "newpwd", "n1", "confirmpwd", "n2"));

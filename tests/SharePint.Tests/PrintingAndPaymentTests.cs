@@ -272,6 +272,15 @@ namespace SharePint.Tests
                 Assert.Single(site.Sql("select Id from web_userwordbuy where UerId = @p0", UserId("o-ao")));
                 Assert.Contains("文件已发送到打印机", Page(client, "/AoPrinter/PrintPay/" + id));
                 Assert.Contains("\"io_setting_page_copies\":\"2\"", (string)Assert.Single(Standin("jobs"), j => (string)j["printer"] == "T6-MAC")["io_data"]);   // the copies paid for
+
+                // A document whose file is gone fails the whole order: both carts stay and no order line is left behind.
+                site.Sql("insert into web_cart (UerId, WordId, Sum) values (@p0, (select max(Id) from web_word), 1)", UserId("o-ao"));
+                long kept = Number("select max(Id) from web_cart");
+                site.Sql("insert into web_word (Name, FileUrl, Pages, Price, isFreePrint, Flag) values ('资料缺失', '/Upload/missing-o-ao.pdf', 1, 0, 0, 1)");
+                site.Sql("insert into web_cart (UerId, WordId, Sum) values (@p0, (select max(Id) from web_word), 1)", UserId("o-ao"));
+                Assert.False((bool)Post(client, "/AoPrinter/CreatOrder", ("carts", $"{kept},{Number("select max(Id) from web_cart")}"))["state"]);
+                Assert.Equal(2L, Number("select count(*) from web_cart where UerId = @p0", UserId("o-ao")));
+                Assert.Equal(0L, Number("select count(*) from web__userprintorderdetial where OrderId not in (select Id from web_userprintorder)"));
             }
         }
 

@@ -814,6 +814,10 @@ namespace SharePint.Areas.Manager.Controllers
 
         public ActionResult ChangeScore()
         {
+            if (!PubVar.AdminActionLogin(Request))
+            {
+                return Content("登录过期或没有该操作权限");
+            }
             using (var postdb = new PostContext())
             {
                 using (var db = new SPContext())
@@ -845,6 +849,10 @@ namespace SharePint.Areas.Manager.Controllers
         [HttpPost]
         public ActionResult MulitUpload(string action)
         {
+            if (!PubVar.AdminActionLogin(Request))
+            {
+                return Content(JsonConvert.SerializeObject(new { state = "登录过期或没有该操作权限", tempPath = "", path = "" }));
+            }
             try
             {
                 action = Request.QueryString["action"].ToString();

@@ -106,6 +106,12 @@ namespace SharePint.Areas.Press.Controllers
                     Response.Cookies.Remove("yzmcode");
                     return;
                 }
+                finally
+                {
+                    HttpCookie yzmcookie = Response.Cookies["yzmcode"];
+                    yzmcookie.Value = "";
+                    yzmcookie.Expires = DateTime.Now.AddDays(-1);
+                }
             }
         }
 

@@ -80,6 +80,11 @@ namespace SharePint.Areas.PrintShop.Controllers {
                     Response.Cookies.Remove("yzmcode");
                     return;
                 }
+                finally {
+                    HttpCookie yzmcookie = Response.Cookies["yzmcode"];
+                    yzmcookie.Value = "";
+                    yzmcookie.Expires = DateTime.Now.AddDays(-1);
+                }
             }
         }
 
