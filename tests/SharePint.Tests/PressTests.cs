@@ -66,6 +66,9 @@ namespace SharePint.Tests
         private static string NewName(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>The id in the first link "prefix{id}" of a page.</summary>
+        /// <summary>The form token a back-end page puts in its delete and share forms.</summary>
+        private static string Token(string page) => Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
         private static string FirstId(HttpClient c, string page, string prefix) =>
             Regex.Match(Get(c, page), Regex.Escape(prefix) + @"(\d+)").Groups[1].Value;
 
@@ -249,16 +252,19 @@ namespace SharePint.Tests
                 string album = FirstId(c, "/Press/Word/AlbumList", "/Press/Word/AlbumEdit/");
                 Assert.Contains("value=\"" + album + "\"", Get(c, "/Press/Word/GetXl/" + cls));
 
-                Assert.Contains("设置成功", Post(c, "/Press/Word/ClassTypeShare", "id", cls, "flag", "1"));
+                // A post from another site's page carries no form token and changes nothing.
+                Assert.DoesNotContain("设置成功", Post(c, "/Press/Word/ClassTypeShare", "id", cls, "flag", "1"));
+                Assert.DoesNotContain("/Press/Word/WordEdit/" + word, Get(c, "/Press/Word/WordList?isshare=1"));
+                Assert.Contains("设置成功", Post(c, "/Press/Word/ClassTypeShare", "__RequestVerificationToken", Token(Get(c, "/Press/Word/ClassTypeList")), "id", cls, "flag", "1"));
                 Assert.Contains("/Press/Word/WordEdit/" + word, Get(c, "/Press/Word/WordList?isshare=1"));
-                Assert.Contains("设置成功", Post(c, "/Press/Word/AlbumShare", "id", album, "flag", "0"));
+                Assert.Contains("设置成功", Post(c, "/Press/Word/AlbumShare", "__RequestVerificationToken", Token(Get(c, "/Press/Word/AlbumList")), "id", album, "flag", "0"));
                 Assert.DoesNotContain("/Press/Word/WordEdit/" + word, Get(c, "/Press/Word/WordList?isshare=1"));
 
                 // Attached pictures: two came with the document; one is removed.
                 string edit = Get(c, "/Press/Word/WordEdit/" + word);
                 var files = Regex.Matches(edit, "name=\"id\" value=\"(\\d+)\" /><button type=\"submit\">删除附图").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
                 Assert.Equal(2, files.Count);
-                Assert.Contains("删除成功", Post(c, "/Press/Word/WordFileDel", "id", files[0]));
+                Assert.Contains("删除成功", Post(c, "/Press/Word/WordFileDel", "__RequestVerificationToken", Token(edit), "id", files[0]));
                 Assert.Single(Regex.Matches(Get(c, "/Press/Word/WordEdit/" + word), "删除附图").Cast<Match>());
 
                 Assert.Contains("多图查看", Get(c, "/Press/Word/WordLook?u=/Upload/1.png,/Upload/2.png"));
@@ -309,7 +315,7 @@ namespace SharePint.Tests
                 AddTaxonomy(a);
                 string cls = FirstId(a, "/Press/Word/ClassTypeList", "/Press/Word/ClassTypeEdit/");
                 Assert.DoesNotContain("value=\"" + cls + "\"", Get(b, "/Press/Share/ClassTypeShareNo"));
-                Assert.Contains("设置成功", Post(a, "/Press/Word/ClassTypeShare", "id", cls, "flag", "1"));
+                Assert.Contains("设置成功", Post(a, "/Press/Word/ClassTypeShare", "__RequestVerificationToken", Token(Get(a, "/Press/Word/ClassTypeList")), "id", cls, "flag", "1"));
                 Assert.Contains("value=\"" + cls + "\"", Get(b, "/Press/Share/ClassTypeShareNo"));
                 Assert.DoesNotContain("value=\"" + cls + "\"", Get(a, "/Press/Share/ClassTypeShareNo"));
 

@@ -113,6 +113,7 @@ namespace SharePint.Areas.Press.Controllers
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult CourseDel()
         {
             using (var context = new SPContext())
@@ -147,6 +148,7 @@ namespace SharePint.Areas.Press.Controllers
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult CourseShare(int id, int flag)
         {
             using (var context = new SPContext())
@@ -416,6 +418,7 @@ namespace SharePint.Areas.Press.Controllers
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult ChapterDel()
         {
             using (var context = new SPContext())
@@ -450,6 +453,7 @@ namespace SharePint.Areas.Press.Controllers
             }
         }
 
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult ChapterShare(int id, int flag)
         {
             using (var context = new SPContext())

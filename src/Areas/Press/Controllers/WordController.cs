@@ -67,6 +67,7 @@ namespace SharePint.Areas.Press.Controllers
         /// 删除印文大类
         /// </summary>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult StyleTypeDel()
         {
             using (var db = new SPContext())
@@ -106,6 +107,7 @@ namespace SharePint.Areas.Press.Controllers
         /// <param name="id"></param>
         /// <param name="flag"></param>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult StyleTypeShare(int id, int flag)
         {
             using (var db = new SPContext())
@@ -302,6 +304,7 @@ namespace SharePint.Areas.Press.Controllers
         /// 删除文印专辑大类
         /// </summary>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult ClassTypeDel()
         {
             using (var db = new SPContext())
@@ -341,6 +344,7 @@ namespace SharePint.Areas.Press.Controllers
         /// <param name="id"></param>
         /// <param name="flag"></param>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult ClassTypeShare(int id, int flag)
         {
             using (var db = new SPContext())
@@ -555,6 +559,7 @@ namespace SharePint.Areas.Press.Controllers
         /// 删除文印专辑
         /// </summary>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult AlbumDel()
         {
             using (var db = new SPContext())
@@ -594,6 +599,7 @@ namespace SharePint.Areas.Press.Controllers
         /// <param name="id"></param>
         /// <param name="flag"></param>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult AlbumShare(int id, int flag)
         {
             using (var db = new SPContext())
@@ -871,6 +877,7 @@ namespace SharePint.Areas.Press.Controllers
         /// 删除印文
         /// </summary>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult WordDel()
         {
             using (var db = new SPContext())
@@ -910,6 +917,7 @@ namespace SharePint.Areas.Press.Controllers
         /// <param name="id"></param>
         /// <param name="flag"></param>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult WordShare(int id, int flag)
         {
             using (var db = new SPContext())
@@ -1162,6 +1170,7 @@ namespace SharePint.Areas.Press.Controllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
+        [HttpPost, ValidateAntiForgeryToken]
         public JsonResult WordFileDel(int id)
         {
             using (var db = new SPContext())
