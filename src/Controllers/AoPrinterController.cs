@@ -297,7 +297,7 @@ namespace SharePint.Controllers
                 {
                     using (var db = new Context.SPContext())
                     {
-                        var printList = db.x_syvenia_printers.Where(m => m.PublicUse == 1 && !string.IsNullOrEmpty(m.Point) && m.Point != "NULL" && m.Name.Contains(key) || m.Address.Contains(key)).ToList();
+                        var printList = db.x_syvenia_printers.Where(m => m.PublicUse == 1 && !string.IsNullOrEmpty(m.Point) && m.Point != "NULL" && (m.Name.Contains(key) || m.Address.Contains(key))).ToList();
 
 
                         if (printList.Any())
@@ -1144,6 +1144,10 @@ namespace SharePint.Controllers
                                             wxorder.Balance = activeOrder.WordPrice + 0;
                                         }
                                     }
+                                    else
+                                    {
+                                        wxorder.CourseId = 0;
+                                    }
                                 }
                                 else
                                 {
@@ -1373,6 +1377,10 @@ namespace SharePint.Controllers
                                         {
                                             wxorder.Balance = activeOrder.WordPrice + 0;
                                         }
+                                    }
+                                    else
+                                    {
+                                        wxorder.CourseId = 0;
                                     }
                                 }
                                 else
@@ -1805,26 +1813,26 @@ namespace SharePint.Controllers
                                         if (word.PrintState != 6)
                                         {
                                             #region 提交快印
-                                            FileStream fs = new FileStream(Server.MapPath(word.FilesUrl), FileMode.Open, FileAccess.Read);
-                                            byte[] body = new byte[fs.Length];
-                                            fs.Read(body, 0, Convert.ToInt32(fs.Length));
-                                            fs.Close();
-                                            var stream = new System.IO.MemoryStream(body);
-
-                                            var items = new List<FormItemModel>();
-                                            items.Add(new FormItemModel() { Key = "client_file", Value = "", FileName = (word.FilesUrl).Remove(0, (word.FilesUrl).LastIndexOf('/') + 1), FileContent = stream });
-                                            items.Add(new FormItemModel() { Key = "upload_printer_id", Value = orderPrint.PrinterNo });
-                                            items.Add(new FormItemModel() { Key = "upload_user_type", Value = "wxpay" });
-                                            items.Add(new FormItemModel() { Key = "upload_user_id", Value = "YOUR_UPLOAD_USER_ID" });
-                                            items.Add(new FormItemModel()
-                                            {
-                                                Key = "io_data",
-                                                Value =
-                                                    $"{{\"io_printerid\":\"{orderPrint.PrinterNo}\",\"io_usertype\":\"wxpay\",\"io_userid\":\"YOUR_UPLOAD_USER_ID\",\"io_setting_page_start\":\"1\",\"io_setting_page_end\":\"{word.PrintPage}\",\"io_setting_page_size\":\"A4\",\"io_setting_page_color\":\"黑白\",\"io_setting_page_duplex\":\"单面\",\"io_setting_page_direction\":\"纵向\",\"io_setting_page_multi\":\"1\",\"io_setting_page_copies\":\"{word.PrintSum}\"}}"
-                                            });
-
                                             try
                                             {
+                                                FileStream fs = new FileStream(Server.MapPath(word.FilesUrl), FileMode.Open, FileAccess.Read);
+                                                byte[] body = new byte[fs.Length];
+                                                fs.Read(body, 0, Convert.ToInt32(fs.Length));
+                                                fs.Close();
+                                                var stream = new System.IO.MemoryStream(body);
+
+                                                var items = new List<FormItemModel>();
+                                                items.Add(new FormItemModel() { Key = "client_file", Value = "", FileName = (word.FilesUrl).Remove(0, (word.FilesUrl).LastIndexOf('/') + 1), FileContent = stream });
+                                                items.Add(new FormItemModel() { Key = "upload_printer_id", Value = orderPrint.PrinterNo });
+                                                items.Add(new FormItemModel() { Key = "upload_user_type", Value = "wxpay" });
+                                                items.Add(new FormItemModel() { Key = "upload_user_id", Value = "YOUR_UPLOAD_USER_ID" });
+                                                items.Add(new FormItemModel()
+                                                {
+                                                    Key = "io_data",
+                                                    Value =
+                                                        $"{{\"io_printerid\":\"{orderPrint.PrinterNo}\",\"io_usertype\":\"wxpay\",\"io_userid\":\"YOUR_UPLOAD_USER_ID\",\"io_setting_page_start\":\"1\",\"io_setting_page_end\":\"{word.PrintPage}\",\"io_setting_page_size\":\"A4\",\"io_setting_page_color\":\"黑白\",\"io_setting_page_duplex\":\"单面\",\"io_setting_page_direction\":\"纵向\",\"io_setting_page_multi\":\"1\",\"io_setting_page_copies\":\"{word.PrintSum}\"}}"
+                                                });
+
                                                 var returnMsg = PubVar.PostForm(
                                                     "https://p.oyewifi.com/v20181217/api/v1/uploadFile.php",
                                                     items);

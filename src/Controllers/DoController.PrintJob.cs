@@ -44,47 +44,47 @@ namespace SharePint.Controllers
                                 // already have a job.
                                 if (item.JobFlag == 0)
                                 {
-                                    FileStream stream = new FileStream(Server.MapPath(item.PdfFilePath), FileMode.Open, FileAccess.Read);
-                                    byte[] buffer = new byte[stream.Length];
-                                    // The whole PDF is read into memory so the upload gets a
-                                    // stream that does not depend on the file staying open.
-                                    stream.Read(buffer, 0, Convert.ToInt32(stream.Length));
-                                    stream.Close();
-
-                                    MemoryStream newstream = new MemoryStream(buffer);
-                                    // The print settings go as a JSON string inside the io_data
-                                    // form field, with each value quoted, e.g. page start 1
-                                    // becomes "1".
-                                    string io = "{\"io_printerid\":\"" + model.PrintNo + "\",\"io_usertype\":\"wxpay\",\"io_userid\":\"oExampleUserOpenId000000000\",\"io_setting_page_start\":\"" + item.PrintStartPage + "\",\"io_setting_page_end\":\"" + item.PrintEndPage + "\",\"io_setting_page_size\":\"" + item.PagerType + "\",\"io_setting_page_color\":\"" + item.PagerColor + "\",\"io_setting_page_duplex\":\"" + item.PagerDuplex + "\",\"io_setting_page_direction\":\"" + item.PagerDirection + "\",\"io_setting_page_multi\":\"" + item.PagerMulti + "\",\"io_setting_page_copies\":\"" + item.PrintCopies + "\"}";
-                                    List<FormItemModel> formItems = new List<FormItemModel>()
-                                    {
-                                        new FormItemModel(){
-                                            Key="client_file",
-                                            Value="",
-                                            FileName=item.FileName,
-                                            FileContent=newstream
-                                        },
-                                        new FormItemModel(){
-                                            Key="upload_printer_id",
-                                            Value=model.PrintNo
-                                        },
-                                        new FormItemModel(){
-                                            Key="upload_user_type",
-                                            Value="wxpay"
-                                        },
-                                        new FormItemModel(){
-                                            Key="upload_user_id",
-                                            Value="oExampleUserOpenId000000000"
-                                        },
-                                        new FormItemModel(){
-                                            Key="io_data",
-                                            Value=io
-                                        }
-                                    };
-                                    // A failure on one document is logged and skipped, so the
-                                    // remaining documents still get their upload attempt.
+                                    // A failure on one document, its file included, is logged and
+                                    // skipped, so the remaining documents still get their upload attempt.
                                     try
                                     {
+                                        FileStream stream = new FileStream(Server.MapPath(item.PdfFilePath), FileMode.Open, FileAccess.Read);
+                                        byte[] buffer = new byte[stream.Length];
+                                        // The whole PDF is read into memory so the upload gets a
+                                        // stream that does not depend on the file staying open.
+                                        stream.Read(buffer, 0, Convert.ToInt32(stream.Length));
+                                        stream.Close();
+
+                                        MemoryStream newstream = new MemoryStream(buffer);
+                                        // The print settings go as a JSON string inside the io_data
+                                        // form field, with each value quoted, e.g. page start 1
+                                        // becomes "1".
+                                        string io = "{\"io_printerid\":\"" + model.PrintNo + "\",\"io_usertype\":\"wxpay\",\"io_userid\":\"oExampleUserOpenId000000000\",\"io_setting_page_start\":\"" + item.PrintStartPage + "\",\"io_setting_page_end\":\"" + item.PrintEndPage + "\",\"io_setting_page_size\":\"" + item.PagerType + "\",\"io_setting_page_color\":\"" + item.PagerColor + "\",\"io_setting_page_duplex\":\"" + item.PagerDuplex + "\",\"io_setting_page_direction\":\"" + item.PagerDirection + "\",\"io_setting_page_multi\":\"" + item.PagerMulti + "\",\"io_setting_page_copies\":\"" + item.PrintCopies + "\"}";
+                                        List<FormItemModel> formItems = new List<FormItemModel>()
+                                        {
+                                            new FormItemModel(){
+                                                Key="client_file",
+                                                Value="",
+                                                FileName=item.FileName,
+                                                FileContent=newstream
+                                            },
+                                            new FormItemModel(){
+                                                Key="upload_printer_id",
+                                                Value=model.PrintNo
+                                            },
+                                            new FormItemModel(){
+                                                Key="upload_user_type",
+                                                Value="wxpay"
+                                            },
+                                            new FormItemModel(){
+                                                Key="upload_user_id",
+                                                Value="oExampleUserOpenId000000000"
+                                            },
+                                            new FormItemModel(){
+                                                Key="io_data",
+                                                Value=io
+                                            }
+                                        };
                                         // The 60000 timeout is 60 seconds per document, so a
                                         // request with several slow uploads can take minutes.
                                         string msg = PubVar.PostForm(

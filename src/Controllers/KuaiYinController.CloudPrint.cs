@@ -183,46 +183,46 @@ namespace SharePint.Controllers
                                         // A bare path has never been sent, so it is uploaded now.
                                         if (ary.Length == 1)
                                         {
-                                            FileStream fileStream = new FileStream(Server.MapPath(ary[0]), FileMode.Open, FileAccess.Read);
-                                            //声明Byte类型的数组
-                                            byte[] byteArray = new byte[fileStream.Length];
-                                            //把关闭读取到的文件内容
-                                            fileStream.Read(byteArray, 0, Convert.ToInt32(fileStream.Length));
-                                            //关闭流
-                                            fileStream.Close();
-                                            var memstream = new MemoryStream(byteArray);
-
-                                            List<FormItemModel> formItems = new List<FormItemModel>();
-                                            formItems.Add(new FormItemModel()
-                                            {
-                                                Key = "client_file",//按服务器要求固定，否则打印失败
-                                                Value = "",
-                                                FileName = ary[0].Remove(0, ary[0].LastIndexOf('/') + 1),
-                                                FileContent = memstream
-                                            });
-                                            formItems.Add(new FormItemModel()
-                                            {
-                                                Key = "upload_printer_id",//打印机编号
-                                                Value = order.PrinterNo
-                                            });
-                                            formItems.Add(new FormItemModel()
-                                            {
-                                                Key = "upload_user_type",//固定
-                                                Value = "wxpay"
-                                            });
-                                            formItems.Add(new FormItemModel()
-                                            {
-                                                Key = "upload_user_id",//固定
-                                                Value = "UPLOAD_USER_ID"
-                                            });
-                                            formItems.Add(new FormItemModel()
-                                            {
-                                                Key = "io_data",//非必填
-                                                Value = "{\"io_printerid\":\"" + order.PrinterNo + "\",\"io_usertype\":\"wxpay\",\"io_userid\":\"UPLOAD_USER_ID\",\"io_setting_page_start\":\"" + order.PrintStartPage + "\",\"io_setting_page_end\":\"" + order.PrintEndPage + "\",\"io_setting_page_size\":\"" + order.Set_PageSize + "\",\"io_setting_page_color\":\"" + order.Set_PrintColor + "\",\"io_setting_page_duplex\":\"" + order.Set_Duplex + "\",\"io_setting_page_direction\":\"" + order.Set_Direction + "\",\"io_setting_page_multi\":\"" + order.Set_Multi + "\",\"io_setting_page_copies\":\"" + order.PrintSum + "\"}"
-                                            });
                                             int ffLen = ff.Length;
                                             try
                                             {
+                                                FileStream fileStream = new FileStream(Server.MapPath(ary[0]), FileMode.Open, FileAccess.Read);
+                                                //声明Byte类型的数组
+                                                byte[] byteArray = new byte[fileStream.Length];
+                                                //把关闭读取到的文件内容
+                                                fileStream.Read(byteArray, 0, Convert.ToInt32(fileStream.Length));
+                                                //关闭流
+                                                fileStream.Close();
+                                                var memstream = new MemoryStream(byteArray);
+
+                                                List<FormItemModel> formItems = new List<FormItemModel>();
+                                                formItems.Add(new FormItemModel()
+                                                {
+                                                    Key = "client_file",//按服务器要求固定，否则打印失败
+                                                    Value = "",
+                                                    FileName = ary[0].Remove(0, ary[0].LastIndexOf('/') + 1),
+                                                    FileContent = memstream
+                                                });
+                                                formItems.Add(new FormItemModel()
+                                                {
+                                                    Key = "upload_printer_id",//打印机编号
+                                                    Value = order.PrinterNo
+                                                });
+                                                formItems.Add(new FormItemModel()
+                                                {
+                                                    Key = "upload_user_type",//固定
+                                                    Value = "wxpay"
+                                                });
+                                                formItems.Add(new FormItemModel()
+                                                {
+                                                    Key = "upload_user_id",//固定
+                                                    Value = "UPLOAD_USER_ID"
+                                                });
+                                                formItems.Add(new FormItemModel()
+                                                {
+                                                    Key = "io_data",//非必填
+                                                    Value = "{\"io_printerid\":\"" + order.PrinterNo + "\",\"io_usertype\":\"wxpay\",\"io_userid\":\"UPLOAD_USER_ID\",\"io_setting_page_start\":\"" + order.PrintStartPage + "\",\"io_setting_page_end\":\"" + order.PrintEndPage + "\",\"io_setting_page_size\":\"" + order.Set_PageSize + "\",\"io_setting_page_color\":\"" + order.Set_PrintColor + "\",\"io_setting_page_duplex\":\"" + order.Set_Duplex + "\",\"io_setting_page_direction\":\"" + order.Set_Direction + "\",\"io_setting_page_multi\":\"" + order.Set_Multi + "\",\"io_setting_page_copies\":\"" + order.PrintSum + "\"}"
+                                                });
                                                 string str = PubVar.PostForm("https://p.oyewifi.com/v20181217/api/v1/uploadFile.php", formItems);
 
                                                 dynamic json = Codeplex.Data.DynamicJson.Parse(str.Trim());
@@ -284,46 +284,46 @@ namespace SharePint.Controllers
                                             if (ary[2] == "0")
                                             {
                                                 #region 调取接口打印
-                                                FileStream fileStream = new FileStream(Server.MapPath(ary[0]), FileMode.Open, FileAccess.Read);
-                                                //声明Byte类型的数组
-                                                byte[] byteArray = new byte[fileStream.Length];
-                                                //把关闭读取到的文件内容
-                                                fileStream.Read(byteArray, 0, Convert.ToInt32(fileStream.Length));
-                                                //关闭流
-                                                fileStream.Close();
-                                                var memstream = new MemoryStream(byteArray);
-
-                                                List<FormItemModel> formItems = new List<FormItemModel>();
-                                                formItems.Add(new FormItemModel()
-                                                {
-                                                    Key = "client_file",//按服务器要求固定，否则打印失败
-                                                    Value = "",
-                                                    FileName = ary[0].Remove(0, ary[0].LastIndexOf('/') + 1),
-                                                    FileContent = memstream
-                                                });
-                                                formItems.Add(new FormItemModel()
-                                                {
-                                                    Key = "upload_printer_id",//打印机编号
-                                                    Value = order.PrinterNo
-                                                });
-                                                formItems.Add(new FormItemModel()
-                                                {
-                                                    Key = "upload_user_type",//固定
-                                                    Value = "wxpay"
-                                                });
-                                                formItems.Add(new FormItemModel()
-                                                {
-                                                    Key = "upload_user_id",//固定
-                                                    Value = "UPLOAD_USER_ID"
-                                                });
-                                                formItems.Add(new FormItemModel()
-                                                {
-                                                    Key = "io_data",//非必填
-                                                    Value = "{\"io_printerid\":\"" + order.PrinterNo + "\",\"io_usertype\":\"wxpay\",\"io_userid\":\"UPLOAD_USER_ID\",\"io_setting_page_start\":\"" + order.PrintStartPage + "\",\"io_setting_page_end\":\"" + order.PrintEndPage + "\",\"io_setting_page_size\":\"" + order.Set_PageSize + "\",\"io_setting_page_color\":\"" + order.Set_PrintColor + "\",\"io_setting_page_duplex\":\"" + order.Set_Duplex + "\",\"io_setting_page_direction\":\"" + order.Set_Direction + "\",\"io_setting_page_multi\":\"" + order.Set_Multi + "\",\"io_setting_page_copies\":\"" + order.PrintSum + "\"}"
-                                                });
                                                 int ffLen = ff.Length;
                                                 try
                                                 {
+                                                    FileStream fileStream = new FileStream(Server.MapPath(ary[0]), FileMode.Open, FileAccess.Read);
+                                                    //声明Byte类型的数组
+                                                    byte[] byteArray = new byte[fileStream.Length];
+                                                    //把关闭读取到的文件内容
+                                                    fileStream.Read(byteArray, 0, Convert.ToInt32(fileStream.Length));
+                                                    //关闭流
+                                                    fileStream.Close();
+                                                    var memstream = new MemoryStream(byteArray);
+
+                                                    List<FormItemModel> formItems = new List<FormItemModel>();
+                                                    formItems.Add(new FormItemModel()
+                                                    {
+                                                        Key = "client_file",//按服务器要求固定，否则打印失败
+                                                        Value = "",
+                                                        FileName = ary[0].Remove(0, ary[0].LastIndexOf('/') + 1),
+                                                        FileContent = memstream
+                                                    });
+                                                    formItems.Add(new FormItemModel()
+                                                    {
+                                                        Key = "upload_printer_id",//打印机编号
+                                                        Value = order.PrinterNo
+                                                    });
+                                                    formItems.Add(new FormItemModel()
+                                                    {
+                                                        Key = "upload_user_type",//固定
+                                                        Value = "wxpay"
+                                                    });
+                                                    formItems.Add(new FormItemModel()
+                                                    {
+                                                        Key = "upload_user_id",//固定
+                                                        Value = "UPLOAD_USER_ID"
+                                                    });
+                                                    formItems.Add(new FormItemModel()
+                                                    {
+                                                        Key = "io_data",//非必填
+                                                        Value = "{\"io_printerid\":\"" + order.PrinterNo + "\",\"io_usertype\":\"wxpay\",\"io_userid\":\"UPLOAD_USER_ID\",\"io_setting_page_start\":\"" + order.PrintStartPage + "\",\"io_setting_page_end\":\"" + order.PrintEndPage + "\",\"io_setting_page_size\":\"" + order.Set_PageSize + "\",\"io_setting_page_color\":\"" + order.Set_PrintColor + "\",\"io_setting_page_duplex\":\"" + order.Set_Duplex + "\",\"io_setting_page_direction\":\"" + order.Set_Direction + "\",\"io_setting_page_multi\":\"" + order.Set_Multi + "\",\"io_setting_page_copies\":\"" + order.PrintSum + "\"}"
+                                                    });
                                                     string str = PubVar.PostForm("https://p.oyewifi.com/v20181217/api/v1/uploadFile.php", formItems);
 
                                                     dynamic json = Codeplex.Data.DynamicJson.Parse(str.Trim());

@@ -83,7 +83,7 @@ namespace SharePint.Tests
             var client = site.SignInUser("o-ky-photo");
             Media("ky-front");
             Media("ky-back");
-            Printer("KYPHOTO");
+            string pid = Printer("KYPHOTO");
 
             string card = Msg(Post(client, "/KuaiYin/UserCard_Action", "serverId1", "ky-front", "serverId2", "ky-back"));
             string url = (string)One("select FileUrl from wky_file where Id = @p0", card);
@@ -96,6 +96,16 @@ namespace SharePint.Tests
 
             string series = Msg(Post(client, "/KuaiYin/UserUploadImages", "serverIds", "ky-front,ky-back,"));
             Assert.Contains("页码 1 - 2", Get(client, $"/KuaiYin/ConOrderPrint/file-{series}-KYPHOTO"));
+            // Printed as a page each: a photo whose file is gone is skipped, and the one sent is kept as sent.
+            string order = Msg(Post(client, "/KuaiYin/ApplyOrder", "fid", "file-" + series, "pno", "KYPHOTO", "pname", "一号机", "lng", "116.30", "lat", "39.90",
+                "sid", pid, "sname", "图书馆", "saddress", "图书馆一楼", "printprice", "0.2", "printpages", "2", "printallprice", "0.4",
+                "ps", "1", "pe", "2", "type", "A4", "color", "黑白", "duplex", "单面", "direction", "1", "multi", "1", "copies", "1"));
+            site.PayNotice("/Pay/KuaiYinNotifyUrl", (string)One("select OrderNo from wky_order where Id = @p0", order));
+            File.Delete(Path.Combine(SiteFixture.Root, "src") + ((string)One("select FileUrl from wky_file where Id = @p0", series)).Split(',')[1]);
+            Get(client, "/KuaiYin/OyePrint/" + order);
+            Get(client, "/KuaiYin/OyePrint/" + order);
+            var jobs = JArray.Parse(new HttpClient().GetStringAsync(site.StandinUrl + "/_standin/state/jobs").Result);
+            Assert.Single(jobs, j => (string)j["printer"] == "KYPHOTO");
 
             // A media id WeChat does not know gives no picture.
             Assert.Contains("服务器繁忙", Post(client, "/KuaiYin/Card_Action", "serverId", "ky-unknown"));

@@ -140,6 +140,7 @@ namespace SharePint.Tests
             Assert.Contains("接受共享成功", Post("/Manager/Course/CourseSharedNo_Shared", "id", shared));
             int copy = Int("select Id from web_course where FromId = @p0", shared);
             Assert.Equal(Press, Int("select CreatId from web_course where Id = @p0", copy));
+            Assert.Equal(course, Text("select CourseName from web_course where Id = @p0", copy));
             Assert.DoesNotContain(course, Get("/Manager/Course/CourseSharedNo?page=" + LastPage("web_course")));
             Assert.Contains("<td>" + shared + "</td><td>" + Press + "</td>", Get("/Manager/Course/CourseShared?page=" + (Int("select count(*) from web_course where BelongId = 0 and CreatId != 0 and FromId != 0") + 9) / 10));
             Assert.Contains("取消共享成功", Post("/Manager/Course/CourseShared_Shared", "id", copy));
@@ -196,6 +197,12 @@ namespace SharePint.Tests
                 PostRedirect("/Manager/Course/ModuleSourceFileUpdate", "id", module, "file", "/up/a.pdf", "name", "讲义2", "jifen", 3));
             Assert.Contains("讲义2", Text("select SourceFile from web_chapter where Id = @p0", module));
             Assert.Contains("讲义2", Get("/Manager/Course/SourceList?id=" + module));
+            // A file of the module alone is renamed in the forced talk too; a file deleted from the module leaves the talk.
+            Get("/Manager/Course/ModuleSourceFileADD?id=" + module + "&resource=" + Uri.EscapeDataString("[{\"file\":\"/up/b.pdf\",\"name\":\"补充\",\"jifen\":0}]"));
+            PostRedirect("/Manager/Course/ModuleSourceFileUpdate", "id", module, "file", "/up/b.pdf", "name", "补充2", "jifen", 1);
+            Assert.Contains("补充2", Text("select SourceFile from web_course_talk where id = @p0", talk));
+            Get("/Manager/Course/UpdateChapter?type=DELETE&index=0&resource=%5B%5D&id=" + module);
+            Assert.DoesNotContain("/up/a.pdf", Text("select SourceFile from web_course_talk where id = @p0", talk));
 
             Assert.Equal("/Manager/Course/TalkList?id=" + module, admin.GetAsync("/Manager/Course/DelTalk?id=" + talk).Result.Headers.Location.OriginalString);
             Assert.Equal("/Manager/Course/Index", admin.GetAsync("/Manager/Course/Del?id=" + group).Result.Headers.Location.OriginalString);

@@ -132,6 +132,16 @@ namespace SharePint.Tests
                 Assert.Contains("文件已发送到打印机", Page(client, "/Do/AddJob/" + orderNo));
                 Assert.Equal(new[] { 2, 2, 1 }, Standin("jobs").Where(j => (string)j["printer"] == "T1-MAC").Select(j => (int)j["pages"]));
                 Assert.Contains(orderNo, Page(client, "/Do/Order"));
+
+                // A document whose PDF is gone is skipped: the one sent is kept as sent and not sent again.
+                Upload(client, "a.pdf", Pdf(1));
+                Upload(client, "b.pdf", Pdf(1));
+                string next = (string)Post(client, "/Do/OrderPay")["obj"]["OrderNo"];
+                site.PayNotice("/Do/PayNotifyUrl", next);
+                File.Delete(SiteFixture.Root + "/src" + Scalar("select PdfFilePath from y_orderinfo where OrderId = (select Id from y_order where OrderNo = @p0) order by Id desc", next));
+                Page(client, "/Do/AddJob/" + next);
+                Page(client, "/Do/AddJob/" + next);
+                Assert.Equal(4, Standin("jobs").Count(j => (string)j["printer"] == "T1-MAC"));
             }
         }
 
@@ -281,6 +291,25 @@ namespace SharePint.Tests
                 Assert.False((bool)Post(client, "/AoPrinter/CreatOrder", ("carts", $"{kept},{Number("select max(Id) from web_cart")}"))["state"]);
                 Assert.Equal(2L, Number("select count(*) from web_cart where UerId = @p0", UserId("o-ao")));
                 Assert.Equal(0L, Number("select count(*) from web__userprintorderdetial where OrderId not in (select Id from web_userprintorder)"));
+
+                // Printing two documents, the second of which is gone by then: the first is sent once and kept as sent.
+                File.Copy(SiteFixture.Root + "/src/Upload/test-o-ao.pdf", SiteFixture.Root + "/src/Upload/test-o-ao-2.pdf", true);
+                site.Sql("insert into web_word (Name, FileUrl, Pages, Price, isFreePrint, Flag) values ('资料二', '/Upload/test-o-ao-2.pdf', 3, 0, 0, 1)");
+                site.Sql("insert into web_cart (UerId, WordId, Sum) values (@p0, (select max(Id) from web_word), 1)", UserId("o-ao"));
+                int two = (int)Post(client, "/AoPrinter/CreatOrder", ("carts", $"{kept},{Number("select max(Id) from web_cart")}"))["obj"];
+                Page(client, $"/AoPrinter/BuyWordOk/{two}?printer=T6-MAC");
+                Post(client, "/AoPrinter/PayPrint", ("id", two));
+                site.PayNotice("/Pay/NotifyUrl", (string)Scalar("select OrderNo from web_userwxorder where PrintOrderId = @p0", two));
+                File.Delete(SiteFixture.Root + "/src/Upload/test-o-ao-2.pdf");
+                Page(client, "/AoPrinter/PrintPay/" + two);
+                Page(client, "/AoPrinter/PrintPay/" + two);
+                Assert.Equal(2, Standin("jobs").Count(j => (string)j["printer"] == "T6-MAC"));
+
+                // Searching by a word of the address lists public printers only.
+                site.Sql("insert into x_syvenia_printers (Mac, Name, Price, Address, PublicUse, Point, Enabled) values ('T6-OWN', '内部打印机', 30, '图书馆', 0, '116.39,39.90', 1)");
+                string found = (string)Post(client, "/AoPrinter/GetPrinterListByKey", ("key", "图书馆"))["msg"];
+                Assert.Contains("T6-MAC", found);
+                Assert.DoesNotContain("T6-OWN", found);
             }
         }
 
@@ -301,8 +330,12 @@ namespace SharePint.Tests
                 Assert.Equal("0.60", Pays((int)coupons[1]["id"]));   // 0.60 does not reach 1.00
                 Assert.Equal("0.20", Pays((int)coupons[2]["id"]));   // two A4 black single sheets free
 
+                // A coupon whose threshold is not reached is not bound to the order.
+                Assert.True((bool)Post(client, "/AoPrinter/PayPrint", ("id", id), ("couponId", (int)coupons[1]["id"]))["state"]);
+                Assert.Equal(0L, Number("select CouponId from web_userprintorder where Id = @p0", id));
+
                 Assert.True((bool)Post(client, "/AoPrinter/PayPrint", ("id", id), ("couponId", (int)coupons[2]["id"]))["state"]);
-                var wx = site.Sql("select OrderNo, Balance from web_userwxorder where PrintOrderId = @p0", id)[0];
+                var wx = site.Sql("select OrderNo, Balance from web_userwxorder where PrintOrderId = @p0 order by Id desc", id)[0];
                 Assert.Equal(0.2m, Convert.ToDecimal(wx[1]));
                 site.PayNotice("/Pay/NotifyUrl", (string)wx[0]);
                 Assert.Contains("文件已发送到打印机", Page(client, "/AoPrinter/PrintPay/" + id));

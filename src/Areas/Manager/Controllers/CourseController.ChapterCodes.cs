@@ -254,13 +254,10 @@ namespace SharePint.Areas.Manager.Controllers
                     var course = s.web_course.FirstOrDefault(c => c.Id == id);
                     if (course != null)
                     {
-                        var model = new web_course
-                        {
-                            BelongId = 0,
-                            CreatId = course.CreatId,
-                            FromId = id,
-                            IsShare = 0
-                        };
+                        var model = course;
+                        model.BelongId = 0;
+                        model.FromId = id;
+                        model.IsShare = 0;
                         s.web_course.Add(model);
                         return Json(s.SaveChanges() <= 0 ?
                             new jsonback(false, "接受共享失败") :

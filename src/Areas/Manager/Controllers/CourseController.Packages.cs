@@ -990,6 +990,7 @@ namespace SharePint.Areas.Manager.Controllers
 
 
                               
+                            var removed = sourcelist[aa];
                             sourcelist.RemoveAt(aa);
                             model.SourceFile = JsonConvert.SerializeObject(sourcelist);
 
@@ -1005,6 +1006,7 @@ namespace SharePint.Areas.Manager.Controllers
 
                                     var newfilelist = GetFileListBySf(c.SourceFile_All);
                                     newfilelist = Mapping(sourcelist, newfilelist);
+                                    newfilelist.RemoveAll(m => m.file == removed.file);
                                     c.SourceFile = JsonConvert.SerializeObject(newfilelist);
 
 
@@ -1084,7 +1086,7 @@ namespace SharePint.Areas.Manager.Controllers
 
 
 
-                            var newfilelist = GetFileListBySf(c.SourceFile_All);
+                            var newfilelist = Mapping(sourcelist, GetFileListBySf(c.SourceFile_All));
                             var nmewmodel = newfilelist.Single(m => m.file == mdifymodel.file);
                             nmewmodel.name = mdifymodel.name;
                             nmewmodel.jifen = mdifymodel.jifen;
